@@ -1,0 +1,4 @@
+namespace App.Messages {
+    public class AppSuspendedMessage {
+    }
+}

@@ -1,0 +1,49 @@
+using ProBase.Collections.Generic;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace App.Common.Sorting
+{
+    public interface ISortableCollection<T> : ICollection<T>
+    {
+        void AddOrUpdateItem(T item);
+    }
+
+    public class SortableObservableCollection<T> : ConcurrentObservableCollection<T>, ISortableCollection<T> where T : DataModel.Model.IBase
+    {
+        System.Collections.Generic.IComparer<T> Comparer;
+
+        public SortableObservableCollection(System.Collections.Generic.IComparer<T> comparer)
+        {
+            Comparer = comparer;
+        }
+
+        public void AddOrUpdateItem(T item)
+        {
+            int newIndex = GetNewIndex(item);
+            // Item is new, add rather than move
+            if (!Contains(item))
+            {
+                Insert(newIndex, item);
+            }
+            else
+            {
+                int oldIndex = IndexOf(item);
+                if (oldIndex != newIndex)
+                {
+                    Move(oldIndex, newIndex);
+                }
+            }
+        }
+
+        private int GetNewIndex(T item)
+        {
+            int index = this.ToList().BinarySearch(item, Comparer);
+            if (index < 0)
+                return ~index;
+
+            return index;
+        }
+    }
+}

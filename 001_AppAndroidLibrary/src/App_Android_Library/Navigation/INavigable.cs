@@ -1,0 +1,9 @@
+namespace App.Navigation
+{
+    interface INavigable
+    {
+        void Activate(object parameter);
+
+        void Deactivate();
+    }
+}

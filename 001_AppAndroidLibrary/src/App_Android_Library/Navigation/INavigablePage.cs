@@ -1,0 +1,9 @@
+namespace App.Navigation
+{
+    public interface INavigablePage
+    {
+        void SetActivated(object parameter);
+
+        void SetDeactivated();
+    }
+}

@@ -1,0 +1,9 @@
+namespace App.Messages {
+    public class LoginResultMessage {
+        public bool Succeeded { get; set; }
+
+        public LoginResultMessage(bool succeeded) {
+            Succeeded = succeeded;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace DataModel.Data
+{
+    public interface IServiceDynamicMessage
+    {
+        ServiceMessage Create(Action<dynamic> func);
+        dynamic Data { get; set; }
+        dynamic PayLoad { get; set; }
+    }
+}

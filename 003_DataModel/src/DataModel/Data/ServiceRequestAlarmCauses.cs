@@ -1,0 +1,9 @@
+using System.Runtime.Serialization;
+
+namespace DataModel.Data
+{
+    [DataContract]
+    public class ServiceRequestAlarmCauses : ServiceGlobalDataRequest
+    {           
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace DataModel.Model
+{
+	public interface IBase
+	{
+		Guid ID { get; set; }
+	}
+}

@@ -1,0 +1,28 @@
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+namespace DataModel.Model
+{
+	[JsonConverter(typeof(Service.Bindings.DataChangesConverter))]    
+    [DataContract]
+    public class DataChanges<T>
+    {
+		
+		[DataMember]
+        public List<T> UpdatedItems { get; set; }
+		
+        [DataMember]
+        public List<Guid> DeletedItems { get; set; }
+
+        public DataChanges()
+        {
+			UpdatedItems = new List<T>();
+            DeletedItems = new List<Guid>();
+        }
+        public DataChanges(List<T> changedItems) : this()
+        {
+			UpdatedItems.AddRange(changedItems);
+        }
+    }
+}

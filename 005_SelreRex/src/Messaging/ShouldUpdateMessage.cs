@@ -1,0 +1,12 @@
+namespace SelreRex.Messaging
+{
+    public class ShouldUpdateMessage
+    {
+        public bool Should { get; set; }
+
+        public ShouldUpdateMessage(bool should)
+        {
+            Should = should;
+        }
+    }
+}

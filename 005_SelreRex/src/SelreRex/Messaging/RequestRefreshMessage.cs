@@ -1,0 +1,4 @@
+namespace SelreRex.Messaging
+{
+    public class RequestRefreshMessage { }
+}

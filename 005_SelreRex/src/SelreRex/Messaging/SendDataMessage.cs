@@ -1,0 +1,6 @@
+namespace SelreRex.Messaging
+{
+    public class SendDataMessage
+    {
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+
+namespace SelreRex {
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "1.0.0.0")]
+    public partial class Resource {
+        
+        static Resource() {
+            global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+        }
+        
+        public Resource() {
+        }
+        
+        public partial class Attribute {
+            
+            static Attribute() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Attribute() {
+            }
+        }
+        
+        public partial class String {
+            
+            // aapt resource value: 0x7f050001
+            public static int ApplicationName = 2130837505;
+            
+            // aapt resource value: 0x7f050000
+            public static int Hello = 2130837504;
+            
+            static String() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private String() {
+            }
+        }
+    }
+}

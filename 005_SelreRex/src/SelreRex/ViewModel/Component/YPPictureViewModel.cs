@@ -1,0 +1,1139 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Timers;
+using System.ComponentModel;
+using System.Globalization;
+using Microsoft.Practices.ServiceLocation;
+using GalaSoft.MvvmLight;
+using GalaSoft.MvvmLight.Messaging;
+using GalaSoft.MvvmLight.Views;
+using GalaSoft.MvvmLight.Command;
+using DataModel.ViewModel;
+using DataModel.Data;
+using DataModel.Model;
+
+using SelreRex.Messaging;
+using SelreRex.Extensions;
+using SelreRex.ViewModel;
+using NLua;
+using SelreRex.YPScript;
+
+namespace TorvoLia.ViewModel.Component
+{
+  public class YPPictureViewModel : BaseViewModel, SelreRex.ViewModel.IYPBaseViewModel, SelreRex.ViewModel.IScriptComponent
+  {
+    public bool CanChangeReference => ComponentData.References.Count > 1;
+
+    protected YPReference _CurrentReference;
+    public virtual YPReference CurrentReference
+    {
+      get { return _CurrentReference; }
+      set { Set(ref _CurrentReference, value); }
+    }
+
+    private void SetCurrent(YPReference current)
+    {
+      if (Set("CurrentReference", ref _CurrentReference, current))
+      {
+        if (current == null)
+        {
+          if (Type == "YPTextLabel" || Type == "YPComboBox")
+          {
+            Text = "";
+          }
+        }
+        else
+        {
+          if (current is YPImageReference)
+          {
+            SetCurrentImage(current as YPImageReference);
+          }
+          else if (current is YPColorReference)
+          {
+            RaisePropertyChanged("CurrentColor");
+          }
+          else if (current is YPTextReference)
+          {
+            Text = (current as YPTextReference).Text;
+          }
+        }
+      }
+    }
+
+    public string CurrentColor
+    {
+      get {
+        if (CurrentReference != null && CurrentReference is YPColorReference)
+        {
+          return (CurrentReference as YPColorReference).Color;
+        }
+        return null;
+      }
+    }
+
+    YPImageViewModel _CurrentImage;
+    public YPImageViewModel CurrentImage
+    {
+      get { return _CurrentImage; }
+      set { Set(ref _CurrentImage, value); }
+    }
+
+    public bool Enabled { get; set; }
+    private Timer AnimateTimer;
+    public int Interval { get; set; }
+
+    string _Font;
+    public string Font
+    {
+      get { return _Font; }
+      set { Set(ref _Font, value); }
+    }
+
+    bool _FontWeight;
+    public bool FontWeight
+    {
+      get { return _FontWeight; }
+      set { Set(ref _FontWeight, value); }
+    }
+
+    double _FontSize;
+    public double FontSize
+    {
+      get { return _FontSize; }
+      set { Set(ref _FontSize, value); }
+    }
+
+    int _TextAlignment;
+    public int TextAlignment
+    {
+      get { return _TextAlignment; }
+      set { Set(ref _TextAlignment, value); }
+    }
+
+    string _FontColor;
+    public string FontColor
+    {
+      get { return _FontColor; }
+      set { Set(ref _FontColor, value); }
+    }
+
+    public Guid ChildAddress { get; set; }
+
+    protected YPStationComponent ComponentData;
+
+    public Guid ComponentID
+    {
+      get
+      {
+        if (ComponentData != null)
+        {
+          return ComponentData.ID;
+        }
+        return Guid.Empty;
+      }
+    }
+
+    readonly double[] _LocalVar = new double[6];
+    public double[] LocalVars
+    {
+      get { return _LocalVar; }
+    }
+    readonly double[] _Values  = new double[10];
+    public double[] Values
+    {
+      get { return _Values; }
+    }
+    
+    public double LocalVar
+    {
+      get { return LocalVars[5]; }
+      set { LocalVars[5] = value; }
+    }
+    private int _ValueCnt = 1;
+    public int ValueCnt
+    {
+      get { return _ValueCnt; }
+      set { _ValueCnt = value; }
+    }
+
+    public int DefaultValue { get; set; }
+
+    bool UpdateOnSetValue;
+    bool ValueKnown;
+
+    YPAddressValue _YPValue;
+
+    protected YPAddressValue YPValue
+    {
+      get
+      {
+        if (_YPValue == null)
+        {
+          return new YPAddressValue(DefaultValue);
+        }
+        return _YPValue;
+      }
+      set {
+        _YPValue = value;
+      }
+    }
+    public virtual double Value
+    {
+      get {
+        if (!HasValue)
+        {
+          _Values[0] = YPValue.Values[0];
+        }
+        return _Values[0];
+      }
+      set {
+        Set(ref _Values[0], value); }
+    }
+    public bool HasValue { get => _YPValue != null; }
+    public bool HasAddress { get => Address != null; }
+    public YPAddress Address { get; set; }
+
+
+    bool _IsTransparent;
+    public bool IsTransparent
+    {
+      get { return _IsTransparent; }
+      set {
+        if (Set(ref _IsTransparent, value))
+        {
+          RaisePropertyChanged("BackgroundColor");
+        }
+      }
+    }
+
+    string _BackgroundColor;
+    
+    public string BackgroundColor
+    {
+      get {
+        if (IsTransparent)
+          return "#00000000";
+        return _BackgroundColor;
+      }
+      set { Set(ref _BackgroundColor, value); }
+    }
+
+
+    string _ComponentColor;
+    public string ComponentColor
+    {
+      get { return _ComponentColor; }
+      set { Set(ref _ComponentColor, value); }
+    }
+    string _Text;
+
+    public virtual string Text
+    {
+      get { return _Text; }
+      set { Set(ref _Text, value); }
+    }
+
+    public string Caption
+    {
+      get { return Text; }
+      set { if (string.IsNullOrWhiteSpace(Text)) Text = value; }
+    }
+
+    public IYPBaseViewModel ParentComponent { get; set; }
+
+    public int Orientation { get; set; }
+
+    public string Name { get; set; }
+    public string Type { get; set; }
+    public string GroupName { get; set; }
+
+    bool _IsEnabled;
+    public virtual bool IsEnabled
+    {
+      get {
+        return _IsEnabled;
+      }
+      set {
+        Set(ref _IsEnabled, value);
+      }
+    }
+
+    int _Height;
+    public int Height
+    {
+      get { return _Height; }
+      set { Set(ref _Height, value); }
+    }
+
+    int _Width;
+    public int Width
+    {
+      get { return _Width; }
+      set { Set(ref _Width, value); }
+    }
+
+    int _Top;
+    public int Top
+    {
+      get { return _Top; }
+      set { Set(ref _Top, value); }
+    }
+
+    int _Left;
+    public int Left
+    {
+      get { return _Left; }
+      set { Set(ref _Left, value); }
+    }
+
+    int _Index;
+    public int Index
+    {
+      get { return _Index; }
+      set { Set(ref _Index, value); }
+    }
+
+    bool _IsAddressEnabled = true;
+    public bool IsAddressEnabled
+    {
+      get { return _IsAddressEnabled; }
+      set { Set(ref _IsAddressEnabled, value); }
+    }
+    bool _IsVisible = true; public bool IsVisible
+    {
+      get {
+        if (!string.IsNullOrWhiteSpace(GroupName))
+        {
+          var isVisible = GetPropertyValue(GroupName, "visible");
+          if (isVisible != null)
+          {
+            if (!(bool)isVisible)
+            {
+              return false;
+            }
+          }
+        }
+        return _IsVisible;
+      }
+      set {
+        if (Set(ref _IsVisible, value))
+        {
+          if (ParentComponent != null && Type.Equals("YPLevel"))
+          {
+            ParentComponent.ParentPropertyChanged(Name, "IsVisible");
+          }
+        }
+      }
+    }
+  
+    public virtual int Min { get; set; }
+    public virtual int Max { get; set; }
+    public string OnGetValue { get; set; }
+    public string OnSetValue { get; set; }
+    public string OnTimerValue { get; set; }
+    public bool TimerDisabled { get; set; }
+    bool DefaultSet { get; set; }
+
+    private int Format { get; set; }
+    protected bool IsInverse { get; set; }
+    protected virtual int BitNr { get; set; }
+    private double MeasuredValue1 { get; set; }
+    private double MeasuredValue2 { get; set; }
+    private double EngineeringValue1 { get; set; }
+    private double EngineeringValue2 { get; set; }
+    private bool SwapMsbLsb { get; set; }
+    private string Masker { get; set; }
+
+    Queue<IScriptComponent> CallWhenValueKnown { get;  set; }
+
+    SelreRex.YPScript.LuaInterpreter luaInterpreter = new SelreRex.YPScript.LuaInterpreter();
+
+    public YPPictureViewModel(bool updateOnSet = true)
+     
+    {
+      Enabled = false;
+      IsEnabled = true;
+      TimerDisabled = false;
+      DefaultSet = false;
+      DefaultValue = 0;
+      MeasuredValue1 = 0;
+      MeasuredValue2 = 0;
+      EngineeringValue1 = 0;
+      EngineeringValue2 = 0;
+      SwapMsbLsb = false;
+      ValueKnown = false;
+      UpdateOnSetValue = updateOnSet;
+      CallWhenValueKnown = new Queue<IScriptComponent>();
+
+      if (IsInDesignMode)
+      {
+        Value = 500;
+        SetCurrent(new YPColorReference { Color = "#FFFF00" });
+        CurrentImage = new YPImageViewModel();
+      }
+    }
+
+    public void SetProperties( YPStationComponent component )
+    {
+      Type = component.Type;
+      Index = component.Index;
+      foreach (KeyValuePair<string, string> pair in component.Properties)
+      {
+        SetProperty(pair.Key, pair.Value);
+
+      }
+    }
+
+    public void OnSetProperty(string component, string element, string value)
+    {
+      if (component.Equals(Name))
+      {
+        SetProperty(element, value);
+      }
+      else if (ParentComponent != null)
+      {
+        ParentComponent.OnSetProperty(component, element, value);
+      }
+      else
+      {
+        Messenger.Default.Send<SetPropertyMessage>
+                (new SetPropertyMessage( component, element, value));
+      }
+    }
+    public virtual bool SetPropertyValue(string componentName, string propertyName, string value)
+    {
+      if (componentName.Equals(Name))
+      {
+        SetProperty(propertyName, value);
+        return true;
+      }
+      if (ParentComponent != null)
+      {
+        return ParentComponent.SetPropertyValue(componentName, propertyName, value);
+      }
+      return false;
+    }
+
+
+
+    public bool SetProperty(string name, string value)
+    {
+      bool result = true;
+      switch (name.ToLower())
+      {
+        case "height":
+          Height = int.Parse(value);
+          break;
+        case "width":
+          Width = int.Parse(value);
+          break;
+        case "top":
+          Top = int.Parse(value);
+          break;
+        case "left":
+          Left = int.Parse(value);
+          break;
+        case "index":
+          Index = int.Parse(value);
+          break;
+        case "name":
+          Name = value;
+          break;
+        case "caption":
+          Caption = value;
+          break;
+        case "color":
+          BackgroundColor = value;
+          break;
+        case "componentcolor":
+          ComponentColor = value;
+          break;
+        case "backgroundcolor":
+          BackgroundColor = value;
+          break;
+        case "type":
+          Type = value;
+          break;
+        case "text":
+          Text = value;
+          break;
+        case "font.name":
+          Font = value;
+          break;
+        case "font.size":
+          FontSize = double.Parse(value);
+          break;
+        case "font.bold":
+          FontWeight = value.Parse();
+          break;
+        case "font.color":
+          FontColor = value;
+          break;
+        case "visible":
+          IsVisible = value.Parse();
+          break;
+        case "transparent":
+          IsTransparent = value.Parse();
+          break;
+        case "alignment":
+        case "textalignment":
+          TextAlignment = int.Parse(value);
+          break;
+        case "groupname":
+          GroupName = value;
+          break;
+        case "orientation":
+          Orientation = int.Parse(value);
+          break;
+        case "addressenabled":
+          IsAddressEnabled = value.Parse();
+          break;
+        case "min":
+          Min = int.Parse(value);
+          break;
+        case "max":
+          Max = int.Parse(value);
+          break;
+        case "inverse":
+          IsInverse = value.Parse();
+          break;
+        case "swapmsblsb":
+          SwapMsbLsb = value.Parse();
+          break;
+        case "bitnr":
+          BitNr = int.Parse(value);
+          break;
+        case "measuredvalue1":
+          MeasuredValue1 = int.Parse(value);
+          break;
+        case "measuredvalue2":
+          MeasuredValue2 = int.Parse(value);
+          break;
+        case "engineeringvalue1":
+          EngineeringValue1 = int.Parse(value);
+          break;
+        case "engineeringvalue2":
+          EngineeringValue2 = int.Parse(value);
+          break;
+        case "mask":
+          Masker = value;
+          break;
+        case "format":
+          Format = int.Parse(value);
+          break;
+        case "ongetvalue":
+          OnGetValue = value;
+          break;
+        case "onsetvalue":
+          OnSetValue = value;
+          break;
+        case "ontimervalue":
+          OnTimerValue = value;
+          break;
+        case "timerdisabled":
+          TimerDisabled = value.Parse();
+          break;
+        case "value":
+          UpdateOnValue(int.Parse(value));
+          break;
+        case "interval":
+          Interval = int.Parse(value);
+          break;
+        default:
+          result = false;
+          break;
+
+      }
+      return result;
+
+    }
+
+    public virtual object GetPropertyValue(string component, string property)
+    {
+      if (Name.Equals(component))
+      {
+        return GetPropertyValue(property);
+      }
+      return ParentComponent?.GetPropertyValue(component, property);
+    }
+    public object GetPropertyValue(string propertyName)
+    {
+      switch (propertyName.ToLower())
+      {
+        case "ongetvalue":
+          return OnGetValue;
+        case "onsetvalue":
+          return OnSetValue;
+        case "ontimervalue":
+          return OnTimerValue;
+        case "timerdisabled":
+          return TimerDisabled;
+        case "min":
+          return Min;
+        case "max":
+          return Max;
+        case "bitnr":
+          return BitNr;
+        case "inverse":
+          return IsInverse;
+        case "swapmsblsb":
+          return SwapMsbLsb;
+        case "value":
+          return Value;
+        case "measuredvalue1":
+          return MeasuredValue1;
+        case "measuredvalue2":
+          return MeasuredValue2;
+        case "engineeringvalue1":
+          return EngineeringValue1;
+        case "engineeringvalue2":
+          return EngineeringValue2;
+        case "mask":
+          return Masker;
+        case "format":
+          return Format;
+        case "height":
+          return Height;
+        case "width":
+          return Width;
+        case "top":
+          return Top;
+        case "left":
+          return Left;
+        case "index":
+          return Index;
+        case "name":
+          return Name;
+        case "caption":
+          return Caption;
+        case "color":
+          return BackgroundColor;
+        case "type":
+          return Type;
+        case "text":
+          return Text;
+        case "font.name":
+          return Font;
+        case "font.height":
+        case "font.size":
+          return FontSize;
+        case "font.bold":
+          return FontWeight;
+        case "font.color":
+          return FontColor;
+        case "visible":
+          return IsVisible;
+        case "transparent":
+          return IsTransparent;
+        case "alignment":
+        case "textalignment":
+          return TextAlignment;
+        case "groupname":
+          return GroupName;
+        case "addressenabled":
+          return IsAddressEnabled;
+        case "interval":
+          return Interval;
+        default:
+          break;
+      }
+      return null;
+    }
+
+    public virtual void ParentPropertyChanged(string componentName, string propertyName)
+    {
+
+    }
+
+    public virtual object GetOtherValue(string componentName, string propertyName)
+    {
+      if (ParentComponent != null)
+      {
+        return ParentComponent.GetOtherValue(componentName, propertyName);
+      }
+      return null;
+    }
+
+    public int GetValueCnt()
+    {
+      if (Type.Equals("YPScript"))
+      {
+        return 1;
+      }
+      return ValueCnt;
+    }
+
+    public double GetValue(int nr)
+    {
+      if (nr >= 0 && GetValueCnt() > nr)
+      {
+        return Values[nr-1];
+      }
+     return Value;
+    }
+    public void ShowForm(string formName) => Messenger.Default.Send<ShowFormMessage>(new ShowFormMessage(formName));
+    public void CloseForm(string formName = null) => Messenger.Default.Send<CloseFormMessage>(new CloseFormMessage(formName, false));
+
+    public void RunValueScript() => RunScript(OnGetValue);
+    protected void RunScript(string script)
+    {
+      if (IsEnabled && !string.IsNullOrWhiteSpace(script))
+      {
+        try
+        {
+          luaInterpreter.Execute(script, this);
+        }
+        catch (Exception e)
+        {
+          Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(e, Name, ParentComponent?.Name , script));
+        }
+      }
+    }
+    public void RequestRefresh()
+    {
+      Messenger.Default.Send<RequestRefreshMessage>(new RequestRefreshMessage());
+    }
+    public void SetValue( int newValue)
+    {
+      if (!HasValue )
+      {
+        YPValue = new YPAddressValue();
+      }
+      YPValue.SetValue(newValue);
+      SetValue( YPValue, true);
+    }
+    public virtual void SetDefault()
+    {
+      if (HasValue)
+      {
+        SetValue(0);
+      }
+      SetProperties(ComponentData);
+      Address = ComponentData.BaseAddress;
+      ValueKnown = false;
+      DefaultSet = true;
+    }
+
+    public void SetValue(YPAddressValue item, bool update = false)
+    {
+      bool doUpdate = HasValue ? !item.Equals(YPValue) : true;
+      if(DefaultSet)
+      {
+
+        DefaultSet = false;
+        doUpdate = true;
+      }
+      if (YPValue != null)
+      {
+        YPValue.OnValueChanged -= YPValue_OnValueChanged; 
+      }
+      YPValue = item;
+      if (YPValue != null)
+      {
+        YPValue.OnValueChanged += YPValue_OnValueChanged;
+      }
+
+      UpdateValue();
+
+      if (!ValueKnown)
+      {
+        ValueKnown = true;
+        foreach (var item2 in CallWhenValueKnown)
+        {
+          item2.RunValueScript();
+        }
+      }
+
+      if (doUpdate | update)
+      {
+        var type = Type;
+        switch (type)
+        {
+          case "YPScript":
+            {
+              ValueCnt = item.Values.Count;
+              for (int i = 0; i < item.Values.Count; i++)
+              {
+                _Values[i] = item.Values[i];
+              }
+            }
+            break;
+          default:
+            break;
+        }
+        RunValueScript();
+        UpdateDisplayValue();
+      }
+      UpdateOnValue((int)Value);
+    }
+
+    private void UpdateValue()
+    {
+      var rValue = YPValue.GetValue(Format , SwapMsbLsb);
+      Value = GetCalculatedValue(rValue);
+      if (UpdateOnSetValue)
+      {
+        UpdateDisplayValue();
+      }
+    }
+
+    private void YPValue_OnValueChanged()
+    {
+      UpdateValue();
+    }
+
+    public virtual void SetComponent(YPStationScreen screen, YPStationComponent component)
+    {
+      ComponentData = component;
+      ScreenData = screen;
+      Address = ComponentData.BaseAddress;
+      SetProperties( ComponentData);  
+      SetFirst();
+    }
+
+    public void SetComponentValue(string componentName, int value )
+    {
+      if (Name.Equals(componentName))
+      {
+        SetValue(value);
+      } else if (ParentComponent != null)
+      {
+        ParentComponent.SetComponentValue(componentName, value);
+      }
+    }
+    public double GetComponentValue( string targetName , IScriptComponent caller)
+    {
+      if (Name.Equals(targetName))
+      {
+        if (!ValueKnown)
+        {
+          if (!CallWhenValueKnown.Contains(caller) && !caller.Equals(this))
+          {
+            CallWhenValueKnown.Enqueue(caller);
+          }
+        }
+        if (caller.Equals(this))
+        {
+          return Value;
+        }
+        return GetValue().GetValue(Format, SwapMsbLsb);
+      }
+      else if (ParentComponent != null)
+      {
+        return ParentComponent.GetComponentValue(targetName, caller);
+      }
+      return 0;
+    }
+
+    private void UpdateOnValue(int newValue)
+    {
+      var type = Type;
+      switch (type)
+      {
+        case "YPAnimate":
+          if (Enabled != ((newValue & 1) != 0))
+          {
+            Enabled = (newValue & 1) != 0;
+            if (Enabled)
+            {
+              if (AnimateTimer == null)
+              {
+                AnimateTimer = new Timer();
+                AnimateTimer.Interval = Interval;
+                AnimateTimer.Elapsed += AnimateTimer_Tick;
+              }
+              AnimateTimer.Start();
+            }
+            else
+            {
+              if (AnimateTimer != null)
+              {
+                AnimateTimer.Stop();
+              }
+              SetFirst();
+            }
+          }
+          break;
+        default:
+          if (CanChangeReference)
+          {
+            SetNew(newValue);
+          }
+          break;
+      }
+    }
+    
+    private void AnimateTimer_Tick(object sender, object e)
+    {
+      SetNext();
+    }
+
+    public  void SetFirst()
+    {
+      if (ComponentData.References.Count > 0)
+      {
+        var aRef = ComponentData.References.FirstOrDefault(x => x.IsDefault);
+        if (aRef == null)
+        {
+          aRef = ComponentData.References.FirstOrDefault();
+        }
+        if (aRef != null)
+        SetCurrent(aRef);
+      }
+    }
+
+    public void SetNew(int value)
+    {
+      if ((CurrentReference == null) || (CurrentReference.IsDefault) || (!CurrentReference.IsSet((byte)value)))
+      {
+        var found = false;
+
+        foreach (var item in ComponentData.References.Where(anitem => !anitem.IsDefault))
+        {
+          if (item.IsSet(value))
+          {
+            found = true;
+            SetCurrent(item);
+            break;
+          }
+        }
+        if (!found)
+        {
+          SetFirst();
+        }
+      }
+    }
+    public void SetNext()
+    {
+      var index = ComponentData.References.IndexOf(CurrentReference);
+      index++;
+      if (index >= ComponentData.References.Count)
+      {
+        index = 1;
+      }
+      SetCurrent (ComponentData.References[index]);
+    }
+
+    protected YPStationScreen ScreenData;
+
+    public async void SetCurrentImage(YPImageReference reference)
+    {
+      var image = ServiceLocator.Current.GetInstance<YPImageViewModel>(string.Format("{0}", reference.ImageID));
+      if (!image.Loaded)
+      {
+
+        var imageData = ScreenData.ImageList.FirstOrDefault(x => x.ID.Equals(reference.ImageID));
+        if (imageData != null)
+        {
+          await image.SetImage(imageData);
+        }
+      }
+      CurrentImage = image;
+    }
+    public void UpdateDisplayValue()
+    {
+      switch (Type)
+      {
+        case "YPRadioButton":
+        case "YPCheckBox":
+        case "YPTextLabel":
+        case "YPComboBox":
+        case "YPButton":
+          break;
+        default:
+          Text = GetDisplayValue(Value);
+          break;
+      }
+    }
+    public YPAddressValue GetValue()
+    {
+      RunScript(OnSetValue);
+      var aValue = GetUncalculatedValue(Value);
+      YPValue.SetValue((int)aValue);
+      return YPValue;
+    }
+    public virtual object GetComponentPropertyValue(string componentName, string propertyName)
+    {
+      if (componentName.Equals(Name))
+      {
+        return GetPropertyValue(propertyName);
+      }else if (ParentComponent != null)
+      {
+       return ParentComponent.GetComponentPropertyValue(componentName, propertyName);
+      }
+      return null;
+    }
+
+    private void GetCounts(out int preCount, out int secCount , out char seperator)
+    {
+      var PreDecimal = false;
+      seperator = '.';
+      preCount = 0;
+      secCount = 0;
+      if (string.IsNullOrWhiteSpace(Masker))
+      {
+        return;
+        
+      }
+      for (int i = 0; i < Masker.Length; i++)
+      {
+        var c = Masker[i];
+        if (c == '#' || c == '*')
+        {
+          if (PreDecimal)
+          {
+            secCount++;
+          }
+          else
+          {
+            preCount++;
+          }
+        }
+        else
+        {
+          seperator = c;
+          PreDecimal = true;
+        }
+      }
+    }
+
+    private string GetDisplayValue(double value)
+    {
+      if (string.IsNullOrWhiteSpace(Masker))
+      {
+        return string.Format("{0}", value);
+      }
+      int preCount;
+      int secCount;
+      char seperator;
+      GetCounts(out preCount, out secCount, out seperator);
+      if (secCount > 0)
+      {
+       var multiplier = Math.Pow(10 , secCount);
+        var after = value / multiplier;
+        bool isLower = after < 0 ? true : false;
+        if (after < 0)
+        {
+          after = -1 * after;
+        }
+        var pre = Math.Floor( after );
+        var post = Math.Floor((after * multiplier) - (pre * multiplier));
+        return string.Format( (isLower ? "-" : "") + "{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}",
+                         pre, seperator, post);
+      }
+      else
+      {
+        return string.Format(  "{0" + GetZeros(preCount) + "}",   value);
+      }
+    }
+
+    private string GetZeros(int count)
+    {
+      if (count == 0)
+      {
+        return "";
+      }
+      var result = ":";
+      for (int i = 0; i < count; i++)
+      {
+        result += "0";
+      }
+      return result;
+    }
+
+    public string StripString(string value)
+    {
+      return new string(value.Where(c => char.IsDigit(c) || c == '-').ToArray());
+    }
+
+    public bool TryGetOriginalValue(string value, out double newValue)
+    {
+
+      if (string.IsNullOrWhiteSpace(value))
+      {
+        newValue = 0;
+        return false;
+      }
+      int preCount;
+      int secCount;
+      char seperator;
+      GetCounts(out preCount, out secCount, out seperator);
+      var aValue = value.Split(seperator);
+
+      var result = double.TryParse(aValue.Length > 1
+        ? string.Format("{0}{1}{2}", StripString(aValue[0]) , CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator ,
+            StripString(aValue[1])) : StripString(value), out newValue);
+      if (result && secCount > 0)
+      {
+        var multiplier = Math.Pow(10, secCount);
+        newValue = newValue * multiplier;
+      }
+      return result;
+    }
+
+    private double GetCalculatedValue(double value)
+    {
+      var newValue = value;
+      if (MeasuredValue2 - MeasuredValue1 != 0)
+      {
+        newValue = EngineeringValue1 + ((newValue - MeasuredValue1) * ((EngineeringValue2 - EngineeringValue1) /
+                            (MeasuredValue2 - MeasuredValue1)));
+      }
+      return newValue;
+    }
+
+    private double GetUncalculatedValue(double Input)
+    {
+      var value = Input;
+      if (EngineeringValue2 - EngineeringValue1 != 0)
+      {
+        if (value > Max)
+          value = Max;
+        if (value < Min)
+          value = Min;
+        value = MeasuredValue1 + ((value - EngineeringValue1) * ((MeasuredValue2 - MeasuredValue1) /
+                                    (EngineeringValue2 - EngineeringValue1)));
+      }
+      return value;
+    }
+
+    public bool SetComponentAddress(string component, string newAddress)
+    {
+
+      if (Name.Equals(component))
+      {
+        if (!HasAddress || !Address.Equals(newAddress))
+        {
+          ValueKnown = false;
+        }
+      }
+      if (Name.Equals(component))
+      {
+        if (!HasAddress)
+        {
+          Address = new YPAddress(newAddress, 3, false);
+          return true;
+        }
+        else
+        {
+          var newValue = !Address.Equals(newAddress);
+          Address.SetAddress(newAddress);
+          return newValue;
+        }
+      }
+      else if (ParentComponent != null)
+      {
+        return ParentComponent.SetComponentAddress(component, newAddress);
+      }
+      return false;
+    }
+
+    public virtual void Dispose()
+    {
+
+    }
+
+
+  }
+}
