@@ -27,6 +27,7 @@ namespace DataModel.Model
             a.File = b.File;
             a.ConnectionName = b.ConnectionName;
             a.DeviceName = b.DeviceName;
+            a.YPImageAvailable = b.YPImageAvailable;
             return a;
         }
 

@@ -3,9 +3,8 @@ using System.Collections.Generic;
 
 namespace DataModel.Model
 {
-    public class DataChanges<T>
+    public partial class DataChanges<T>
     {
-        public List<T> UpdatedItems { get; set; }
         public List<T> RemovedItems { get; set; }
         public List<KeyValuePair<Guid, T>> OriginalItems { get; set; }
 

@@ -45,13 +45,13 @@ namespace DataModel.Model
             {
                 var a = obj as Location;
                 return a.Number.Equals(Number) &&
-                    a.Name.Equals(Name) &&
-                    a.Address.Equals(Address) &&
+                    Equals(a.Name, Name) &&
+                    Equals(a.Address, Address) &&
                     a.Latitude.Equals(Latitude) &&
                     a.Longitude.Equals(Longitude) &&
-                    a.File.Equals(File) &&
-                    a.DeviceName.Equals(DeviceName) &&
-                    a.ConnectionName.Equals(ConnectionName);
+                    Equals(a.File, File) &&
+                    Equals(a.DeviceName, DeviceName) &&
+                    Equals(a.ConnectionName, ConnectionName);
             }
             return base.Equals(obj);
         }

@@ -31,8 +31,8 @@ namespace DataModel.Model
             {
                 var a = obj as Station;
                 return a.Number.Equals(Number) &&
-                    a.Name.Equals(Name) &&
-                    a.Address.Equals(Address) &&
+                    Equals(a.Name, Name) &&
+                    Equals(a.Address, Address) &&
                     a.Latitude.Equals(Latitude) &&
                     a.Longitude.Equals(Longitude);
             }

@@ -48,7 +48,7 @@ namespace DataModel.Model
             {
                 var a = obj as User;
                 return Stations.SequenceEqualsIgnoreOrder(a.Stations) &&
-                    Name.Equals(a.Name) &&
+                    Equals(Name, a.Name) &&
                     PasswordHash.Equals(a.PasswordHash) &&
                     Roles.SequenceEqualsIgnoreOrder(a.Roles) &&
                     UserID.Equals(a.UserID);

@@ -49,13 +49,13 @@ namespace DataModel.Model
             if(obj is WorkOrderReport){
                 var a = obj as WorkOrderReport;
                 return a.Type.Equals(Type) &&
-                    a.Comments.Equals(Comments) &&
+                    Equals(a.Comments, Comments) &&
                     a.Status.Equals(Status) &&
                     a.ExecutionDate.Equals(ExecutionDate) &&
                     a.User.Equals(this.User)&&
                     a.Location.Equals(this.Location)&&
-                    a.LocationName.Equals(LocationName)&&
-                    a.LocationCity.Equals(LocationCity)&&
+                    Equals(a.LocationName, LocationName)&&
+                    Equals(a.LocationCity, LocationCity)&&
                     a.Index.Equals(Index);
             }
             return base.Equals(obj);

@@ -155,8 +155,8 @@ namespace DataModel.Model
                     tmp = SwapMsbLsb(tmp, Address.Format);
                 }
 
-                Values[0] = (int)(tmp & (0x0000ffff));
-                Values[1] = (int)tmp >> 16;
+                Values[1] = (int)(tmp & (0x0000ffff));
+                Values[0] = (int)tmp >> 16;
             }
 
             NotifyValueChanged();

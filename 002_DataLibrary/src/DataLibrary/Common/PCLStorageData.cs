@@ -45,7 +45,7 @@ namespace DataLibrary.Common
             try
             {
                 string json = await file.ReadAllTextAsync();
-                return await StorageData.DeserializeFromString<LoginCredentials>(json);
+                return Credentials = await StorageData.DeserializeFromString<LoginCredentials>(json);
             }
             catch(Exception)
             {

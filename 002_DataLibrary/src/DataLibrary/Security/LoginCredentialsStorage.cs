@@ -16,9 +16,11 @@ namespace DataLibrary.Security
 
         public async Task<bool> LoadCredentials()
         {
-            if (!Loaded)
+            if (!Loaded && await FileSystem.Current.LocalStorage.CheckExistsAsync("RoamingFolder") == ExistenceCheckResult.FolderExists)
             {
                 IFolder folder = await FileSystem.Current.LocalStorage.GetFolderAsync("RoamingFolder");
+                if (await folder.CheckExistsAsync("Credentials") != ExistenceCheckResult.FileExists)
+                    return false;
                 IFile file = await folder.GetFileAsync("Credentials");
                 Credentials = await StorageData.DeserializeFromString<List<LoginCredentials>>(await file.ReadAllTextAsync());
             }

@@ -44,13 +44,13 @@ namespace DataModel.Routing
         protected abstract Task HandleMessage(T message);
         protected abstract void Close();
 
-        async void HandleWorkTask(object obj)
+        void HandleWorkTask(object obj)
         {
             foreach (var message in WorkerQueue.GetConsumingEnumerable())
             {
                 try
                 {
-                    await HandleMessage(message);
+                    HandleMessage(message).Wait();
                 }
                 catch (Exception) { }
             }

@@ -6,23 +6,13 @@ namespace DataModel.Model
 {
 	[JsonConverter(typeof(Service.Bindings.DataChangesConverter))]    
     [DataContract]
-    public class DataChanges<T>
+    public partial class DataChanges<T>
     {
 		
 		[DataMember]
         public List<T> UpdatedItems { get; set; }
 		
         [DataMember]
-        public List<Guid> DeletedItems { get; set; }
-
-        public DataChanges()
-        {
-			UpdatedItems = new List<T>();
-            DeletedItems = new List<Guid>();
-        }
-        public DataChanges(List<T> changedItems) : this()
-        {
-			UpdatedItems.AddRange(changedItems);
-        }
+        public List<Guid> DeletedItems { get; set; } = new List<Guid>();
     }
 }

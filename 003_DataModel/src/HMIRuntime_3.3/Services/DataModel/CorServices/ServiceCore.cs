@@ -1,6 +1,5 @@
 using DataModel.Common;
 using DataModel.Model;
-using DataModel.Services.Common;
 using Newtonsoft.Json;
 using Service.Bindings;
 using System;
