@@ -58,5 +58,16 @@ namespace GalaSoft.MvvmLight
         public bool IsInDesignMode => false;
 
         public static bool IsInDesignModeStatic => false;
+
+        // broadcast: MvvmLight would also send a PropertyChangedMessage; no part listens for one (every caller passes false).
+        protected bool Set<T>(string propertyName, ref T field, T newValue, bool broadcast)
+        {
+            return Set(propertyName, ref field, newValue);
+        }
+
+        protected bool Set<T>(ref T field, T newValue, bool broadcast, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+        {
+            return Set(propertyName, ref field, newValue);
+        }
     }
 }

@@ -24,6 +24,21 @@ namespace DataModel.Model
 
         }
 
+        public enum AddressType
+        {
+            ReadWrite = 3
+        }
+
+        public YPAddress(string address)
+            : this(address, 3)
+        {
+        }
+
+        public YPAddress(string address, int format)
+            : this(address, format, false)
+        {
+        }
+
         public YPAddress(string address, int format,bool swapMsbLsb)
             : this()
         {
@@ -73,5 +88,10 @@ namespace DataModel.Model
         {
             return Address;
         }
+    }
+
+    public static class BaseAddress
+    {
+        public const int BaseTypeWord = 3;
     }
 }

@@ -13,7 +13,7 @@ using SelreRex.YPScript;
 using SelreRex.Extensions;
 
 namespace TorvoLia.ViewModel.Component {
-    public class YPCheckBoxViewModel : BaseViewModel, IYPBaseViewModel , IScriptComponent
+    public class YPCheckBoxViewModel : BaseViewModel, IYPBaseViewModel , IScriptComponent, IEditComponent
     {
         #region Properties
         protected YPStationScreen ScreenData;
@@ -868,7 +868,7 @@ namespace TorvoLia.ViewModel.Component {
 
         public double GetValue(int nr)
         {
-             if ((nr >= 0) && (GetValueCnt() > nr))
+             if ((nr > 0) && (GetValueCnt() > nr))
                 return Values[nr-1];
             return Value;
         }

@@ -37,7 +37,16 @@ namespace DataModel.Data
             [EnumMember]
             RequestCanceled,
             [EnumMember]
-            UnableToCancel
+            UnableToCancel,
+            [EnumMember]
+            DeviceNotSupported,
+            [EnumMember]
+            InfluxdbServiceError,
+            [EnumMember]
+            HttpServiceError,
+            Ok = Data,
+            VERBINDFOUT = UnableToLogin,
+            VERBINDFOUTCONNECTION = ErrorNoConnection
         }
 
         [DataMember]

@@ -18,7 +18,7 @@ namespace DataModel.Model
         public string DescentType { get; set; }
 
         [DataContract()]
-        public enum AlarmType : int { [EnumMember()] Alarm, [EnumMember()] Warning }
+        public enum AlarmType : int { [EnumMember()] Alarm, [EnumMember()] Warning, ALARM = Alarm, Fire = Alarm }
 
         [DataMember]
         public AlarmType Type { get; set; }
@@ -121,7 +121,10 @@ namespace DataModel.Model
 
         [DataContract]
         public enum AlarmStateType : int {
-            [EnumMember()] Active, [EnumMember()] Confirmed, [EnumMember()] Solved, [EnumMember()] Removed, [EnumMember()] Archived, [EnumMember()]Unknown
+            [EnumMember()] Active, [EnumMember()] Confirmed, [EnumMember()] Solved, [EnumMember()] Removed, [EnumMember()] Archived, [EnumMember()]Unknown,
+            [EnumMember()] Acknowledged, [EnumMember()] Assigned,
+            Triggered = Active, ACTIEF = Active, In = Active, New = Active, BEVESTIGD = Acknowledged, Cleared = Acknowledged,
+            OPGEHEVEN = Confirmed, GEACCEPTEERD = Assigned, GEANNULEERD = Removed
         }
 
         public AlarmState()

@@ -3,7 +3,7 @@ using DataModel.Model;
 using DataModel.ViewModel;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -816,7 +816,7 @@ namespace TorvoLia.ViewModel.Component
 
         public double GetValue(int nr)
         {
-            if (nr >= 0 && GetValueCnt()>nr)
+            if (nr > 0 && GetValueCnt()>nr)
                 return Values[nr - 1];
             return Value;
         }

@@ -8,7 +8,7 @@ using System.Xml.Serialization;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 
 using SelreRex.ViewModel;
@@ -703,7 +703,7 @@ namespace TorvoLia.ViewModel.Component
 
         public double GetValue(int nr)
         {
-            if (nr >= 0 && GetValueCnt() > nr)
+            if (nr > 0 && GetValueCnt() > nr)
             {
                 return Values[nr - 1];
             }

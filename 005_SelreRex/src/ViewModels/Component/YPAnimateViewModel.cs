@@ -10,7 +10,7 @@ using System.Globalization;
 using SelreRex.Messaging;
 using SelreRex.Extensions;
 using DataModel.Data;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Timers;
 
 namespace TorvoLia.ViewModel.Component
@@ -605,7 +605,7 @@ namespace TorvoLia.ViewModel.Component
 
     public double GetValue(int nr)
     {
-      if (nr >= 0 && GetValueCnt() > nr)
+      if (nr > 0 && GetValueCnt() > nr)
         return Values[nr - 1]; ;
 
       return Value;

@@ -759,7 +759,7 @@ namespace TorvoLia.ViewModel.Component
 
         public double GetValue(int nr)
         {
-            return (nr >= 0 && GetValueCnt() > nr) ? Values[nr - 1] : Value;
+            return (nr > 0 && GetValueCnt() > nr) ? Values[nr - 1] : Value;
         }
 
         public void ShowForm(string formName)

@@ -5,7 +5,7 @@ using DataModel.Model;
 using DataModel.ViewModel;
 using System.Timers;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using SelreRex.YPScript;
 using System.Globalization;
 using System.Linq;
@@ -16,7 +16,7 @@ using DataModel.Data;
 
 namespace TorvoLia.ViewModel.Component
 {
-	public class YPComboBoxViewModel : BaseViewModel, IYPBaseViewModel, IBase, IDisposable, IScriptComponent
+	public class YPComboBoxViewModel : BaseViewModel, IYPBaseViewModel, IBase, IDisposable, IScriptComponent, IEditComponent
 	{
 		#region Properties
 
@@ -752,7 +752,7 @@ namespace TorvoLia.ViewModel.Component
 
 		public double GetValue (int nr)
 		{
-			if (nr >= 0 && GetValueCnt () > nr) {
+			if (nr > 0 && GetValueCnt () > nr) {
 				return Values [nr - 1];
 			}
 			return Value;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Timers;
 using System.ComponentModel;
 using System.Globalization;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Views;
@@ -666,7 +666,7 @@ namespace TorvoLia.ViewModel.Component
 
     public double GetValue(int nr)
     {
-      if (nr >= 0 && GetValueCnt() > nr)
+      if (nr > 0 && GetValueCnt() > nr)
       {
         return Values[nr-1];
       }

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
@@ -386,6 +386,7 @@ namespace SelreRex.ViewModel
             Messenger.Default.Register<ServiceDataUpdateMessage<YPAddressValue>>(this, ID, OnScreenUpdateMessage);
             Messenger.Default.Register<ServiceDataErrorMessage>(this, ID, OnServiceErrorMessage);
             Messenger.Default.Register<NotifyEditChangedMessage>(this, ID, OnEditChangedMessage);
+            Messenger.Default.Register<SetPropertyMessage>(this, OnSetProperty);
 
             ServiceMessage response = await MakeRequest(serviceRequestScreenUpdates, token);
 
@@ -402,6 +403,7 @@ namespace SelreRex.ViewModel
             Messenger.Default.Unregister<ServiceDataUpdateMessage<YPAddressValue>>(this, ID);
             Messenger.Default.Unregister<ServiceDataErrorMessage>(this, ID);
 			Messenger.Default.Unregister<NotifyEditChangedMessage>(this, ID);
+			Messenger.Default.Unregister<SetPropertyMessage>(this);
 
 			if (OnlineState == YPImageErrorResponseMessage.YPImageStatusType.Ok)
                 await MakeRequest(serviceRequestCancelScreenUpdates, token);

@@ -8,7 +8,7 @@ using DataModel.Data;
 using DataModel.Model;
 using DataModel.ViewModel;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using SelreRex.Extensions;
 using SelreRex.Messaging;
 using SelreRex.ViewModel;
@@ -655,7 +655,7 @@ namespace TorvoLia.ViewModel.Component
 
 	    public double GetValue(int nr)
 	    {
-		    if (nr >= 0 && GetValueCnt() > nr)
+		    if (nr > 0 && GetValueCnt() > nr)
 		    {
 			    return Values[nr - 1];
 		    }

@@ -7,10 +7,9 @@ using System.Runtime.CompilerServices;
 using System.Timers;
 using DataModel.Data;
 using DataModel.Model;
-using DataModel.Scripting;
 using DataModel.ViewModel;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using SelreRex.Extensions;
 using SelreRex.Messaging;
 using SelreRex.ViewModel;
@@ -856,7 +855,7 @@ namespace TorvoLia.ViewModel.Component
         }
         public double GetValue(int nr)
         {
-            if (nr >=0 && GetValueCnt() > nr)
+            if (nr >0 && GetValueCnt() > nr)
             {
                 return Values[nr - 1];
             }

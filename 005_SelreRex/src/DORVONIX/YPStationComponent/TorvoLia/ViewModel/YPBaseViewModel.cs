@@ -7,10 +7,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using SelreRex;
-using SelreRex.dataservice;
 using SelreRex.Extensions;
 using SelreRex.Messaging;
-using SelreRex.Model;
 using SelreRex.ViewModel;
 using SelreRex.YPScript;
 

@@ -13,7 +13,7 @@ using System.Linq.Expressions;
 using SelreRex.ViewModel;
 using SelreRex;
 using SelreRex.Extensions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace TorvoLia.ViewModel.Component
 {

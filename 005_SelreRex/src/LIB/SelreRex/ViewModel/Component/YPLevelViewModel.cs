@@ -5,7 +5,7 @@ using DataModel.Model;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
 using SelreRex.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Timers;
 using DataModel.ViewModel;
 using System.ComponentModel;
@@ -840,7 +840,7 @@ namespace TorvoLia.ViewModel.Component
 
     public double GetValue(int nr)
     {
-      if (nr >= 0 && GetValueCnt() > nr) {
+      if (nr > 0 && GetValueCnt() > nr) {
         return Values[nr - 1];
       }
       return Value;

@@ -16,7 +16,7 @@ using DataModel.ViewModel;
 
 namespace TorvoLia.ViewModel.Component
 {
-    public class YPDemoButtonViewModel : BaseViewModel, IYPBaseViewModel
+    public class YPDemoButtonViewModel : BaseViewModel, IYPBaseViewModel, IScriptComponent
     {
 
         private LuaInterpreter luaInterpreter = new LuaInterpreter();

@@ -15,7 +15,7 @@ using SelreRex;
 using SelreRex.YPScript;
 using SelreRex.Extensions;
 using TorvoLia.ViewModel.Component;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Timers;
 
 namespace TorvoLia.ViewModel.Component
@@ -685,7 +685,7 @@ namespace TorvoLia.ViewModel.Component
         }
         public double GetValue(int nr)
         {
-            if (nr >= 0 && GetValueCnt() > nr)
+            if (nr > 0 && GetValueCnt() > nr)
             {
                 return Values[nr - 1];
             }

@@ -10,7 +10,6 @@ using DataModel.ViewModel;
 using GalaSoft.MvvmLight.Messaging;
 using SelreRex.Extensions;
 using SelreRex.Messaging;
-using SelreRex.Model;
 using SelreRex.ViewModel;
 using SelreRex.YPScript;
 
@@ -506,7 +505,7 @@ namespace TorvoLia.ViewModel.Component
 
         public double GetValue(int nr)
         {
-            return (nr >= 0 && GetValueCnt() > nr) ? Values[nr - 1] : Value;
+            return (nr > 0 && GetValueCnt() > nr) ? Values[nr - 1] : Value;
         }
 
         public void ShowForm(string formName)
