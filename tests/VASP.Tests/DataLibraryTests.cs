@@ -7,7 +7,7 @@ using Xunit;
 
 namespace VASP.Tests
 {
-    [Collection("Storage")]
+    [Collection("App")]
     public class DataLibraryTests
     {
         [Fact]

@@ -7,13 +7,12 @@ using App.Services;
 using DataLibrary.DataContext;
 using DataModel.Data;
 using DataModel.Model;
-using DataModel.Resources;
 using DataModel.ViewModel;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using GalaSoft.MvvmLight.Views;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using App.Common;
 using App.Common.Sorting;
 using System.Collections.Concurrent;
@@ -28,7 +27,8 @@ namespace App.ViewModel
         {
             All,
             Active,
-            Solved
+            Solved,
+            Any = All, Infront = Active, Confirmed = Solved
         }
 
         public override bool HasHeader

@@ -47,7 +47,8 @@ namespace DataModel.Model
             [EnumMember]
             Replaced,
             [EnumMember]
-            Undefined
+            Undefined,
+            Normal = Ok
         }
 
         [DataContract]
@@ -62,7 +63,8 @@ namespace DataModel.Model
             [EnumMember]
             ConditionReplacedOkAverageBad,
             [EnumMember]
-            Measurement
+            Measurement,
+            Value = Measurement, Condition = ConditionOkBad
         }
     }
 }

@@ -87,7 +87,8 @@ namespace DataModel.Model
             [EnumMember]
             Maintenance,
             [EnumMember]
-            Inspection
+            Inspection,
+            Standard = Maintenance
         }
     }
 }

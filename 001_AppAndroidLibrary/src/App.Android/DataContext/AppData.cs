@@ -1,15 +1,13 @@
 using App.Common;
 using App.Messages;
 using App.ViewModel;
-using DataLibrary.Client;
 using DataLibrary.DataContext;
 using DataLibrary.WebClient;
-using DataModel.CommonExtensions;
 using DataModel.Data;
 using DataModel.Model;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Views;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,7 @@ using App.Services;
 using DataLibrary.Security;
 using DataLibrary.WebClient;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

@@ -1,4 +1,5 @@
 using App.Common;
+using SelreRex.Common;
 using DataModel.Common;
 using DataModel.Model;
 using System;

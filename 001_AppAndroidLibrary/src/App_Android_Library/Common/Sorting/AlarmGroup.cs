@@ -1,4 +1,3 @@
-using ProBase.Collections;
 using System;
 
 namespace App.Common.Sorting

@@ -1,4 +1,3 @@
-using ProBase.Collections.Generic;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using DataModel.Model;
 using DataModel.ViewModel;
 using GalaSoft.MvvmLight.Command;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace App.ViewModel
 {

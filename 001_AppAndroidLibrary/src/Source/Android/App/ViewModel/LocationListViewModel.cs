@@ -5,7 +5,7 @@ using DataModel.Model;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Collections.Generic;
 
@@ -90,7 +90,7 @@ namespace App.ViewModel {
         private void OnLocationTap(Location obj) {
         }
         private void OnShowOnMapCommand(Location obj) {
-            Messenger.Default.Send(new App.Messages.ZoomToMessage(obj, true));
+            Messenger.Default.Send(new App.Messages.ZoomToMessage(new List<Location> { obj }, true));
             Messenger.Default.Send(new App.Messages.GotoSectionMessage());
         }
         private void OnNavigateToCommand(Location obj) {

@@ -5,7 +5,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using DataModel.Manager;
 using DataModel.Model;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Helpers;
@@ -13,9 +12,7 @@ using GalaSoft.MvvmLight.Messaging;
 using JimBobBennett.MvvmLight.AppCompat.Platform;
 using System;
 using System.Collections.Generic;
-using TorvoLia.Manager;
 using TorvoLia.ViewModel.Component;
-using SelreRex.Manager;
 using SelreRex.ViewModel;
 
 namespace App.Activities.LocationImage.Components
@@ -37,7 +34,7 @@ namespace App.Activities.LocationImage.Components
 			SetHeight((int)(_component.Height * _density));
 			SetWidth((int)(_component.Width * _density));
 			SetText(_component.Text, TextView.BufferType.Normal);
-			SetTextSize(ComplexUnitType.Px, _component.FontSize);
+			SetTextSize(ComplexUnitType.Px, (float)_component.FontSize);
 
 			SetX((int)(_component.Left * _density));
 			SetY((int)(_component.Top * _density));
@@ -53,6 +50,7 @@ namespace App.Activities.LocationImage.Components
 			var index = screenViewModelcopy.ImageItems.IndexOf(_component);
 			bindings.Add(viewModel.SetBinding(() => screenViewModelcopy.ImageItems[index].IsVisible)
 				.WhenSourceChanges(() => SetVisibility()));
+			bindings.Add(viewModel.SetBinding(() => _component.IsEnabled, this, () => Enabled, BindingMode.OneWay));
 		}
 
 		public void SetVisibility()

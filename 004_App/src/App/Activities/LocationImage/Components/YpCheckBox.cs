@@ -6,7 +6,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using DataModel.Manager;
 using DataModel.Model;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Helpers;
@@ -14,9 +13,7 @@ using GalaSoft.MvvmLight.Messaging;
 using JimBobBennett.MvvmLight.AppCompat.Platform;
 using System;
 using System.Collections.Generic;
-using TorvoLia.Manager;
 using TorvoLia.ViewModel.Component;
-using SelreRex.Manager;
 using SelreRex.ViewModel;
 
 namespace App.Activities.LocationImage.Components
@@ -33,7 +30,7 @@ namespace App.Activities.LocationImage.Components
 
 			SetText(_component.Text, TextView.BufferType.Normal);
 			SetTypeface(Typeface.Create(_component.Font, TypefaceStyle.Normal), _component.FontWeight ? TypefaceStyle.Bold : TypefaceStyle.Normal);
-			SetTextSize(ComplexUnitType.Dip, _component.FontSize);
+			SetTextSize(ComplexUnitType.Dip, (float)_component.FontSize);
 			SetTextColor(Color.ParseColor(_component.FontColor));
 
 			SetX((_component.Left - 8) * _density);

@@ -71,7 +71,7 @@ namespace App.Activities.LocationImage.Components
 			public override View GetView(int position, View convertView, ViewGroup parent)
 			{
 				var view = (TextView)base.GetView(position, convertView, parent);
-				view.SetTextSize(Android.Util.ComplexUnitType.Dip, component.FontSize);
+				view.SetTextSize(Android.Util.ComplexUnitType.Dip, (float)component.FontSize);
 				return view;
 			}
 		}

@@ -41,7 +41,7 @@ namespace App.Activities.LocationImage.Components
 			SetWidth((int)(_component.Width * _density));
 			SetText(_component.Text, TextView.BufferType.Normal);
 			SetTypeface(Typeface.Create(_component.Font, TypefaceStyle.Normal), _component.FontWeight ? TypefaceStyle.Bold : TypefaceStyle.Normal);
-			SetTextSize(ComplexUnitType.Dip, _component.FontSize);
+			SetTextSize(ComplexUnitType.Dip, (float)_component.FontSize);
 			SetTextColor(Color.ParseColor(_component.FontColor));
 			SetPadding(0, 0, 0, 0);
 

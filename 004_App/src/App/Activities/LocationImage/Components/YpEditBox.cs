@@ -5,7 +5,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using DataModel.Manager;
 using DataModel.Model;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Helpers;
@@ -13,9 +12,7 @@ using GalaSoft.MvvmLight.Messaging;
 using JimBobBennett.MvvmLight.AppCompat.Platform;
 using System;
 using System.Collections.Generic;
-using TorvoLia.Manager;
 using TorvoLia.ViewModel.Component;
-using SelreRex.Manager;
 using SelreRex.ViewModel;
 using Android.Graphics;
 using Android.Views.InputMethods;
@@ -68,7 +65,7 @@ namespace App.Activities.LocationImage.Components
 			SetHeight((int)(_component.Height * _density));
 			SetWidth((int)(_component.Width * _density));
 			SetTypeface(Typeface.Create(_component.Font, TypefaceStyle.Normal), _component.FontWeight ? TypefaceStyle.Bold : TypefaceStyle.Normal);
-			SetTextSize(ComplexUnitType.Dip, _component.FontSize * 0.85f);
+			SetTextSize(ComplexUnitType.Dip, (float)_component.FontSize * 0.85f);
 			SetTextColor(Color.ParseColor(_component.FontColor));
 
 			SetX(_component.Left * _density);
@@ -77,6 +74,7 @@ namespace App.Activities.LocationImage.Components
 			EditorAction += (sender, args) =>
 			{
 				_component.EditText = Text;
+				_component.CheckValue();
 				FinishedText = Text;
 				var service = (InputMethodManager)Context.GetSystemService(Context.InputMethodService);
 				service.HideSoftInputFromWindow(WindowToken, HideSoftInputFlags.NotAlways);

@@ -16,6 +16,7 @@ namespace App
 {
     [Activity(
         Label = "VASP",
+        MainLauncher = true,
         ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait,
         WindowSoftInputMode = SoftInput.AdjustResize)]
     public class LoginActivity : AppCompatActivity, View.IOnClickListener
@@ -74,6 +75,7 @@ namespace App
             rememberPasswordCheckBox = FindViewById<CheckBox>(Resource.Id.chkRememberPassword);
             statusTextView = FindViewById<TextView>(Resource.Id.tvStatusText);
             loginButton = FindViewById<Button>(Resource.Id.btnLogin);
+            loginButton.SetOnClickListener(this);
 
             serverEditText.TextChanged += OnTextChanged;
             usernameEditText.TextChanged += OnTextChanged;
@@ -110,7 +112,7 @@ namespace App
                 }
                 else
                 {
-                    var intent = new Intent(this, typeof(MainActivity));
+                    var intent = new Intent(this, typeof(DashboardActivity));
                     intent.PutExtra("state", (int)DisplayState.Dashboard);
                     StartActivity(intent);
                 }

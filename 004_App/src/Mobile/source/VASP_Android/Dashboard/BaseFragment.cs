@@ -1,7 +1,7 @@
 using Android.App;
 using Android.Views;
 using App.DataContext;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace App
 {

@@ -9,6 +9,7 @@ using GalaSoft.MvvmLight.Messaging;
 using App.Activities;
 using App.DataContext;
 using App.Messages;
+using JimBobBennett.MvvmLight.AppCompat;
 
 namespace App
 {

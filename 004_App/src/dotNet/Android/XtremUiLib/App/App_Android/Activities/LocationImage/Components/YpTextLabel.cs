@@ -9,7 +9,6 @@ using Android.Widget;
 using GalaSoft.MvvmLight.Helpers;
 using TorvoLia.ViewModel.Component;
 using SelreRex.ViewModel;
-using SelreRex.ViewModel.LocationImage;
 
 namespace App.Activities.LocationImage.Components
 {
@@ -56,7 +55,7 @@ namespace App.Activities.LocationImage.Components
             SetBackgroundColor(Color.ParseColor(_component.BackgroundColor));
 
             SetTypeface(Typeface.Create(_component.Font, TypefaceStyle.Normal), _component.FontWeight ? TypefaceStyle.Bold : TypefaceStyle.Normal);
-            SetTextSize(Android.Util.ComplexUnitType.Px, _component.FontSize);
+            SetTextSize(Android.Util.ComplexUnitType.Px, (float)_component.FontSize);
             SetTextColor(Color.ParseColor(_component.FontColor));
             switch (_component.TextAlignment)
             {
