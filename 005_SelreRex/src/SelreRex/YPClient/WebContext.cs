@@ -26,6 +26,27 @@ namespace SelreRex.YPClient
 
         public event Action<ServiceMessage> OnServiceMessageReceived;
 
+        public WebContext()
+        {
+            OnClientStatusChanged += status =>
+            {
+                if (status == ClientStatusType.Disconnected || status == ClientStatusType.ConnectionLost)
+                    CancelAwaiting();
+            };
+        }
+
+        /// <summary>
+        /// Requests sent on a connection that ended get no reply: they end at once as cancelled.
+        /// </summary>
+        private void CancelAwaiting()
+        {
+            foreach (var id in Awaiting.Keys)
+            {
+                if (Awaiting.TryRemove(id, out var request))
+                    _ = (request as ServiceRequest).HandleResponse(new ServiceCancelledResponse(request, true));
+            }
+        }
+
         public Task<bool> Start(LoginCredentials credentials, CancellationToken token, bool reconnect, string reason)
         {
             return Connect(new Uri("ws://" + credentials.Server + "/"), credentials.User, credentials.Password, token);
