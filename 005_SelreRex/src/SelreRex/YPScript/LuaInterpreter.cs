@@ -89,14 +89,6 @@ end
 for _, name in ipairs({ ... }) do
     _G[name] = function(...) return current[name](...) end
 end
-luanet = nil
-import = nil
-io = nil
-dofile = nil
-loadfile = nil
-require = nil
-package = nil
-os = { time = os.time, clock = os.clock, date = os.date, difftime = os.difftime }
 return function(bridge)
     if bridge ~= nil then current = wrap(bridge) end
     component = current
