@@ -303,6 +303,9 @@ namespace App
 			// aapt resource value: 0x7F050059
 			public const int tabDetails = 2131034201;
 			
+			// aapt resource value: 0x7F05005A
+			public const int LocationImage_Connected = 2131034202;
+			
 			// aapt resource value: 0x7F050060
 			public const int imageLoading = 2131034208;
 			

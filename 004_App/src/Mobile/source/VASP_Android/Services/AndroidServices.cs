@@ -27,7 +27,8 @@ namespace App.Services
         public void ShowMessage(string text)
         {
             var activity = global::App.App.ActiveActivity;
-            activity?.RunOnUiThread(() => Toast.MakeText(activity, text, ToastLength.Short).Show());
+            int id = activity?.Resources.GetIdentifier(text, "string", activity.PackageName) ?? 0;
+            activity?.RunOnUiThread(() => Toast.MakeText(activity, id > 0 ? activity.Resources.GetString(id) : text, ToastLength.Short).Show());
         }
 
         public void ShowMessageFor(string text, TimeSpan span) => ShowMessage(text);
