@@ -1,4 +1,7 @@
 using System.Linq;
+using Android.OS;
+using Android.Widget;
+using App.Activities;
 using DataModel.Model;
 using Xunit;
 
@@ -97,7 +100,7 @@ namespace VASP.Tests
         }
 
         [Fact]
-        public void TheLocationSearchNarrowsAndAnEmptySearchRestores()
+        public void TheLocationSearchNarrowsAndAnEmptyOrNoSearchRestores()
         {
             Dashboard();
             Phone.Run("tab 1");
@@ -106,6 +109,12 @@ namespace VASP.Tests
             Phone.Run("search locationsearch Riool");
             Until(s => Texts(s, "LocationButtonText").SequenceEqual(new[] { "Rioolgemaal Dorpsstraat" }));
             Phone.Run("search locationsearch ");
+            Until(s => Texts(s, "LocationButtonText").SequenceEqual(Texts(all, "LocationButtonText")));
+
+            Phone.Run("search locationsearch 103");
+            Until(s => Texts(s, "LocationButtonText").Count == 1);
+            var adapter = (LocationListAdapter)((ListView)Phone.Find("locationListView")).Adapter;
+            Looper.MainLooper.Invoke(() => adapter.Filter.InvokeFilter((Java.Lang.ICharSequence)null));
             Until(s => Texts(s, "LocationButtonText").SequenceEqual(Texts(all, "LocationButtonText")));
         }
 

@@ -75,21 +75,16 @@ namespace App.Activities
                 }
 
                 //filter it
-                if (constraint == null)
-                {
-                    return returnObj;
-                }
-
                 if (_adapter._originalData != null && _adapter._originalData.Any())
                 {
-                    var search = constraint.ToString().ToLower();
+                    var search = constraint?.ToString().ToLower() ?? "";
                     values.AddRange(_adapter._originalData.Where(location => location.Name.ToLower().Contains(search) || location.Number.ToString().ToLower().Contains(search)));
                 }
 
                 returnObj.Values = Java.Lang.Object.FromArray(values.Select(r => r.ToJavaObject()).ToArray());
                 returnObj.Count = values.Count;
 
-                constraint.Dispose();
+                constraint?.Dispose();
 
                 return returnObj;
             }
@@ -100,7 +95,7 @@ namespace App.Activities
                     _adapter.items = new ConcurrentObservableCollection<Location>(values.ToArray<Java.Lang.Object>().Select(r => r.ToNetObject<Location>()).ToList());
                 _adapter.NotifyDataSetChanged();
 
-                constraint.Dispose();
+                constraint?.Dispose();
                 results.Dispose();
             }
         }
