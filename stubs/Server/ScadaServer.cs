@@ -403,6 +403,19 @@ namespace Server
             }
         }
 
+        /// <summary>Renames a location and pushes it to the clients that have the station.</summary>
+        public Location RenameLocation(int locationNumber, string name)
+        {
+            lock (Gate)
+            {
+                var location = Plant.Location(locationNumber);
+                location.Name = name;
+                foreach (var client in Clients.Where(c => c.User.Stations.Contains(location.ID)))
+                    client.Post(new ServiceUpdateMessage<Location>(new List<Location> { location }, new List<Location>()));
+                return location;
+            }
+        }
+
         /// <summary>Changes the value of an address ("10000101", or 6 characters for length 01) and pushes it to the subscribed screens.</summary>
         public void SetValue(string address, int value)
         {
@@ -444,6 +457,8 @@ namespace Server
                     case "value" when words.Length == 3 && int.TryParse(words[2], out var value):
                         SetValue(words[1], value);
                         return $"{Plant.Key(words[1])} = {value}";
+                    case "location" when words.Length == 3 && int.TryParse(words[1], out var location):
+                        return $"location {location} is now {RenameLocation(location, words[2]).Name}";
                     case "drop":
                         return $"dropped {DropAll()} client(s)";
                     case "alarms":
@@ -456,7 +471,7 @@ namespace Server
                         lock (Gate)
                             return $"{Clients.Count} client(s): {string.Join(", ", Clients.Select(c => c.User.Name))}";
                     default:
-                        return "commands: alarm LOCATIONNUMBER TEXT | value ADDRESS N | drop | alarms | values | clients";
+                        return "commands: alarm LOCATIONNUMBER TEXT | value ADDRESS N | location LOCATIONNUMBER NAME | drop | alarms | values | clients";
                 }
             }
             catch (ArgumentException e)

@@ -119,6 +119,18 @@ namespace VASP.Tests
         }
 
         [Fact]
+        public void ALocationUpdatedOnTheServerShows()
+        {
+            Dashboard();
+            Phone.Run("tab 1");
+            Until(s => Texts(s, "LocationButtonText").Count == 3);
+
+            Fixture.Server.RenameLocation(103, "Meetpunt Nieuwe Vaart");
+
+            Until(s => Texts(s, "LocationButtonText").Contains("Meetpunt Nieuwe Vaart"));
+        }
+
+        [Fact]
         public void AStationShowsOnlyItsAlarmsAndItsDetails()
         {
             Dashboard();
