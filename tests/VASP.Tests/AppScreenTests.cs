@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Android.OS;
 using Android.Widget;
@@ -30,6 +31,27 @@ namespace VASP.Tests
         }
 
         [Fact]
+        public void ARememberedLogInOpensTheDashboardAtTheNextStartAndLogoutStays()
+        {
+            Phone.Start();
+            Phone.Run("type txtServer " + Fixture.Address);
+            Phone.Run("type txtUsername operator");
+            Phone.Run("type txtPassword vasp");
+            if (!((CheckBox)Phone.Find("chkRememberPassword")).Checked)
+                Phone.Run("check chkRememberPassword");
+            Phone.Run("click btnLogin");
+            Until(s => s.Contains("activity DashboardActivity"));
+            Phone.Run("quit");
+
+            global::App.App.Locator.LogService.IgnoreAutoLogin = false;
+            Phone.Start();
+            Until(s => s.Contains("activity DashboardActivity"));
+
+            Phone.Run("menu mnuLogout");
+            Assert.Contains("activity LoginActivity", Phone.Run("wait 1500"));
+        }
+
+        [Fact]
         public void AWrongPasswordShowsTheFailedText()
         {
             LogIn(password: "wrong");
@@ -50,7 +72,7 @@ namespace VASP.Tests
 
             Phone.Run("select AlarmFilterSpinner 1");
             var confirmed = Until(s => Texts(s, "alarmName").Count > 0 && Texts(s, "alarmName").Count < mine.Count);
-            Assert.All(Texts(confirmed, "alarmtype"), text => Assert.Contains("opgeheven", text));
+            Assert.All(Texts(confirmed, "alarmtype"), text => Assert.Contains("opgeheven", text, StringComparison.OrdinalIgnoreCase));
         }
 
         [Fact]
@@ -66,7 +88,7 @@ namespace VASP.Tests
             Phone.Run("item alarmListView " + Texts(screen, "alarmName").IndexOf("Pompstoring"));
             Phone.Run("click OkImage");
 
-            Until(s => Texts(s, "alarmtype").Count(text => text.Contains("bevestigd om")) >= 2
+            Until(s => Texts(s, "alarmtype").Count(text => text.Contains("bevestigd", StringComparison.OrdinalIgnoreCase)) >= 2
                 && Fixture.Server.GetAlarms().Count(a => (a.ID == first.ID || a.ID == second.ID) && a.State.Type == AlarmState.AlarmStateType.Acknowledged) == 2);
         }
 

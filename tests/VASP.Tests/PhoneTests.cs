@@ -19,6 +19,8 @@ namespace VASP.Tests
         protected PhoneTests(AppFixture fixture)
         {
             Fixture = fixture;
+            // The app stays in this process from test to test: each start is as after a logout, not logged in by an earlier test's remembered log-in.
+            global::App.App.Locator.LogService.IgnoreAutoLogin = true;
         }
 
         /// <summary>Leaves the activities as a user would (a station clears its selection), then ends.</summary>
@@ -56,10 +58,10 @@ namespace VASP.Tests
             return Phone.Run("click btnLogin");
         }
 
-        /// <summary>Logs in as operator and waits for the dashboard and its first alarm load (a filter picked during that load is not applied).</summary>
-        protected string Dashboard()
+        /// <summary>Logs in (as operator) and waits for the dashboard and its first alarm load (a filter picked during that load is not applied).</summary>
+        protected string Dashboard(string user = "operator")
         {
-            LogIn();
+            LogIn(user);
             return Until(s => s.Contains("activity DashboardActivity") && !global::App.App.Locator.AlarmListViewModel.ItemsLoading);
         }
     }

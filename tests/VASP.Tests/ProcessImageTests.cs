@@ -18,10 +18,10 @@ namespace VASP.Tests
 
         private static string Id(string screen, string line) => "#" + Regex.Match(screen, @"#(\d+) " + line).Groups[1].Value;
 
-        /// <summary>Logs in as operator and opens station 101 (Gemaal Zuiderpolder) at its process image.</summary>
-        private string OpenStation()
+        /// <summary>Logs in (as operator) and opens station 101 (Gemaal Zuiderpolder) at its process image.</summary>
+        private string OpenStation(string user = "operator")
         {
-            Dashboard();
+            Dashboard(user);
             Phone.Run("tab 1");
             var list = Until(s => s.Contains("\"Gemaal Zuiderpolder\""));
             Phone.Run("item locationListView " + Texts(list, "LocationButtonText").IndexOf("Gemaal Zuiderpolder"));
@@ -61,9 +61,12 @@ namespace VASP.Tests
         }
 
         [Fact]
-        public void EditAndSendChangesTheServersValue()
+        public void EditAndSendChangesTheServersValueAfterAViewerSawTheStation()
         {
             Fixture.Server.SetValue("10000301", 70);
+            Assert.Contains("YpButton \"Verzenden\" [disabled]", OpenStation("viewer"));
+            Phone.Run("back");
+            Phone.Run("menu mnuLogout");
             var screen = OpenStation();
             screen = Until(s => s.Contains("YpEditBox \"70\""));
             var edit = Id(screen, "YpEditBox");

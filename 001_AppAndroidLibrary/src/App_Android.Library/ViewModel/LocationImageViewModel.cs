@@ -384,10 +384,7 @@ namespace App.ViewModel
                 DoLogin();
             }
             else LoadingState = LoadingStateType.ErrorLoadingSub;
-            if (IsReadOnly)
-            {
-                SubScreen.SetReadOnly(true);
-            }
+            SubScreen.SetReadOnly(IsReadOnly);
             SubScreen.OnOnlineStateChanged += OnOnlineStateChanged;
         }
 
@@ -468,10 +465,7 @@ namespace App.ViewModel
                 DoLogin();
             }
             else LoadingState = LoadingStateType.ErrorLoadingMain;
-            if (IsReadOnly)
-            {
-                MainScreen.SetReadOnly(true);
-            }
+            MainScreen.SetReadOnly(IsReadOnly);
             MainScreen.OnOnlineStateChanged += OnOnlineStateChanged;
             Messenger.Default.Register<SendDataMessage>(this, OnSendDataMessage);
             Messenger.Default.Register<SendResetMessage>(this, OnSendResetMessage);

@@ -69,7 +69,7 @@ namespace App.ViewModel
         /// <summary>
         /// Fills the fields from the stored credentials.
         /// </summary>
-        public async void RefreshCredentials()
+        public async Task RefreshCredentials()
         {
             if (await LoginService.HasCredentials())
             {

@@ -44,7 +44,19 @@ namespace App
             SetViews();
             SetBindings();
 
-            LoginViewModel.RefreshCredentials();
+            AutoLogin();
+        }
+
+        /// <summary>
+        /// Fills the fields from the stored credentials and, when they allow it and the app did not come back here to log in anew, logs in with them.
+        /// </summary>
+        private async void AutoLogin()
+        {
+            await LoginViewModel.RefreshCredentials();
+            if (!LoginService.IgnoreAutoLogin && await LoginService.CanAutoLogin())
+            {
+                Login();
+            }
         }
 
         protected override void OnResume()

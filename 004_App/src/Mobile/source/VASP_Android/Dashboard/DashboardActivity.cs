@@ -62,6 +62,7 @@ namespace App
         {
             if (item.ItemId == Resource.Id.mnuLogout)
             {
+                App.Locator.LogService.IgnoreAutoLogin = true;
                 StartActivity(typeof (LoginActivity));
                 Finish();
             }
