@@ -420,6 +420,12 @@ namespace Device
             {
                 line.Append(" [bg #").Append(color.ToArgb().ToString("X8", CultureInfo.InvariantCulture)).Append(']');
             }
+            var canvas = new Android.Graphics.Canvas();
+            view.Draw(canvas);
+            if (canvas.PathColors.Count > 0)
+            {
+                line.Append(" [draws ").Append(string.Join(" ", canvas.PathColors.Distinct())).Append(']');
+            }
             return line.ToString();
         }
 

@@ -1,8 +1,13 @@
-// Stand-in for Mono.Android's Android.Graphics.Canvas: takes a view's drawing calls and draws nothing.
+// Stand-in for Mono.Android's Android.Graphics.Canvas: takes a view's drawing calls and keeps only the colour of each path drawn.
+using System.Collections.Generic;
+
 namespace Android.Graphics
 {
     public class Canvas
     {
+        /// <summary>Stand-in: the paint colour of each path drawn, in order.</summary>
+        public List<Color> PathColors { get; } = new List<Color>();
+
         public void DrawColor(Color color)
         {
         }
@@ -13,6 +18,7 @@ namespace Android.Graphics
 
         public void DrawPath(Path path, Paint paint)
         {
+            PathColors.Add(paint.Color);
         }
     }
 }

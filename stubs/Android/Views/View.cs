@@ -252,6 +252,12 @@ namespace Android.Views
         {
         }
 
+        /// <summary>Draws the view on the canvas (its OnDraw).</summary>
+        public void Draw(Canvas canvas)
+        {
+            OnDraw(canvas);
+        }
+
         protected virtual void OnDraw(Canvas canvas)
         {
         }
