@@ -29,6 +29,7 @@ namespace VASP.Tests
             for (int i = 0; i < 3 && Phone.Top != null; i++)
                 Phone.Run("back");
             Phone.Run("quit");
+            Assert.True(Phone.Errors.Count == 0, string.Join("\n", Phone.Errors));
         }
 
         /// <summary>Runs "wait 100" until the screen satisfies done (fails with the last screen after 15 s).</summary>
@@ -48,6 +49,9 @@ namespace VASP.Tests
         protected static List<string> Texts(string screen, string id) =>
             Regex.Matches(screen, "#\\d+ \\w+ " + id + " \"([^\"]*)\"").Select(match => match.Groups[1].Value).ToList();
 
+        /// <summary>The #n of the first view whose screen line starts with that text.</summary>
+        protected static string Id(string screen, string line) => "#" + Regex.Match(screen, @"#(\d+) " + line).Groups[1].Value;
+
         /// <summary>Starts the app and logs in; returns the screen after the click.</summary>
         protected string LogIn(string user = "operator", string password = "vasp")
         {
@@ -63,6 +67,16 @@ namespace VASP.Tests
         {
             LogIn(user);
             return Until(s => s.Contains("activity DashboardActivity") && !global::App.App.Locator.AlarmListViewModel.ItemsLoading);
+        }
+
+        /// <summary>Logs in (as operator) and opens the station of that name at its process image, until the button with that caption shows.</summary>
+        protected string OpenStation(string name, string button, string user = "operator")
+        {
+            Dashboard(user);
+            Phone.Run("tab 1");
+            var list = Until(s => s.Contains("\"" + name + "\""));
+            Phone.Run("item locationListView " + Texts(list, "LocationButtonText").IndexOf(name));
+            return Until(s => s.Contains("activity StationActivity") && s.Contains("YpButton \"" + button + "\""));
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Android.Views;
 using Xunit;
 
@@ -16,17 +15,8 @@ namespace VASP.Tests
         {
         }
 
-        private static string Id(string screen, string line) => "#" + Regex.Match(screen, @"#(\d+) " + line).Groups[1].Value;
-
         /// <summary>Logs in (as operator) and opens station 101 (Gemaal Zuiderpolder) at its process image.</summary>
-        private string OpenStation(string user = "operator")
-        {
-            Dashboard(user);
-            Phone.Run("tab 1");
-            var list = Until(s => s.Contains("\"Gemaal Zuiderpolder\""));
-            Phone.Run("item locationListView " + Texts(list, "LocationButtonText").IndexOf("Gemaal Zuiderpolder"));
-            return Until(s => s.Contains("activity StationActivity") && s.Contains("YpButton \"Verzenden\""));
-        }
+        private string OpenStation(string user = "operator") => OpenStation("Gemaal Zuiderpolder", "Verzenden", user);
 
         [Fact]
         public void TheStationShowsItsComponentsWithTheirValues()

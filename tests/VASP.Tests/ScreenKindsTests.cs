@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace VASP.Tests
@@ -14,8 +13,6 @@ namespace VASP.Tests
         {
         }
 
-        private static string Id(string screen, string line) => "#" + Regex.Match(screen, @"#(\d+) " + line).Groups[1].Value;
-
         /// <summary>Sets the values of Alles (valve, pump, heater, radio buttons, combo box) and opens it as operator.</summary>
         private string OpenAlles(int valve, int pump, int heater, int mode, int stand)
         {
@@ -24,11 +21,7 @@ namespace VASP.Tests
             Fixture.Server.SetValue("20000501", heater);
             Fixture.Server.SetValue("20000601", mode);
             Fixture.Server.SetValue("20000701", stand);
-            Dashboard();
-            Phone.Run("tab 1");
-            var list = Until(s => s.Contains("\"Rioolgemaal Dorpsstraat\""));
-            Phone.Run("item locationListView " + Texts(list, "LocationButtonText").IndexOf("Rioolgemaal Dorpsstraat"));
-            var screen = Until(s => s.Contains("activity StationActivity") && s.Contains("YpButton \"Alles\""));
+            var screen = OpenStation("Rioolgemaal Dorpsstraat", "Alles");
             Phone.Run("click " + Id(screen, "YpButton \"Alles\""));
             return Until(s => s.Contains("YpButton \"Sluiten\""));
         }

@@ -29,6 +29,7 @@ namespace App.Activities
             var location = App.Locator.LocationListViewModel.Selected;
             Title = location.Name;
             Hub.Activate(location.ID);
+            Hub.InfoContext.Location = location;
 
             swipeViewPager = FindViewById<ViewPager>(Resource.Id.swipeViewPager);
             swipeViewPager.Adapter = location.YPImageAvailable
