@@ -63,10 +63,8 @@ namespace VASP.Tests
             await LogIn("vasp", remember: true);
 
             var fresh = new LoginViewModel(new LoginService(new WebContext()), Data);
-            fresh.RefreshCredentials();
+            await fresh.RefreshCredentials();
 
-            for (int i = 0; i < 100 && fresh.LoginPassword == null; i++)
-                await Task.Delay(50);
             Assert.Equal(Fixture.Address, fresh.LoginServer);
             Assert.Equal("operator", fresh.LoginUser);
             Assert.Equal("vasp", fresh.LoginPassword);
