@@ -31,6 +31,25 @@ namespace VASP.Tests
         }
 
         [Fact]
+        public void AnotherUserLoggingInSeesOnlyTheirLocationsAndAlarms()
+        {
+            Dashboard();
+            Phone.Run("tab 1");
+            Until(s => Texts(s, "LocationButtonText").Count == 3);
+            Phone.Run("menu mnuLogout");
+
+            Phone.Run("type txtUsername guest");
+            Phone.Run("type txtPassword vasp");
+            Phone.Run("click btnLogin");
+            var alarms = Until(s => s.Contains("activity DashboardActivity") && !global::App.App.Locator.AlarmListViewModel.ItemsLoading);
+            Assert.NotEmpty(Texts(alarms, "descentName"));
+            Assert.All(Texts(alarms, "descentName"), name => Assert.Equal("Rioolgemaal Dorpsstraat", name));
+            Phone.Run("tab 1");
+            var locations = Until(s => Texts(s, "LocationButtonText").Count > 0);
+            Assert.Equal(new[] { "Rioolgemaal Dorpsstraat" }, Texts(locations, "LocationButtonText"));
+        }
+
+        [Fact]
         public void ARememberedLogInOpensTheDashboardAtTheNextStartAndLogoutStays()
         {
             Phone.Start();

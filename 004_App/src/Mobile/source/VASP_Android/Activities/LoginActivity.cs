@@ -115,6 +115,11 @@ namespace App
         private async void Login()
         {
             var result = await LoginViewModel.GetResultAsync();
+            if (result && App.Locator.LogService.FreshCredentials)
+            {
+                App.Locator.LocationListViewModel.Reset();
+                App.Locator.AlarmListViewModel.Alarms.Reset();
+            }
 
             if (result | LoginViewModel.CredentialsAvailable)
             {
