@@ -115,7 +115,7 @@ namespace App
         private async void Login()
         {
             var result = await LoginViewModel.GetResultAsync();
-            if (result && App.Locator.LogService.FreshCredentials)
+            if (result && LoginService.FreshCredentials)
             {
                 App.Locator.LocationListViewModel.Reset();
                 App.Locator.AlarmListViewModel.Alarms.Reset();
