@@ -13,8 +13,8 @@ namespace VASP.Tests
     {
         public ScadaServer Server { get; private set; }
 
-        /// <summary>The address as the log-in screen takes it (host:port).</summary>
-        public string Address => new Uri(Server.Url).Authority;
+        /// <summary>The address as the log-in screen takes it: the plain stand-in with its scheme (host:port alone is reached over wss).</summary>
+        public string Address => "ws://" + new Uri(Server.Url).Authority;
 
         public async Task InitializeAsync()
         {

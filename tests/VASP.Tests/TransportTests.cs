@@ -29,15 +29,17 @@ namespace VASP.Tests
             await Server.StopAsync();
         }
 
-        private Task<bool> LogIn(string password)
+        private Task<bool> LogIn(string password, string scheme = "ws://")
         {
-            var credentials = new LoginCredentials { Server = new Uri(Server.Url).Authority, User = "operator", Password = password };
+            var credentials = new LoginCredentials { Server = scheme + new Uri(Server.Url).Authority, User = "operator", Password = password };
             return Client.Start(credentials, CancellationToken.None, false, "Test");
         }
 
         [Fact]
         public async Task AWrongPasswordIsRefusedAndTheRightOneAccepted()
         {
+            // host:port alone goes over wss: the credentials don't reach the plain stand-in.
+            Assert.False(await LogIn("vasp", ""));
             Assert.False(await LogIn("wrong"));
             Assert.False(Client.Connected);
             Assert.NotNull(Client.ErrorStatus);

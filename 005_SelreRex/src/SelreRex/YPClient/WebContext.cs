@@ -49,7 +49,7 @@ namespace SelreRex.YPClient
 
         public Task<bool> Start(LoginCredentials credentials, CancellationToken token, bool reconnect, string reason)
         {
-            return Connect(new Uri("ws://" + credentials.Server + "/"), credentials.User, credentials.Password, token);
+            return Connect(new Uri(credentials.Server.Contains("://") ? credentials.Server : "wss://" + credentials.Server + "/"), credentials.User, credentials.Password, token);
         }
 
         public async void AddMessage(ServiceMessage message)
