@@ -75,11 +75,77 @@ namespace VASP.Tests
         public async Task ScaledMaskedValueShowsAsText()
         {
             var screen = await LoadScreen(Component("YPLabel", "Temperature", "40001001",
-                ("MeasuredValue1", "0"), ("MeasuredValue2", "200"), ("EngineeringValue1", "0"), ("EngineeringValue2", "1000"), ("Mask", "###.#")));
+                ("MeasuredValue1", "0"), ("MeasuredValue2", "200"), ("EngineeringValue1", "0"), ("EngineeringValue2", "1000"), ("Mask", "###.#")),
+                Component("YPLabel", "Fraction", "40001002", ("Mask", "#.##")),
+                Component("YPLabel", "HalfScale", "40001003", ("MeasuredValue2", "200"), ("EngineeringValue2", "50.5")));
 
             await Push(screen, "40001001", 111);
+            await Push(screen, "40001002", 29);
+            await Push(screen, "40001003", 200);
 
             Assert.Equal("055.5", Item<YPLabelViewModel>(screen, "Temperature").Text);
+            Assert.Equal("0.29", Item<YPLabelViewModel>(screen, "Fraction").Text);
+            Assert.Equal("50.5", Item<YPLabelViewModel>(screen, "HalfScale").Text);
+        }
+
+        [Fact]
+        public async Task ScriptReadsEachValueOfAScriptComponent()
+        {
+            var screen = await LoadScreen(
+                Component("YPScript", "Calc", "40008001", ("OnGetValue", "SetPropertyValue('Out', 'text', component:GetValue(2))")),
+                Component("YPTextLabel", "Out", null, ("Text", "?")));
+
+            await screen.UpdateValues(new List<YPAddressValue> { new YPAddressValue(new YPAddress("40008001")) { Values = new List<int> { 5, 7 } } });
+
+            Assert.Equal("7", Item<YPTextLabelViewModel>(screen, "Out").Text);
+        }
+
+        [Fact]
+        public async Task ScriptsSetAnotherComponentsValueAndAddress()
+        {
+            var screen = await LoadScreen(
+                Component("YPLabel", "Writer", "40009001", ("OnGetValue", "SetComponentValue('Target', 7) SetComponentAddress('State', '40009003')")),
+                Component("YPLabel", "Target", "40009002"),
+                Component("YPLabel", "Watcher", "40009004", ("OnGetValue", "SetPropertyValue('State', 'text', GetComponentValue('Target', component))")),
+                Component("YPTextLabel", "State", null, ("Text", "?")));
+            await Push(screen, "40009004", 1);
+
+            await Push(screen, "40009001", 1);
+
+            Assert.Equal("7", Item<YPTextLabelViewModel>(screen, "State").Text);
+            Assert.True(Item<YPTextLabelViewModel>(screen, "State").HasAddress);
+        }
+
+        [Fact]
+        public async Task ALevelKeepsItsMinimumWhenItsMaximumComesLater()
+        {
+            var screen = await LoadScreen(Component("YPLevelSetPointIndicator", "Level", "40010001", ("Min", "10"), ("Max", "110")));
+
+            await Push(screen, "40010001", 60);
+
+            Assert.Equal(0.5, Item<YPLevelSetPointIndicatorViewModel>(screen, "Level").ValuePercent);
+        }
+
+        [Fact]
+        public async Task AnAnimationWithoutIntervalRuns()
+        {
+            var animation = Component("YPAnimate", "Blink", "40011001");
+            animation.AddReference(new YPColorReference { IsDefault = true, Color = "#FF808080" });
+            animation.AddReference(new YPColorReference { Bit = 0, Color = "#FF00FF00" });
+            animation.AddReference(new YPColorReference { Bit = 1, Color = "#FFFF0000" });
+            var screen = await LoadScreen(animation);
+            var viewModel = Item<YPAnimateViewModel>(screen, "Blink");
+
+            await Push(screen, "40011001", 1);
+            var colors = new HashSet<string>();
+            for (int i = 0; i < 40 && colors.Count < 2; i++)
+            {
+                colors.Add(viewModel.CurrentColor);
+                await Task.Delay(50);
+            }
+            viewModel.Dispose();
+
+            Assert.Equal(2, colors.Count);
         }
 
         [Fact]
@@ -135,6 +201,28 @@ namespace VASP.Tests
             Assert.Equal(2, changed.Count);
             Assert.Equal(5, changed.Single(value => value.Address.Equals("40004001")).GetValue());
             Assert.Equal(42, changed.Single(value => value.Address.Equals("40005001")).GetValue());
+        }
+
+        [Fact]
+        public async Task EditsAreSentScaledAndAsTyped()
+        {
+            var screen = await LoadScreen(
+                Component("YPEdit", "Scaled", "40012001", ("MeasuredValue2", "200"), ("EngineeringValue2", "1000")),
+                Component("YPEdit", "Fraction", "40012002", ("Mask", "#.##")),
+                Component("YPRadioButton", "Auto", "40012003", ("BitNr", "0"), ("GroupName", "Mode")),
+                Component("YPLabel", "Reader", "40012004", ("OnGetValue", "GetComponentValue('Auto', component)")));
+            foreach (var address in new[] { "40012001", "40012002", "40012003" })
+                await Push(screen, address, 0);
+
+            Item<YPEditBoxViewModel>(screen, "Scaled").EditText = "500";
+            Item<YPEditBoxViewModel>(screen, "Fraction").EditText = "0.29";
+            Item<YPRadioButtonViewModel>(screen, "Auto").IsChecked = true;
+            await Push(screen, "40012004", 1);
+            var changed = screen.GetChangedData();
+
+            Assert.Equal(100, changed.Single(value => value.Address.Equals("40012001")).GetValue());
+            Assert.Equal(29, changed.Single(value => value.Address.Equals("40012002")).GetValue());
+            Assert.Equal(1, changed.Single(value => value.Address.Equals("40012003")).GetValue());
         }
 
         [Fact]

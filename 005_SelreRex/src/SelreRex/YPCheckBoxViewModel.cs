@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using GalaSoft.MvvmLight;
@@ -53,7 +54,7 @@ namespace TorvoLia.ViewModel.Component {
 			set
 			{
 				if (Set (ref _EditChanged, value) && IsEnabled)
-                    Messenger.Default.Send (new NotifyEditChangedMessage(this), ParentComponent.ID);
+                    Messenger.Default.Send (new NotifyEditChangedMessage(this), ParentComponent?.ID);
 			}
 		}
 
@@ -715,16 +716,16 @@ namespace TorvoLia.ViewModel.Component {
 				BitNr = int.Parse (value);
 				break;
 			case "measuredvalue1":
-				MeasuredValue1 = int.Parse (value);
+				MeasuredValue1 = double.Parse (value, CultureInfo.InvariantCulture);
 				break;
 			case "measuredvalue2":
-				MeasuredValue2 = int.Parse (value);
+				MeasuredValue2 = double.Parse (value, CultureInfo.InvariantCulture);
 				break;
 			case "engineeringvalue1":
-				EngineeringValue1 = int.Parse (value);
+				EngineeringValue1 = double.Parse (value, CultureInfo.InvariantCulture);
 				break;
 			case "engineeringvalue2":
-				EngineeringValue2 = int.Parse (value);
+				EngineeringValue2 = double.Parse (value, CultureInfo.InvariantCulture);
 				break;
 			case "mask":
 				Masker = value;
@@ -762,7 +763,7 @@ namespace TorvoLia.ViewModel.Component {
 			if (Name.Equals (component)) {
 				return GetPropertyValue(property);
 			}
-			return ParentComponent.GetPropertyValue (component, property);
+			return ParentComponent?.GetPropertyValue (component, property);
 		}
 
 		public object GetPropertyValue(string propertyName)
@@ -861,14 +862,14 @@ namespace TorvoLia.ViewModel.Component {
         #region IScriptComponent implementation
         public int GetValueCnt() 
         {
-            if(Type.Equals("YPScript"))
+            if(!Type.Equals("YPScript"))
                 return 1;
             return ValueCnt;
         }
 
         public double GetValue(int nr)
         {
-             if ((nr > 0) && (GetValueCnt() > nr))
+             if ((nr > 0) && (GetValueCnt() >= nr))
                 return Values[nr-1];
             return Value;
         }
@@ -898,7 +899,7 @@ namespace TorvoLia.ViewModel.Component {
 	            }
 	            catch (Exception ex)
 	            {
-	                Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(ex, Name, ParentComponent.Name, script));
+	                Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(ex, Name, ParentComponent?.Name, script));
 	            }     
 			}
         }
@@ -1047,7 +1048,7 @@ namespace TorvoLia.ViewModel.Component {
                 {
                     return Value;
                 }
-                return GetValue().GetValue(Format, SwapMsbLsb);
+                return YPValue.GetValue(Format, SwapMsbLsb);
             }
             else
             {
@@ -1081,10 +1082,11 @@ namespace TorvoLia.ViewModel.Component {
 
             double temp = GetUncalculatedValue(Value);
 
-			YPValue.SetValue((int)temp);
+			var result = YPValue;
+			result.SetValue((int)temp);
 			IsEnabled = false;
 			EditChanged = false;
-			return YPValue;
+			return result;
 
             
 		}
@@ -1161,7 +1163,7 @@ namespace TorvoLia.ViewModel.Component {
 					tempvalue *= -1;
 				
 				double pre = Math.Floor (tempvalue);
-				double post = Math.Floor (tempvalue * d - pre * d);
+				double post = Math.Floor (Math.Abs(value) - pre * d);
 
 				string preformat = GetZeros (preCount);
 				string postformat = GetZeros (secCount);
@@ -1227,9 +1229,9 @@ namespace TorvoLia.ViewModel.Component {
 		{
 			double retValue = Input;
 			if ((EngineeringValue2 - EngineeringValue1) != 0) {
-				if (retValue > Max)
+				if (HasMax && retValue > Max)
 					retValue = Max;
-				if (retValue < Min)
+				if (HasMin && retValue < Min)
 					retValue = Min;
 				retValue = MeasuredValue1 + (retValue - EngineeringValue1) * ((MeasuredValue2 - MeasuredValue1) / (EngineeringValue2 - EngineeringValue1));
 			}

@@ -5,6 +5,7 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
 using CommonServiceLocator;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
@@ -614,19 +615,19 @@ namespace TorvoLia.ViewModel.Component
                     break;
 
                 case "measuredvalue1":
-                    MeasuredValue1 = int.Parse(value);
+                    MeasuredValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
 
                 case "measuredvalue2":
-                    MeasuredValue2 = int.Parse(value);
+                    MeasuredValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
 
                 case "engineeringvalue1":
-                    EngineeringValue1 = int.Parse(value);
+                    EngineeringValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
 
                 case "engineeringvalue2":
-                    EngineeringValue2 = int.Parse(value);
+                    EngineeringValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
 
                 case "mask":
@@ -671,7 +672,7 @@ namespace TorvoLia.ViewModel.Component
                 return GetPropertyValue(property);
 
             else
-                return ParentComponent.GetPropertyValue(component, property);
+                return ParentComponent?.GetPropertyValue(component, property);
         }
 
         public object GetPropertyValue(string propertyName)
@@ -809,14 +810,14 @@ namespace TorvoLia.ViewModel.Component
 
         public int GetValueCnt()
         {
-            if (Type.Equals("YPScript"))
+            if (!Type.Equals("YPScript"))
                 return 1;
             return ValueCnt;
         }
 
         public double GetValue(int nr)
         {
-            if (nr > 0 && GetValueCnt()>nr)
+            if (nr > 0 && GetValueCnt()>=nr)
                 return Values[nr - 1];
             return Value;
         }
@@ -846,7 +847,7 @@ namespace TorvoLia.ViewModel.Component
                 }
                 catch (Exception ex)
                 {
-                    Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(ex, Name, ParentComponent.Name, script));
+                    Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(ex, Name, ParentComponent?.Name, script));
                 }
             }
 
@@ -995,7 +996,7 @@ namespace TorvoLia.ViewModel.Component
                             if (AnimateTimer == null)
                             {
                                 AnimateTimer = new Timer();
-                                AnimateTimer.Interval = Interval;
+                                if (Interval > 0) AnimateTimer.Interval = Interval;
                                 AnimateTimer.Elapsed += AnimateTimer_Tick;
                             }
                             AnimateTimer.Start();
@@ -1098,8 +1099,9 @@ namespace TorvoLia.ViewModel.Component
 
             double newValueAsDouble = GetUncalculatedValue(this.Value);
             int newValueAsInt = (int)newValueAsDouble;
-            YPValue.SetValue(newValueAsInt);
-            return YPValue;
+            var result = YPValue;
+            result.SetValue(newValueAsInt);
+            return result;
         }
 
         public virtual object GetComponentPropertyValue(string componentName, string propertyName)
@@ -1161,7 +1163,7 @@ namespace TorvoLia.ViewModel.Component
                 if (tempValue < 0)
                     tempValue *= -1;
                 double floor = Math.Floor(tempValue);
-                double numberLeft = Math.Floor((tempValue) *devider- floor*devider);
+                double numberLeft = Math.Floor(Math.Abs(value)- floor*devider);
                 return (negative ? "-" : "") +
                     string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}", floor, seperator, numberLeft);
             }
@@ -1296,6 +1298,7 @@ namespace TorvoLia.ViewModel.Component
 
         public virtual void Dispose()
         {
+            AnimateTimer?.Dispose();
         }
     }
 

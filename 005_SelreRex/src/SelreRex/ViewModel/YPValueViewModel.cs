@@ -66,16 +66,16 @@ namespace SelreRex.ViewModel
                         BitNr = int.Parse(value);
                         break;
                     case "measuredvalue1":
-                        MeasuredValue1 = int.Parse(value);
+                        MeasuredValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                         break;
                     case "measuredvalue2":
-                        MeasuredValue2 = int.Parse(value);
+                        MeasuredValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                         break;
                     case "engineeringvalue1":
-                        EngineeringValue1 = int.Parse(value);
+                        EngineeringValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                         break;
                     case "engineeringvalue2":
-                        EngineeringValue2 = int.Parse(value);
+                        EngineeringValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                         break;
                     case "mask":
                         Masker = value;
@@ -224,8 +224,9 @@ namespace SelreRex.ViewModel
         public override YPAddressValue GetValue()
         {
             var value=  GetUncalculatedValue(Value);
-            YPValue.SetValue((long)(int)value);
-            return base.GetValue();
+            var result = base.GetValue();
+            result.SetValue((long)(int)value);
+            return result;
         }
         void GetCounts(out int preCount, out int secCount, out char seperator)
         {
@@ -278,7 +279,7 @@ namespace SelreRex.ViewModel
                 dValue = dValue * -1;
             }
             var firstPart = Math.Floor(dValue);
-            var secPart = Math.Floor(dValue * div - firstPart * div);
+            var secPart = Math.Floor(Math.Abs(value) - firstPart * div);
 
             return (isMin ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}", firstPart, seperator, secPart);
         }

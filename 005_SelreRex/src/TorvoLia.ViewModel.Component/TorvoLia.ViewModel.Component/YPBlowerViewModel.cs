@@ -497,19 +497,19 @@ namespace TorvoLia.ViewModel.Component
                         break;
 
                     case "measuredvalue1":
-                        MeasuredValue1 = int.Parse(value);
+                        MeasuredValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                         break;
 
                     case "measuredvalue2":
-                        MeasuredValue2 = int.Parse(value);
+                        MeasuredValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                         break;
 
                     case "engineeringvalue1":
-                        EngineeringValue1 = int.Parse(value);
+                        EngineeringValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                         break;
 
                     case "engineeringvalue2":
-                        EngineeringValue2 = int.Parse(value);
+                        EngineeringValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                         break;
 
                     case "mask":
@@ -558,7 +558,7 @@ namespace TorvoLia.ViewModel.Component
             if(Name.Equals(component))
                 return GetPropertyValue(property);
 
-            return ParentComponent.GetPropertyValue(component, property);
+            return ParentComponent?.GetPropertyValue(component, property);
         }
 
         public object GetPropertyValue(string propertyName)
@@ -695,7 +695,7 @@ namespace TorvoLia.ViewModel.Component
 
         public int GetValueCnt()
         {
-            if (!Type.Equals("YPScript"))
+            if (Type.Equals("YPScript"))
                 return ValueCnt;
 
             return 1;
@@ -703,7 +703,7 @@ namespace TorvoLia.ViewModel.Component
 
         public double GetValue(int nr)
         {
-            if (nr > 0 && GetValueCnt() > nr)
+            if (nr > 0 && GetValueCnt() >= nr)
             {
                 return Values[nr - 1];
             }
@@ -737,7 +737,7 @@ namespace TorvoLia.ViewModel.Component
                 }
                 catch (Exception e)
                 {
-                    Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(e, Name, ParentComponent.Name, script));
+                    Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(e, Name, ParentComponent?.Name, script));
                 }
         }
 
@@ -906,9 +906,10 @@ namespace TorvoLia.ViewModel.Component
         {
             RunScript(OnSetValue);
             double v = GetUncalculatedValue(Value);
-            YPValue.SetValue((int) v);
+            var result = YPValue;
+            result.SetValue((int) v);
 
-            return YPValue;
+            return result;
         }
 
 
@@ -964,7 +965,7 @@ namespace TorvoLia.ViewModel.Component
                 var isways = v3 < 0;
                 if (v3 < 0) v3 = v3 * -1;
                 double v1 = Math.Floor(v3);
-                double v2 = Math.Floor(v3*multiplier - v1*multiplier);
+                double v2 = Math.Floor(Math.Abs(value) - v1*multiplier);
                 return (isways ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}",
                                      v1, seperator, v2);
             }
@@ -1099,6 +1100,7 @@ namespace TorvoLia.ViewModel.Component
 
         public virtual void Dispose()
         {
+            AnimateTimer?.Dispose();
             return;
         }
 
@@ -1150,7 +1152,7 @@ namespace TorvoLia.ViewModel.Component
                             if (AnimateTimer == null)
                             {
                                 AnimateTimer = new Timer();
-                                AnimateTimer.Interval = Interval;
+                                if (Interval > 0) AnimateTimer.Interval = Interval;
                                 AnimateTimer.Elapsed += AnimateTimer_Tick;
                             }
 

@@ -497,10 +497,10 @@ namespace TorvoLia.ViewModel.Component
         case "inverse": IsInverse = value.Parse(); break;
         case "swapmsblsb": SwapMsbLsb = value.Parse(); break;
         case "bitnr": BitNr = int.Parse(value); break;
-        case "measuredvalue1": MeasuredValue1 = int.Parse(value); break;
-        case "measuredvalue2": MeasuredValue2 = int.Parse(value); break;
-        case "engineeringvalue1": EngineeringValue1 = int.Parse(value); break;
-        case "engineeringvalue2": EngineeringValue2 = int.Parse(value); break;
+        case "measuredvalue1": MeasuredValue1 = double.Parse(value, CultureInfo.InvariantCulture); break;
+        case "measuredvalue2": MeasuredValue2 = double.Parse(value, CultureInfo.InvariantCulture); break;
+        case "engineeringvalue1": EngineeringValue1 = double.Parse(value, CultureInfo.InvariantCulture); break;
+        case "engineeringvalue2": EngineeringValue2 = double.Parse(value, CultureInfo.InvariantCulture); break;
         case "mask": Masker = value; break;
         case "format": Format = int.Parse(value); break;
         case "ongetvalue": OnGetValue = value; break;
@@ -526,7 +526,7 @@ namespace TorvoLia.ViewModel.Component
       if (Name.Equals(component))
         return GetPropertyValue(property);
       else
-        return ParentComponent.GetPropertyValue(component, property);
+        return ParentComponent?.GetPropertyValue(component, property);
     }
 
     public object GetPropertyValue(string propertyName)
@@ -597,7 +597,7 @@ namespace TorvoLia.ViewModel.Component
 
     public int GetValueCnt()
     {
-      if (Type.Equals("YPScript"))
+      if (!Type.Equals("YPScript"))
         return 1;
 
       return ValueCnt;
@@ -605,7 +605,7 @@ namespace TorvoLia.ViewModel.Component
 
     public double GetValue(int nr)
     {
-      if (nr > 0 && GetValueCnt() > nr)
+      if (nr > 0 && GetValueCnt() >= nr)
         return Values[nr - 1]; ;
 
       return Value;
@@ -635,7 +635,7 @@ namespace TorvoLia.ViewModel.Component
         }
         catch (Exception ex)
         {
-            Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(ex, Name, ParentComponent.Name, script));
+            Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(ex, Name, ParentComponent?.Name, script));
         }
     }
 
@@ -779,7 +779,7 @@ namespace TorvoLia.ViewModel.Component
                   if (AnimateTimer == null)
                   {
                       AnimateTimer = new Timer();
-                      AnimateTimer.Interval = Interval;
+                      if (Interval > 0) AnimateTimer.Interval = Interval;
                       AnimateTimer.Elapsed += AnimateTimer_Tick;
                   }
                   AnimateTimer.Start();
@@ -891,8 +891,9 @@ namespace TorvoLia.ViewModel.Component
       RunScript(OnSetValue);
 
       double uncalculated = GetUncalculatedValue(Value);
-      YPValue.SetValue((int)uncalculated);
-      return YPValue;
+      var result = YPValue;
+      result.SetValue((int)uncalculated);
+      return result;
     }
     public virtual object GetComponentPropertyValue(string componentName, string propertyName)
     {
@@ -954,7 +955,7 @@ namespace TorvoLia.ViewModel.Component
           ScaledValue *= -1;
 
         double Pre = Math.Floor(ScaledValue);
-        double Post = Math.Floor((ScaledValue * factor) - (Pre * factor));
+        double Post = Math.Floor(Math.Abs(value) - (Pre * factor));
 
         return string.Format((isNegative ? "-" : "") + "{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}", Pre, seperator, Post);
       }
@@ -1056,7 +1057,8 @@ namespace TorvoLia.ViewModel.Component
 
     public virtual void Dispose()
     {
-
+      AnimateTimer?.Dispose();
+      YPValue.OnValueChanged -= YPValue_OnValueChanged;
     }
   }
 }

@@ -613,16 +613,16 @@ namespace TorvoLia.ViewModel.Component
                     BitNr = Int32.Parse(value);
                     break;
                 case "measuredvalue1":
-                    MeasuredValue1 = Int32.Parse(value);
+                    MeasuredValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "measuredvalue2":
-                    MeasuredValue2 = Int32.Parse(value);
+                    MeasuredValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "engineeringvalue1":
-                    EngineeringValue1 = Int32.Parse(value);
+                    EngineeringValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "engineeringvalue2":
-                    EngineeringValue2 = Int32.Parse(value);
+                    EngineeringValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "mask":
                     Masker = value;
@@ -657,7 +657,7 @@ namespace TorvoLia.ViewModel.Component
 
         public virtual object GetPropertyValue(string component, string property)
         {
-            return Name.Equals(component) ? GetPropertyValue(property) : ParentComponent.GetPropertyValue(component, property);
+            return Name.Equals(component) ? GetPropertyValue(property) : ParentComponent?.GetPropertyValue(component, property);
         }
 
         public object GetPropertyValue(string propertyName)
@@ -754,12 +754,12 @@ namespace TorvoLia.ViewModel.Component
         #region Scripts
         public int GetValueCnt()
         {
-            return Type.Equals("YPScript") ? 1 : ValueCnt;
+            return Type.Equals("YPScript") ? ValueCnt : 1;
         }
 
         public double GetValue(int nr)
         {
-            return (nr > 0 && GetValueCnt() > nr) ? Values[nr - 1] : Value;
+            return (nr > 0 && GetValueCnt() >= nr) ? Values[nr - 1] : Value;
         }
 
         public void ShowForm(string formName)
@@ -787,7 +787,7 @@ namespace TorvoLia.ViewModel.Component
                 }
                 catch (Exception ex)
                 {
-                    Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(ex, Name, ParentComponent.Name, script));
+                    Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(ex, Name, ParentComponent?.Name, script));
                 }
             }
         }
@@ -836,7 +836,7 @@ namespace TorvoLia.ViewModel.Component
             {
                 YPValue.OnValueChanged += YPValue_OnValueChanged;
             }
-            if (updateValue)
+            if (updateValue || update)
             {
                 UpdateValue();
 
@@ -920,8 +920,9 @@ namespace TorvoLia.ViewModel.Component
         {
             RunScript(OnSetValue);
             double value = GetUncalculatedValue(Value);
-            YPValue.SetValue((Int32)value);
-            return YPValue;
+            var result = YPValue;
+            result.SetValue((Int32)value);
+            return result;
         }
 
         public virtual object GetComponentPropertyValue(string componentName, string propertyName)
@@ -988,7 +989,7 @@ namespace TorvoLia.ViewModel.Component
                     displayValue *= -1;
                 }
                 double preSeperator = Math.Floor(displayValue);
-                double afterSeperator = Math.Floor((displayValue * decimals) - (preSeperator * decimals));
+                double afterSeperator = Math.Floor(Math.Abs(value) - (preSeperator * decimals));
                 return (negative ? "-" : "") + string.Format("{0" + GetZeros(preSeperatorCount) + "}{1}{2" + GetZeros(secondPartCount) + "}", preSeperator, seperator, afterSeperator);
             }
             return string.Format("{0" + GetZeros(preSeperatorCount) + "}", value);

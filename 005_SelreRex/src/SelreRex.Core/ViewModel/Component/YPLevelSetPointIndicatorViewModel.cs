@@ -475,7 +475,7 @@ namespace TorvoLia.ViewModel.Component
             }
             set
             {
-                if(Set(ref _Min, value>Max?0:value))
+                if(Set(ref _Min, value))
                 {
                     RaisePropertyChanged("LevelHeight");
                     if (Type == "YPLevelSetPointIndicator")
@@ -726,16 +726,16 @@ namespace TorvoLia.ViewModel.Component
                     BitNr = int.Parse(value);
                     break;
                 case "measuredvalue1":
-                    MeasuredValue1 = int.Parse(value);
+                    MeasuredValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "measuredvalue2":
-                    MeasuredValue2 = int.Parse(value);
+                    MeasuredValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "engineeringvalue1":
-                    EngineeringValue1 = int.Parse(value);
+                    EngineeringValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "engineeringvalue2":
-                    EngineeringValue2 = int.Parse(value);
+                    EngineeringValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "mask":
                     Masker = value;
@@ -784,7 +784,7 @@ namespace TorvoLia.ViewModel.Component
                 return GetPropertyValue(property);
             }
 
-            return ParentComponent.GetPropertyValue(component, property);
+            return ParentComponent?.GetPropertyValue(component, property);
         }
 
         /// <summary>
@@ -898,12 +898,12 @@ namespace TorvoLia.ViewModel.Component
 
         public int GetValueCnt()
         {
-            return Type.Equals("YPScript") ? 1 : ValueCnt;
+            return Type.Equals("YPScript") ? ValueCnt : 1;
         }
 
         public double GetValue(int nr)
         {
-            if (nr > 0 && GetValueCnt() > nr)
+            if (nr > 0 && GetValueCnt() >= nr)
             {
                 return Values[nr - 1];
             }
@@ -948,7 +948,7 @@ namespace TorvoLia.ViewModel.Component
                     }
                     catch (Exception e)
                     {
-                        ServiceEvent se = new ServiceScriptExceptionEvent(e, Name, ParentComponent.Name, script);
+                        ServiceEvent se = new ServiceScriptExceptionEvent(e, Name, ParentComponent?.Name, script);
                         Messenger.Default.Send(se);
                     }
                 }
@@ -1129,7 +1129,7 @@ namespace TorvoLia.ViewModel.Component
                             if (AnimateTimer == null)
                             {
                                 AnimateTimer = new System.Timers.Timer();
-                                AnimateTimer.Interval = Interval;
+                                if (Interval > 0) AnimateTimer.Interval = Interval;
                                 AnimateTimer.Elapsed += AnimateTimer_Tick;
                             }
                             AnimateTimer.Start();
@@ -1260,8 +1260,9 @@ namespace TorvoLia.ViewModel.Component
         {
             RunScript(OnSetValue);
             var value = GetUncalculatedValue(Value);
-            YPValue.SetValue((long)(int) value);
-            return YPValue;
+            var result = YPValue;
+            result.SetValue((long)(int) value);
+            return result;
         }
 
         public virtual object GetComponentPropertyValue(string componentName, string propertyName)
@@ -1314,7 +1315,7 @@ namespace TorvoLia.ViewModel.Component
                 bool neg = value2 < 0;
                 if (value2 < 0) value2 *= -1;
                 double pre = Math.Floor(value2);
-                double sec = Math.Floor((value2)*dec - (pre)*dec);
+                double sec = Math.Floor(Math.Abs(value) - (pre)*dec);
                 return (neg ? "-" : "") + String.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}", pre, seperator, sec);
             }
             else
@@ -1390,7 +1391,7 @@ namespace TorvoLia.ViewModel.Component
 
         public bool SetComponentAddress(string component, string newAddress)
         {
-            if (Name.Equals(component) && !Address.Equals(newAddress))
+            if (Name.Equals(component) && (!HasAddress || !Address.Equals(newAddress)))
             {
                 ValueKnown = false;
             }
@@ -1415,6 +1416,7 @@ namespace TorvoLia.ViewModel.Component
         /// </summary>
         public virtual void Dispose()
         {
+            AnimateTimer?.Dispose();
             Messenger.Default.Unregister<LevelComponentPropertyMessage>(this);
         }
     }

@@ -418,16 +418,16 @@ namespace TorvoLia.ViewModel.Component
 				BitNr = int.Parse (value);
 			    break;
 			case "measuredvalue1":
-				MeasuredValue1 = int.Parse (value);
+				MeasuredValue1 = double.Parse (value, CultureInfo.InvariantCulture);
 			    break;
 			case "measuredvalue2":
-				MeasuredValue2 = int.Parse (value);
+				MeasuredValue2 = double.Parse (value, CultureInfo.InvariantCulture);
 			    break;
 			case "engineeringvalue1":
-				EngineeringValue1 = int.Parse (value);
+				EngineeringValue1 = double.Parse (value, CultureInfo.InvariantCulture);
 			    break;
 			case "engineeringvalue2":
-				EngineeringValue2 = int.Parse (value);
+				EngineeringValue2 = double.Parse (value, CultureInfo.InvariantCulture);
 			    break;
 			case "mask":
 				Masker = value;
@@ -469,7 +469,7 @@ namespace TorvoLia.ViewModel.Component
 
 		public virtual object GetPropertyValue(string component, string property)
 		{
-			return Name.Equals(component) ? GetPropertyValue(property) : ParentComponent.GetPropertyValue(component ,property);
+			return Name.Equals(component) ? GetPropertyValue(property) : ParentComponent?.GetPropertyValue(component ,property);
 		}
 
 		public object GetPropertyValue(string propertyName)
@@ -564,12 +564,12 @@ namespace TorvoLia.ViewModel.Component
 
 		public int GetValueCnt()
 		{
-            return Type.Equals("YPScript") ? 1 : ValueCnt;
+            return Type.Equals("YPScript") ? ValueCnt : 1;
 		}
 
 		public double GetValue(int nr)
 		{
-			return (nr > 0 && GetValueCnt() > nr) ? Values[nr-1] : Value;
+			return (nr > 0 && GetValueCnt() >= nr) ? Values[nr-1] : Value;
 		}
 
 		public void ShowForm(string formName)
@@ -593,7 +593,7 @@ namespace TorvoLia.ViewModel.Component
 				try {
 					luaInterpreter.Execute (script, this);
 				} catch (Exception e) {
-					Messenger.Default.Send<DataModel.Data.ServiceEvent>(new DataModel.Data.ServiceScriptExceptionEvent(e, Name, ParentComponent.Name, script));
+					Messenger.Default.Send<DataModel.Data.ServiceEvent>(new DataModel.Data.ServiceScriptExceptionEvent(e, Name, ParentComponent?.Name, script));
 				}
 			}
 		}
@@ -644,7 +644,7 @@ namespace TorvoLia.ViewModel.Component
 				ValueKnown = true;
 			}
 
-			if (changed) {
+			if (changed || update) {
 				if (Type == "YPScript") {
 					ValueCnt = item.Values.Count;
 					for (int i = 0; i < item.Values.Count; i++) {
@@ -730,8 +730,9 @@ namespace TorvoLia.ViewModel.Component
 		{
 			RunScript (OnSetValue);
 			var value = GetUncalculatedValue (Value);
-			YPValue.SetValue ((int)value); 
-			return YPValue;
+			var result = YPValue;
+			result.SetValue ((int)value); 
+			return result;
 		}
 
 		public virtual object GetComponentPropertyValue (string componentName, string propertyName)
@@ -787,7 +788,7 @@ namespace TorvoLia.ViewModel.Component
 					sec *= -1;
 				}
 				var pre = Math.Floor (sec);
-				var afterValue = Math.Floor (sec * faktor - pre * faktor);
+				var afterValue = Math.Floor (Math.Abs(value) - pre * faktor);
 				return (neg ? "-" : "") + string.Format ("{0" + GetZeros (preCount) + "}{1}{2" + GetZeros (secCount) + "}", pre, seperator, afterValue);
 			}
 			return string.Format("{0"+GetZeros(preCount)+"}", value);

@@ -665,16 +665,16 @@ namespace TorvoLia.ViewModel.Component
                     BitNr = Int32.Parse(value);
                     break;
                 case "measuredvalue1":
-                    MeasuredValue1 = Int32.Parse(value);
+                    MeasuredValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "measuredvalue2":
-                    MeasuredValue2 = Int32.Parse(value);
+                    MeasuredValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "engineeringvalue1":
-                    EngineeringValue1 = Int32.Parse(value);
+                    EngineeringValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "engineeringvalue2":
-                    EngineeringValue2 = Int32.Parse(value);
+                    EngineeringValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "mask":
                     Masker = value;
@@ -719,7 +719,7 @@ namespace TorvoLia.ViewModel.Component
             {
                 return GetPropertyValue(property);
             }
-            return ParentComponent.GetPropertyValue(component, property);
+            return ParentComponent?.GetPropertyValue(component, property);
         }
         public object GetPropertyValue(string propertyName)
         {
@@ -825,7 +825,7 @@ namespace TorvoLia.ViewModel.Component
         }
         public int GetValueCnt()
         {
-            if (Type.Equals("YPScript"))
+            if (!Type.Equals("YPScript"))
             {
                 return 1;
             }
@@ -833,7 +833,7 @@ namespace TorvoLia.ViewModel.Component
         }
         public double GetValue(int nr)
         {
-            if (nr > 0 && GetValueCnt() > nr)
+            if (nr > 0 && GetValueCnt() >= nr)
             {
                 return Values[nr - 1];
             }
@@ -864,7 +864,7 @@ namespace TorvoLia.ViewModel.Component
                 catch (Exception ex)
                 {
                     Messenger.Default.Send<DataModel.Data.ServiceEvent>(
-                        new ServiceScriptExceptionEvent(ex, Name, ParentComponent.Name, script));
+                        new ServiceScriptExceptionEvent(ex, Name, ParentComponent?.Name, script));
                 }
             }
         }
@@ -1015,8 +1015,9 @@ namespace TorvoLia.ViewModel.Component
         {
             RunScript(OnSetValue);
             var uncalcValue = GetUncalculatedValue(Value);
-            YPValue.SetValue((int)uncalcValue);
-            return YPValue;
+            var result = YPValue;
+            result.SetValue((int)uncalcValue);
+            return result;
         }
 
 
@@ -1083,7 +1084,7 @@ namespace TorvoLia.ViewModel.Component
                     returnvalue *= -1;
                 }
                 double prevalue = Math.Floor(returnvalue);
-                double postvalue = Math.Floor((returnvalue * divider) - (prevalue * divider));
+                double postvalue = Math.Floor(Math.Abs(value) - (prevalue * divider));
 
                 return (isNegative ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}", prevalue, seperator, postvalue);
 

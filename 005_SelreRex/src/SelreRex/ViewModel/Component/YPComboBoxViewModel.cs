@@ -505,7 +505,7 @@ namespace TorvoLia.ViewModel.Component
 			if (Name.Equals (component)) {
 				return GetPropertyValue (property);
 			}
-			return ParentComponent.GetPropertyValue (component, property);
+			return ParentComponent?.GetPropertyValue (component, property);
 		}
 
 		public object GetPropertyValue (string propertyName)
@@ -677,16 +677,16 @@ namespace TorvoLia.ViewModel.Component
 				BitNr = int.Parse (value);
 				break;
 			case "measuredvalue1":
-				MeasuredValue1 = int.Parse (value);
+				MeasuredValue1 = double.Parse (value, CultureInfo.InvariantCulture);
 				break;
 			case "measuredvalue2":
-				MeasuredValue2 = int.Parse (value);
+				MeasuredValue2 = double.Parse (value, CultureInfo.InvariantCulture);
 				break;
 			case "engineeringvalue1":
-				EngineeringValue1 = int.Parse (value);
+				EngineeringValue1 = double.Parse (value, CultureInfo.InvariantCulture);
 				break;
 			case "engineeringvalue2":
-				EngineeringValue2 = int.Parse (value);
+				EngineeringValue2 = double.Parse (value, CultureInfo.InvariantCulture);
 				break;
 			case "mask":
 				Masker = value;
@@ -744,7 +744,7 @@ namespace TorvoLia.ViewModel.Component
 
 		public int GetValueCnt ()
 		{
-			if (Type.Equals ("YPScript")) {
+			if (!Type.Equals ("YPScript")) {
 				return 1;
 			}
 			return ValueCnt;
@@ -752,7 +752,7 @@ namespace TorvoLia.ViewModel.Component
 
 		public double GetValue (int nr)
 		{
-			if (nr > 0 && GetValueCnt () > nr) {
+			if (nr > 0 && GetValueCnt () >= nr) {
 				return Values [nr - 1];
 			}
 			return Value;
@@ -791,7 +791,7 @@ namespace TorvoLia.ViewModel.Component
 					luaInterpreter.Execute (script, this);
 				} catch (Exception ex) {
 					// script has crashed or has a bug...
-					var errMsg = new ServiceScriptExceptionEvent(ex, Name, ParentComponent.Name, script);
+					var errMsg = new ServiceScriptExceptionEvent(ex, Name, ParentComponent?.Name, script);
 					Messenger.Default.Send<ServiceEvent>(errMsg);
 
 				}
@@ -920,7 +920,7 @@ namespace TorvoLia.ViewModel.Component
 					return Value;
 				}
 				else {
-					return GetValue ().GetValue (Format, SwapMsbLsb);
+					return YPValue.GetValue (Format, SwapMsbLsb);
 				}
 			} else {
 				if (ParentComponent != null) {
@@ -939,7 +939,7 @@ namespace TorvoLia.ViewModel.Component
 					if (Enabled) {
 						if (AnimateTimer == null) {
 							AnimateTimer = new System.Timers.Timer ();
-							AnimateTimer.Interval = Interval;
+							if (Interval > 0) AnimateTimer.Interval = Interval;
 							AnimateTimer.Elapsed += AnimateTimer_Tick;
 						}
 						AnimateTimer.Start ();
@@ -1045,9 +1045,10 @@ namespace TorvoLia.ViewModel.Component
 			RunScript (OnSetValue);
 
 			double output = GetUncalculatedValue (Value);
-			YPValue.SetValue ((int)output);
+			var result = YPValue;
+			result.SetValue ((int)output);
 
-			return YPValue;
+			return result;
 		}
 
 		public virtual object GetComponentPropertyValue (string componentName, string propertyName)
@@ -1102,7 +1103,7 @@ namespace TorvoLia.ViewModel.Component
 					first = first * -1;
 				}
 				double wholeNumber = Math.Floor (first);
-				double decimalValue = Math.Floor (((first * scale) - (wholeNumber * scale)));
+				double decimalValue = Math.Floor ((Math.Abs(value) - (wholeNumber * scale)));
 				return (isNegative ? "-" : "") + string.Format ("{0" + GetZeros (preCount) + "}{1}{2" + GetZeros (secCount) + "}", wholeNumber, seperator, decimalValue);
 			} else {
 				return string.Format ("{0" + GetZeros (preCount) + "}", value);
@@ -1207,6 +1208,7 @@ namespace TorvoLia.ViewModel.Component
 
 		public virtual void Dispose()
 		{
+			AnimateTimer?.Dispose();
 		}
 
 		#endregion

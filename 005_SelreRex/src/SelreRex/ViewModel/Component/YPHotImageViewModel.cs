@@ -532,16 +532,16 @@ namespace TorvoLia.ViewModel.Component
                     BitNr = int.Parse(value);
                     break;
                 case "measuredvalue1":
-                    MeasuredValue1 = int.Parse(value);
+                    MeasuredValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "measuredvalue2":
-                    MeasuredValue2 = int.Parse(value);
+                    MeasuredValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "engineeringvalue1":
-                    EngineeringValue1 = int.Parse(value);
+                    EngineeringValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "engineeringvalue2":
-                    EngineeringValue2 = int.Parse(value);
+                    EngineeringValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "mask":
                     Masker = value;
@@ -585,7 +585,7 @@ namespace TorvoLia.ViewModel.Component
             if (Name.Equals(component))
                 return GetPropertyValue(property);
             else
-                return ParentComponent.GetPropertyValue(component, property);
+                return ParentComponent?.GetPropertyValue(component, property);
         }
 
         public object GetPropertyValue(string propertyName)
@@ -696,7 +696,7 @@ namespace TorvoLia.ViewModel.Component
 
         public int GetValueCnt()
         {
-            if (Type.Equals("YPScript"))
+            if (!Type.Equals("YPScript"))
                 return 1;
             else
                 return ValueCnt;
@@ -704,7 +704,7 @@ namespace TorvoLia.ViewModel.Component
 
         public double GetValue(int nr)
         {
-            if (nr > 0 && GetValueCnt() > nr)
+            if (nr > 0 && GetValueCnt() >= nr)
                 return Values[nr - 1];
             else
                 return Value;
@@ -734,7 +734,7 @@ namespace TorvoLia.ViewModel.Component
                 }
                 catch (Exception e)
                 {
-                    Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(e, Name, ParentComponent.Name, script));
+                    Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(e, Name, ParentComponent?.Name, script));
                 }
         }
 
@@ -894,8 +894,9 @@ namespace TorvoLia.ViewModel.Component
         {
             RunScript(OnSetValue);
             double output = GetUncalculatedValue(Value);
-            YPValue.SetValue((int)output);
-            return YPValue;
+            var result = YPValue;
+            result.SetValue((int)output);
+            return result;
         }
 
         public virtual object GetComponentPropertyValue(string componentName, string propertyName)
@@ -982,7 +983,7 @@ namespace TorvoLia.ViewModel.Component
                 if (temp < 0)
                     temp = temp * -1;
                 double pre = Math.Floor(temp);
-                double sec = Math.Floor((temp * power) - (pre * power));
+                double sec = Math.Floor(Math.Abs(value) - (pre * power));
                 return (isNeg ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}", pre, seperator, sec);
             }
             else

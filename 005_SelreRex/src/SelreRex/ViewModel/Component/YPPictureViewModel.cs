@@ -505,16 +505,16 @@ namespace TorvoLia.ViewModel.Component
           BitNr = int.Parse(value);
           break;
         case "measuredvalue1":
-          MeasuredValue1 = int.Parse(value);
+          MeasuredValue1 = double.Parse(value, CultureInfo.InvariantCulture);
           break;
         case "measuredvalue2":
-          MeasuredValue2 = int.Parse(value);
+          MeasuredValue2 = double.Parse(value, CultureInfo.InvariantCulture);
           break;
         case "engineeringvalue1":
-          EngineeringValue1 = int.Parse(value);
+          EngineeringValue1 = double.Parse(value, CultureInfo.InvariantCulture);
           break;
         case "engineeringvalue2":
-          EngineeringValue2 = int.Parse(value);
+          EngineeringValue2 = double.Parse(value, CultureInfo.InvariantCulture);
           break;
         case "mask":
           Masker = value;
@@ -657,7 +657,7 @@ namespace TorvoLia.ViewModel.Component
 
     public int GetValueCnt()
     {
-      if (Type.Equals("YPScript"))
+      if (!Type.Equals("YPScript"))
       {
         return 1;
       }
@@ -666,7 +666,7 @@ namespace TorvoLia.ViewModel.Component
 
     public double GetValue(int nr)
     {
-      if (nr > 0 && GetValueCnt() > nr)
+      if (nr > 0 && GetValueCnt() >= nr)
       {
         return Values[nr-1];
       }
@@ -840,7 +840,7 @@ namespace TorvoLia.ViewModel.Component
               if (AnimateTimer == null)
               {
                 AnimateTimer = new Timer();
-                AnimateTimer.Interval = Interval;
+                if (Interval > 0) AnimateTimer.Interval = Interval;
                 AnimateTimer.Elapsed += AnimateTimer_Tick;
               }
               AnimateTimer.Start();
@@ -950,8 +950,9 @@ namespace TorvoLia.ViewModel.Component
     {
       RunScript(OnSetValue);
       var aValue = GetUncalculatedValue(Value);
-      YPValue.SetValue((int)aValue);
-      return YPValue;
+      var result = YPValue;
+      result.SetValue((int)aValue);
+      return result;
     }
     public virtual object GetComponentPropertyValue(string componentName, string propertyName)
     {
@@ -1018,7 +1019,7 @@ namespace TorvoLia.ViewModel.Component
           after = -1 * after;
         }
         var pre = Math.Floor( after );
-        var post = Math.Floor((after * multiplier) - (pre * multiplier));
+        var post = Math.Floor(Math.Abs(value) - (pre * multiplier));
         return string.Format( (isLower ? "-" : "") + "{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}",
                          pre, seperator, post);
       }
@@ -1131,7 +1132,7 @@ namespace TorvoLia.ViewModel.Component
 
     public virtual void Dispose()
     {
-
+      AnimateTimer?.Dispose();
     }
 
 

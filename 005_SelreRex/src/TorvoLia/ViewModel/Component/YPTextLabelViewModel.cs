@@ -504,16 +504,16 @@ namespace TorvoLia.ViewModel.Component
                     BitNr = int.Parse(value);
                     break;
                 case "measuredvalue1":
-                    MeasuredValue1 = int.Parse(value);
+                    MeasuredValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "measuredvalue2":
-                    MeasuredValue2 = int.Parse(value);
+                    MeasuredValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "engineeringvalue1":
-                    EngineeringValue1 = int.Parse(value);
+                    EngineeringValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "engineeringvalue2":
-                    EngineeringValue2 = int.Parse(value);
+                    EngineeringValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "mask":
                     Masker = value;
@@ -550,7 +550,7 @@ namespace TorvoLia.ViewModel.Component
         {
             if (Name.Equals(component))
                 return GetPropertyValue(property);
-            return ParentComponent.GetPropertyValue(component, property);
+            return ParentComponent?.GetPropertyValue(component, property);
         }
 
         public object GetPropertyValue(string propertyName)
@@ -648,14 +648,14 @@ namespace TorvoLia.ViewModel.Component
 
 	    public int GetValueCnt()
 	    {
-		    if (Type.Equals("YPScript"))
+		    if (!Type.Equals("YPScript"))
 			    return 1;
 		    return ValueCnt;
 		}
 
 	    public double GetValue(int nr)
 	    {
-		    if (nr > 0 && GetValueCnt() > nr)
+		    if (nr > 0 && GetValueCnt() >= nr)
 		    {
 			    return Values[nr - 1];
 		    }
@@ -686,7 +686,7 @@ namespace TorvoLia.ViewModel.Component
                 }
                 catch (Exception E)
                 {
-                    Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(E, Name, ParentComponent.Name, script));
+                    Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(E, Name, ParentComponent?.Name, script));
                 }
         }
 
@@ -825,7 +825,7 @@ namespace TorvoLia.ViewModel.Component
 				            if (AnimateTimer == null)
 				            {
 					            AnimateTimer = new Timer();
-					            AnimateTimer.Interval = Interval;
+					            if (Interval > 0) AnimateTimer.Interval = Interval;
 					            AnimateTimer.Elapsed += AnimateTimer_Tick;
 				            }
 				            AnimateTimer.Start();
@@ -937,8 +937,9 @@ namespace TorvoLia.ViewModel.Component
         {
             RunScript(OnSetValue);            
             double uncalculatedValue = GetUncalculatedValue(Value);
-            YPValue.SetValue((int)uncalculatedValue);
-            return YPValue;
+            var result = YPValue;
+            result.SetValue((int)uncalculatedValue);
+            return result;
         }
 
         public virtual object GetComponentPropertyValue(string componentName, string propertyName)
@@ -1000,7 +1001,7 @@ namespace TorvoLia.ViewModel.Component
 					newValue *= -1;
 				}
 				double beforeValue = Math.Floor(newValue);
-				double afterValue = Math.Floor((newValue * power) - (beforeValue * power));
+				double afterValue = Math.Floor(Math.Abs(value) - (beforeValue * power));
 				return (negative ? "-" : "") + string.Format($"{{0{GetFormat(beforeDecimal)}}}{{1}}{{2{GetFormat(afterDecimal)}}}", beforeValue, seperator, afterValue);
 			}
 			return string.Format($"{{0{GetFormat(beforeDecimal)}}}", value);
@@ -1070,7 +1071,7 @@ namespace TorvoLia.ViewModel.Component
         {
             if (Name.Equals(component))
             {
-                if (!Address.Equals(newAddress))
+                if (!HasAddress || !Address.Equals(newAddress))
                 {
                     ValueKnown = false;
                 }
@@ -1091,7 +1092,7 @@ namespace TorvoLia.ViewModel.Component
 
         public virtual void Dispose()
         {
-            
+            AnimateTimer?.Dispose();
         }
     }
 }

@@ -329,7 +329,7 @@ namespace TorvoLia.ViewModel.Component
                 }
                 catch (Exception exception)
                 {
-                    Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(exception,this.Name,this.ParentComponent.Name,script));
+                    Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(exception,this.Name,this.ParentComponent?.Name,script));
                 }
             }
         }
@@ -695,16 +695,16 @@ namespace TorvoLia.ViewModel.Component
                     BitNr = int.Parse(value);
                     break;
                 case "measuredvalue1":
-                    MeasuredValue1 = int.Parse(value);
+                    MeasuredValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "measuredvalue2":
-                    MeasuredValue2 = int.Parse(value);
+                    MeasuredValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "engineeringvalue1":
-                    EngineeringValue1 = int.Parse(value);
+                    EngineeringValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "engineeringvalue2":
-                    EngineeringValue2 = int.Parse(value);
+                    EngineeringValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "mask":
                     Masker = value;
@@ -743,7 +743,7 @@ namespace TorvoLia.ViewModel.Component
             {
                 return GetPropertyValue(property);
             }
-            return ParentComponent.GetPropertyValue(component, property);
+            return ParentComponent?.GetPropertyValue(component, property);
         }
         public object GetPropertyValue(string propertyName)
         {
@@ -844,7 +844,7 @@ namespace TorvoLia.ViewModel.Component
         }
         public int GetValueCnt()
         {
-            if (!Type.Equals("YPScript"))
+            if (Type.Equals("YPScript"))
             {
                 return ValueCnt;
             }
@@ -855,7 +855,7 @@ namespace TorvoLia.ViewModel.Component
         }
         public double GetValue(int nr)
         {
-            if (nr >0 && GetValueCnt() > nr)
+            if (nr >0 && GetValueCnt() >= nr)
             {
                 return Values[nr - 1];
             }
@@ -914,7 +914,7 @@ namespace TorvoLia.ViewModel.Component
 
         public virtual void Dispose()
         {
-         
+            AnimateTimer?.Dispose();
         }
         #region Animate
         System.Timers.Timer AnimateTimer;
@@ -1010,8 +1010,9 @@ namespace TorvoLia.ViewModel.Component
         {            
             RunScript(OnSetValue);
             var sendValue = GetUncalculatedValue(Value);
-            YPValue.SetValue((int)(sendValue));
-            return YPValue;
+            var result = YPValue;
+            result.SetValue((int)(sendValue));
+            return result;
 
         }
 
@@ -1079,7 +1080,7 @@ namespace TorvoLia.ViewModel.Component
                     calcValue *= -1;
                 }
                 var valuep1 = Math.Floor(calcValue);
-                var valuep2 = Math.Floor(calcValue * mul - valuep1 * mul);
+                var valuep2 = Math.Floor(Math.Abs(value) - valuep1 * mul);
                 return (isNeg ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}", valuep1, seperator, valuep2);
 
             }
@@ -1169,7 +1170,7 @@ namespace TorvoLia.ViewModel.Component
                             if (AnimateTimer == null)
                             {
                                 AnimateTimer = new Timer();
-                                AnimateTimer.Interval = Interval;
+                                if (Interval > 0) AnimateTimer.Interval = Interval;
                                 AnimateTimer.Elapsed += AnimateTimer_Tick;
                             }
                             AnimateTimer.Start();

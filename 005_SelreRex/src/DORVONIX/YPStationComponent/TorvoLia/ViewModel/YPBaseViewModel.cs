@@ -50,7 +50,7 @@ namespace TorvoLia.ViewModel.Component
             {
                 if (Set(ref _EditChanged, value))
                     if (IsEnabled)
-                        Messenger.Default.Send<NotifyEditChangedMessage>(new NotifyEditChangedMessage(this), ParentComponent.ID);
+                        Messenger.Default.Send<NotifyEditChangedMessage>(new NotifyEditChangedMessage(this), ParentComponent?.ID);
             }
         }
         /// <summary>
@@ -464,16 +464,16 @@ namespace TorvoLia.ViewModel.Component
                     BitNr = int.Parse(value);
                     break;
                 case ("measuredvalue1"):
-                    MeasuredValue1 = int.Parse(value);
+                    MeasuredValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case ("measuredvalue2"):
-                    MeasuredValue2 = int.Parse(value);
+                    MeasuredValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case ("engineeringvalue1"):
-                    EngineeringValue1 = int.Parse(value);
+                    EngineeringValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case ("engineeringvalue2"):
-                    EngineeringValue2 = int.Parse(value);
+                    EngineeringValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case ("mask"):
                     Masker = value;
@@ -509,7 +509,7 @@ namespace TorvoLia.ViewModel.Component
         {
             if (Name.Equals(component))
                 return GetPropertyValue(property);
-        return ParentComponent.GetPropertyValue(component, property);
+        return ParentComponent?.GetPropertyValue(component, property);
         }
 
         public object GetPropertyValue(string propertyName)
@@ -606,14 +606,14 @@ namespace TorvoLia.ViewModel.Component
 
         public int GetValueCnt()
         {
-            if (Type.Equals("YPScript"))
+            if (!Type.Equals("YPScript"))
                 return 1;
             else
                 return ValueCnt;
         }
         public double GetValue(int nr)
         {
-            if (nr>0&&GetValueCnt() > nr)
+            if (nr>0&&GetValueCnt() >= nr)
                 return Values[nr - 1];
             return Value;
         }
@@ -641,7 +641,7 @@ namespace TorvoLia.ViewModel.Component
                 }
                 catch (Exception e)
                 {
-                    Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(e, Name, ParentComponent.Name, script));
+                    Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(e, Name, ParentComponent?.Name, script));
                 }
         }
         /// <summary>
@@ -794,7 +794,7 @@ namespace TorvoLia.ViewModel.Component
                         CallWhenValueKnown.Enqueue(caller);
                 if (caller.Equals(this) )
                     return Value;
-                return GetValue().GetValue(Format, SwapMsbLsb);
+                return YPValue.GetValue(Format, SwapMsbLsb);
             }
             else if (ParentComponent != null)
                 return ParentComponent.GetComponentValue(targetName, caller);
@@ -834,9 +834,9 @@ namespace TorvoLia.ViewModel.Component
             }
             RunScript(OnSetValue);
             newValue = GetUncalculatedValue(Value);//Convert the value to a measured value, according to EngineeringValue1/2 and MeasuredValue1/2
-            YPValue.SetValue((int)newValue);
-
             var result = YPValue;
+            result.SetValue((int)newValue);
+
             IsEnabled = false;
             EditChanged = false;
             return result;
@@ -909,7 +909,7 @@ namespace TorvoLia.ViewModel.Component
                 if (val < 0)
                     val = val * -1;
                 double pre = Math.Floor(val);
-                double sec = Math.Floor((val * divider) - (pre * divider));
+                double sec = Math.Floor(Math.Abs(value) - (pre * divider));
                 return (minus ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}", pre, seperator, sec);
             }
             return string.Format("{0" + GetZeros(preCount) + "}", value);
@@ -944,7 +944,7 @@ namespace TorvoLia.ViewModel.Component
             if (result && secCount > 0)
             {
                 double divider = Math.Pow(10, secCount);
-                newValue = newValue * divider;
+                newValue = Math.Round(newValue * divider, 6);
             }
             return result;
         }
@@ -960,9 +960,9 @@ namespace TorvoLia.ViewModel.Component
             double newValue = Input;
             if ((EngineeringValue2 - EngineeringValue1) != 0)
             {
-                if (newValue > Max)
+                if (HasMax && newValue > Max)
                     newValue = Max;
-                if (newValue < Min)
+                if (HasMin && newValue < Min)
                     newValue = Min;
                 newValue = MeasuredValue1+ (newValue - EngineeringValue1) * ((MeasuredValue2 - MeasuredValue1) / (EngineeringValue2 - EngineeringValue1));
             }

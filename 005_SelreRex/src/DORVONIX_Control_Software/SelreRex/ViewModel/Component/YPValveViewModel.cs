@@ -482,10 +482,10 @@ namespace TorvoLia.ViewModel.Component
                 case "inverse": this.IsInverse = value.Parse(); break;
                 case "swapmsblsb": this.SwapMsbLsb = value.Parse(); break;
                 case "bitnr": this.BitNr = int.Parse(value); break;
-                case "measuredvalue1": this.MeasuredValue1 = int.Parse(value);break;
-                case "measuredvalue2": this.MeasuredValue2 = int.Parse(value); break;
-                case "engineeringvalue1": this.EngineeringValue1 = int.Parse(value); break;
-                case "engineeringvalue2": this.EngineeringValue2 = int.Parse(value); break;
+                case "measuredvalue1": this.MeasuredValue1 = double.Parse(value, CultureInfo.InvariantCulture);break;
+                case "measuredvalue2": this.MeasuredValue2 = double.Parse(value, CultureInfo.InvariantCulture); break;
+                case "engineeringvalue1": this.EngineeringValue1 = double.Parse(value, CultureInfo.InvariantCulture); break;
+                case "engineeringvalue2": this.EngineeringValue2 = double.Parse(value, CultureInfo.InvariantCulture); break;
                 case "mask": this.Masker = value; break;
                 case "format": this.Format = int.Parse(value); break;
                 case "ongetvalue": this.OnGetValue = value; break;
@@ -504,7 +504,7 @@ namespace TorvoLia.ViewModel.Component
             if (Name.Equals(component))
                 return GetPropertyValue(property);
             else
-                return ParentComponent.GetPropertyValue(component, property);
+                return ParentComponent?.GetPropertyValue(component, property);
         }
 
         public object GetPropertyValue(string propertyName)
@@ -569,7 +569,7 @@ namespace TorvoLia.ViewModel.Component
 
         public int GetValueCnt()
         {
-            if (Type.Equals("YPScript"))
+            if (!Type.Equals("YPScript"))
                 return 1;
 
             return ValueCnt;
@@ -577,7 +577,7 @@ namespace TorvoLia.ViewModel.Component
 
         public double GetValue(int nr)
         {
-            if (nr > 0 && GetValueCnt() > nr)
+            if (nr > 0 && GetValueCnt() >= nr)
                 return Values[nr - 1];
 
             return this.Value;
@@ -608,7 +608,7 @@ namespace TorvoLia.ViewModel.Component
                 }
                 catch (Exception Exp)
                 {
-                    Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(Exp, Name, ParentComponent.Name, script));
+                    Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(Exp, Name, ParentComponent?.Name, script));
                 }
             }
         }
@@ -757,7 +757,7 @@ namespace TorvoLia.ViewModel.Component
                             if (AnimateTimer == null)
                             {
                                 AnimateTimer = new Timer();
-                                AnimateTimer.Interval = Interval;
+                                if (Interval > 0) AnimateTimer.Interval = Interval;
                                 AnimateTimer.Elapsed += AnimateTimer_Tick;
                             }
                             AnimateTimer.Start();
@@ -860,8 +860,9 @@ namespace TorvoLia.ViewModel.Component
         {
             RunScript(OnSetValue);
             double uncalculatedValue = GetUncalculatedValue(Value);
-            YPValue.SetValue((int)uncalculatedValue);
-            return YPValue;
+            var result = YPValue;
+            result.SetValue((int)uncalculatedValue);
+            return result;
         }
 
         public virtual object GetComponentPropertyValue(string componentName, string propertyName)
@@ -919,7 +920,7 @@ namespace TorvoLia.ViewModel.Component
                     if (realValue < 0)
                         realValue = realValue * -1;
                     double floor = Math.Floor(realValue);
-                    double real = Math.Floor((realValue * div) - (floor * div));
+                    double real = Math.Floor(Math.Abs(value) - (floor * div));
                     return (isNeg ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}",
                         floor, seperator, real);
                 }
@@ -1029,6 +1030,7 @@ namespace TorvoLia.ViewModel.Component
         }
         public virtual void Dispose()
         {
+            AnimateTimer?.Dispose();
         }
 
     }

@@ -682,16 +682,16 @@ namespace TorvoLia.ViewModel.Component
 					BitNr = int.Parse(value);
 					break;
 				case "measuredvalue1":
-					MeasuredValue1 = int.Parse(value);
+					MeasuredValue1 = double.Parse(value, CultureInfo.InvariantCulture);
 					break;
 				case "measuredvalue2":
-					MeasuredValue2 = int.Parse(value);
+					MeasuredValue2 = double.Parse(value, CultureInfo.InvariantCulture);
 					break;
 				case "engineeringvalue1":
-					EngineeringValue1 = int.Parse(value);
+					EngineeringValue1 = double.Parse(value, CultureInfo.InvariantCulture);
 					break;
 				case "engineeringvalue2":
-					EngineeringValue2 = int.Parse(value);
+					EngineeringValue2 = double.Parse(value, CultureInfo.InvariantCulture);
 					break;
 				case "mask":
 					Masker = value;
@@ -732,7 +732,7 @@ namespace TorvoLia.ViewModel.Component
       if (Name.Equals(component)) {
         return GetPropertyValue(property);
       }
-      return ParentComponent.GetPropertyValue(component, property);
+      return ParentComponent?.GetPropertyValue(component, property);
     }
 
     public object GetPropertyValue(string propertyName)
@@ -832,7 +832,7 @@ namespace TorvoLia.ViewModel.Component
 
     public int GetValueCnt()
     {
-      if (Type.Equals("YPScript")) {
+      if (!Type.Equals("YPScript")) {
         return 1;
       }
       return ValueCnt;
@@ -840,7 +840,7 @@ namespace TorvoLia.ViewModel.Component
 
     public double GetValue(int nr)
     {
-      if (nr > 0 && GetValueCnt() > nr) {
+      if (nr > 0 && GetValueCnt() >= nr) {
         return Values[nr - 1];
       }
       return Value;
@@ -870,7 +870,7 @@ namespace TorvoLia.ViewModel.Component
       try {
 				luaInterpreter.Execute(script, this);
       } catch (Exception exception) {
-				Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(exception, Name, ParentComponent.Name, script));
+				Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(exception, Name, ParentComponent?.Name, script));
       }
 		}
 
@@ -1038,7 +1038,7 @@ namespace TorvoLia.ViewModel.Component
 							if (AnimateTimer == null)
 							{
 								AnimateTimer = new Timer();
-                AnimateTimer.Interval = Interval;
+                if (Interval > 0) AnimateTimer.Interval = Interval;
 								AnimateTimer.Elapsed += AnimateTimer_Tick;
 							}
               AnimateTimer.Start();
@@ -1153,9 +1153,10 @@ namespace TorvoLia.ViewModel.Component
 			RunScript(OnSetValue);
 			var newValue = GetUncalculatedValue(Value);
 
-			YPValue.SetValue((int)newValue);
+			var result = YPValue;
+			result.SetValue((int)newValue);
 
-			return YPValue;
+			return result;
 		}
 
 		public virtual object GetComponentPropertyValue(string componentName, string propertyName)
@@ -1228,7 +1229,7 @@ namespace TorvoLia.ViewModel.Component
 					newValue = newValue * -1;
 				}
 				var first = Math.Floor(newValue);
-				var second = Math.Floor((newValue * mulby) - (first * mulby));
+				var second = Math.Floor(Math.Abs(value) - (first * mulby));
 				return (isNeg ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}", first, seperator, second);
 			}
 			return string.Format("{0" + GetZeros(preCount) + "}", value);
@@ -1326,6 +1327,7 @@ namespace TorvoLia.ViewModel.Component
 
     public virtual void Dispose()
     {
+      AnimateTimer?.Dispose();
       Messenger.Default.Unregister<LevelComponentPropertyMessage>(this);
     }
   }

@@ -651,16 +651,16 @@ namespace TorvoLia.ViewModel.Component
                     BitNr = Int32.Parse(value);
                     break;
                 case "measuredvalue1":
-                    MeasuredValue1 = Int32.Parse(value);
+                    MeasuredValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "measuredvalue2":
-                    MeasuredValue2 = Int32.Parse(value);
+                    MeasuredValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "engineeringvalue1":
-                    EngineeringValue1 = Int32.Parse(value);
+                    EngineeringValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "engineeringvalue2":
-                    EngineeringValue2 = Int32.Parse(value);
+                    EngineeringValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "mask":
                     Masker = value;
@@ -710,7 +710,7 @@ namespace TorvoLia.ViewModel.Component
             }
             else
             {
-                return ParentComponent.GetPropertyValue(component, property);
+                return ParentComponent?.GetPropertyValue(component, property);
             }
             return o;
         }
@@ -818,12 +818,12 @@ namespace TorvoLia.ViewModel.Component
 
         public int GetValueCnt()
         {
-            return !Type.Equals("YPScript") ? ValueCnt : 1;
+            return Type.Equals("YPScript") ? ValueCnt : 1;
         }
 
         public double GetValue(int nr)
         {
-            return nr > 0 && GetValueCnt() > nr ? Values[nr - 1] : this.Value;
+            return nr > 0 && GetValueCnt() >= nr ? Values[nr - 1] : this.Value;
         }
 
         public void ShowForm(string formName)
@@ -1004,8 +1004,9 @@ namespace TorvoLia.ViewModel.Component
         {
             RunScript(OnSetValue);
             double newValue = GetUncalculatedValue(Value);
-            YPValue.SetValue((int)newValue);
-            return YPValue;
+            var result = YPValue;
+            result.SetValue((int)newValue);
+            return result;
         }
 
         public virtual object GetComponentPropertyValue(string componentName, string propertyName)
@@ -1072,7 +1073,7 @@ namespace TorvoLia.ViewModel.Component
                     }
 
                     double floored = Math.Floor(newValue);
-                    double secValue = Math.Floor((newValue * divider) - (floored * divider));
+                    double secValue = Math.Floor(Math.Abs(value) - (floored * divider));
                     return (negative ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}", floored, seperator, secValue);
                 }
                 else

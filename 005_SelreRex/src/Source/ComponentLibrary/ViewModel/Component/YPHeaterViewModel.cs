@@ -522,16 +522,16 @@ namespace TorvoLia.ViewModel.Component
 					BitNr = Int32.Parse(value);
 					break;
 				case "measuredvalue1":
-					MeasuredValue1 = Int32.Parse(value);
+					MeasuredValue1 = double.Parse(value, CultureInfo.InvariantCulture);
 					break;
 				case "measuredvalue2":
-					MeasuredValue2 = Int32.Parse(value);
+					MeasuredValue2 = double.Parse(value, CultureInfo.InvariantCulture);
 					break;
 				case "engineeringvalue1":
-					EngineeringValue1 = Int32.Parse(value);
+					EngineeringValue1 = double.Parse(value, CultureInfo.InvariantCulture);
 					break;
 				case "engineeringvalue2":
-					EngineeringValue2 = Int32.Parse(value);
+					EngineeringValue2 = double.Parse(value, CultureInfo.InvariantCulture);
 					break;
 				case "mask":
 					Masker = value;
@@ -570,7 +570,7 @@ namespace TorvoLia.ViewModel.Component
 			{
 				return GetPropertyValue(property);
 			}
-			return ParentComponent.GetPropertyValue(component, property);
+			return ParentComponent?.GetPropertyValue(component, property);
 		}
 
 		public object GetPropertyValue(string propertyName)
@@ -681,11 +681,11 @@ namespace TorvoLia.ViewModel.Component
         protected YPStationComponent ComponentData;
         public int GetValueCnt()
         {
-            return Type.Equals("YPScript")  ? 1 : ValueCnt;
+            return Type.Equals("YPScript")  ? ValueCnt : 1;
         }
         public double GetValue(int nr)
         {
-            if (nr > 0 && GetValueCnt() > nr)
+            if (nr > 0 && GetValueCnt() >= nr)
             {
                 return Values[nr - 1];
             }
@@ -715,7 +715,7 @@ namespace TorvoLia.ViewModel.Component
                 }
                 catch (Exception e)
                 {
-                    Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(e, Name, ParentComponent.Name,script));
+                    Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(e, Name, ParentComponent?.Name,script));
                 }
             }
         }
@@ -863,7 +863,7 @@ namespace TorvoLia.ViewModel.Component
 							if (AnimateTimer == null)
 							{
 								AnimateTimer = new Timer();
-								AnimateTimer.Interval =Interval;
+								if (Interval > 0) AnimateTimer.Interval = Interval;
 								AnimateTimer.Elapsed +=AnimateTimer_Tick;
 							}
 							AnimateTimer.Start();
@@ -981,8 +981,9 @@ namespace TorvoLia.ViewModel.Component
 			RunScript(OnSetValue);
 			double uncalculatedValue = GetUncalculatedValue(Value);
 
-			YPValue.SetValue((int)uncalculatedValue);
-			return YPValue;
+			var result = YPValue;
+			result.SetValue((int)uncalculatedValue);
+			return result;
 		}
 		
 		public virtual object GetComponentPropertyValue(string componentName, string propertyName)
@@ -1052,7 +1053,7 @@ namespace TorvoLia.ViewModel.Component
 					tempValue *= -1; 
 				}
 				double trunceValue = Math.Floor(tempValue);
-				double decimals = Math.Floor((tempValue * divider) - (trunceValue * divider));
+				double decimals = Math.Floor(Math.Abs(value) - (trunceValue * divider));
 				return (neg ? "-" : "") + string.Format("{0"+GetZeros(preCount)+"}{1}{2"+GetZeros(secCount)+"}", trunceValue,seperator, decimals);
 			}
 			return string.Format("{0"+GetZeros(preCount)+"}",value);
@@ -1162,6 +1163,7 @@ namespace TorvoLia.ViewModel.Component
 		#region IBase
 		public virtual void Dispose()
 		{
+			AnimateTimer?.Dispose();
 		}
 		#endregion
     }

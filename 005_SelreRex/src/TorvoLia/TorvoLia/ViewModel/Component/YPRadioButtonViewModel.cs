@@ -110,7 +110,7 @@ namespace TorvoLia.ViewModel.Component
             {
                 if (Set(ref _EditChanged, value) && IsEnabled)
                 {
-                    Messenger.Default.Send(new NotifyEditChangedMessage(this), ParentComponent.ID);
+                    Messenger.Default.Send(new NotifyEditChangedMessage(this), ParentComponent?.ID);
                 }
             }
         }
@@ -500,12 +500,12 @@ namespace TorvoLia.ViewModel.Component
 
         public int GetValueCnt()
         {
-            return !Type.Equals("YPScript") ? ValueCnt : 1;
+            return Type.Equals("YPScript") ? ValueCnt : 1;
         }
 
         public double GetValue(int nr)
         {
-            return (nr > 0 && GetValueCnt() > nr) ? Values[nr - 1] : Value;
+            return (nr > 0 && GetValueCnt() >= nr) ? Values[nr - 1] : Value;
         }
 
         public void ShowForm(string formName)
@@ -534,7 +534,7 @@ namespace TorvoLia.ViewModel.Component
                 catch (Exception ex)
                 {
                     Messenger.Default.Send<ServiceEvent>(
-                        new ServiceScriptExceptionEvent(ex, Name, ParentComponent.Name, script));
+                        new ServiceScriptExceptionEvent(ex, Name, ParentComponent?.Name, script));
                 }
             }
         }
@@ -762,16 +762,16 @@ namespace TorvoLia.ViewModel.Component
                     BitNr = int.Parse(value);
                     break;
                 case "measuredvalue1":
-                    MeasuredValue1 = int.Parse(value);
+                    MeasuredValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "measuredvalue2":
-                    MeasuredValue2 = int.Parse(value);
+                    MeasuredValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "engineeringvalue1":
-                    EngineeringValue1 = int.Parse(value);
+                    EngineeringValue1 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "engineeringvalue2":
-                    EngineeringValue2 = int.Parse(value);
+                    EngineeringValue2 = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "mask":
                     Masker = value;
@@ -806,7 +806,7 @@ namespace TorvoLia.ViewModel.Component
 
         public virtual object GetPropertyValue(string component, string property)
         {
-            return Name.Equals(component) ? GetPropertyValue(property) : ParentComponent.GetPropertyValue(component, property);
+            return Name.Equals(component) ? GetPropertyValue(property) : ParentComponent?.GetPropertyValue(component, property);
         }
 
         public object GetPropertyValue(string propertyName)
@@ -977,7 +977,7 @@ namespace TorvoLia.ViewModel.Component
                     CallWhenValueKnown.Enqueue(caller);
                 }
 
-                return caller.Equals(this) ? Value : GetValue().GetValue(Format, SwapMsbLsb);
+                return caller.Equals(this) ? Value : YPValue.GetValue(Format, SwapMsbLsb);
             }
 
             return (ParentComponent != null ? ParentComponent.GetComponentValue(targetName, caller) : 0);
@@ -1007,11 +1007,12 @@ namespace TorvoLia.ViewModel.Component
             RunScript(OnSetValue);
 
             var newvalue = GetUncalculatedValue(Value);
-            YPValue.SetValue((int)newvalue);
+            var result = YPValue;
+            result.SetValue((int)newvalue);
 
             IsEnabled = false;
             EditChanged = false;
-            return YPValue;
+            return result;
         }
 
         private bool CheckValue(string newValue)
@@ -1097,7 +1098,7 @@ namespace TorvoLia.ViewModel.Component
                         temp = temp * -1;
                     }
                     double temp1 = Math.Floor(temp);
-                    double temp2 = Math.Floor(temp * fract - temp1 * fract);
+                    double temp2 = Math.Floor(Math.Abs(value) - temp1 * fract);
 
 
                     return (negative ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}",
@@ -1167,11 +1168,11 @@ namespace TorvoLia.ViewModel.Component
             var result = Input;
             if ((EngineeringValue2 - EngineeringValue1) != 0)
             {
-                if (result > Max)
+                if (HasMax && result > Max)
                 {
                     result = Max;
                 }
-                if (result < Min)
+                if (HasMin && result < Min)
                 {
                     result = Min;
                 }
