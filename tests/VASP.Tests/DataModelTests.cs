@@ -85,5 +85,47 @@ namespace VASP.Tests
             Assert.Empty(other.Received);
             Assert.Empty(otherType.Received);
         }
+
+        [Theory]
+        [InlineData("8.0.7.0", false)]
+        [InlineData("8.0.7.1", true)]
+        [InlineData("8.0.6.10", false)]
+        [InlineData("8.1", true)]
+        [InlineData("10.0.0.0", true)]
+        public void SupportsWNSComparesVersionsPartByPart(string version, bool supports)
+        {
+            Assert.Equal(supports, DataModel.Common.Version.SupportsWNS(version));
+        }
+
+        [Fact]
+        public void MessagesWithTheSameDescentAndStatesAreEqual()
+        {
+            var state = new MessageState { Type = MessageState.MessageStateType.Active };
+            var descent = Guid.NewGuid();
+            var first = new Message { DescentID = descent, DescentType = "Location", States = new List<MessageState> { state } };
+            var second = new Message { DescentID = descent, DescentType = "Location", States = new List<MessageState> { state } };
+
+            Assert.True(first.Equals(second));
+            Assert.False(first.Equals(new Message { DescentID = descent, DescentType = null, States = new List<MessageState> { state } }));
+        }
+
+        [Fact]
+        public void DeviceCopyAndUpdateKeepTokenDatePositionAndVersion()
+        {
+            var device = new DataModel.Model.Device { Name = "phone", Latitude = 52.1, Longitude = 4.3, Version = "8.0.7.1" };
+            device.SetNotificationToken("token");
+
+            var copy = DataModel.Model.Device.Copy(device);
+            var updated = new DataModel.Model.Device().Update(device);
+
+            foreach (var other in new[] { copy, updated })
+            {
+                Assert.Equal(device.NotificationToken, other.NotificationToken);
+                Assert.Equal(device.NotificationUpDate, other.NotificationUpDate);
+                Assert.Equal(device.Latitude, other.Latitude);
+                Assert.Equal(device.Longitude, other.Longitude);
+                Assert.Equal(device.Version, other.Version);
+            }
+        }
     }
 }

@@ -8,6 +8,7 @@ namespace DataModel.Model
             {
                 a.NotificationEnabled = b.NotificationEnabled;
                 a.NotificationUri = b.NotificationUri;
+                a.NotificationToken = b.NotificationToken;
                 a.NotificationUpDate = b.NotificationUpDate;
             }
             a.Version = b.Version;

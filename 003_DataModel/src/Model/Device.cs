@@ -45,6 +45,11 @@ namespace DataModel.Model
                 Name = device.Name,
                 NotificationEnabled = device.NotificationEnabled,
                 NotificationUri = device.NotificationUri,
+                NotificationToken = device.NotificationToken,
+                NotificationUpDate = device.NotificationUpDate,
+                Latitude = device.Latitude,
+                Longitude = device.Longitude,
+                Version = device.Version,
                 Type=device.Type
             };
         }

@@ -66,8 +66,8 @@ namespace DataModel.Model
             {
                 var a = obj as Message;
                 return a.DescentID.Equals(DescentID) &&
-                    a.DescentType.Equals(DescentType) &&
-                    a.States.Equals(States);
+                    Equals(a.DescentType, DescentType) &&
+                    a.States.SequenceEqual(States);
             }
             return base.Equals(obj);
         }

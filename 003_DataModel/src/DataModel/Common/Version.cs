@@ -5,11 +5,11 @@ namespace DataModel.Common
 {
     public class Version
     {
-        public static int GetVersionNr(string version)
+        public static long GetVersionNr(string version)
         {
             try
             {
-                return Convert.ToInt32(String.Concat(version.Split('.')));
+                return version.Split('.').Concat(new[] { "0", "0", "0" }).Take(4).Aggregate(0L, (nr, part) => nr * 65536 + Convert.ToUInt16(part));
             }
             catch (Exception)
             {
@@ -21,7 +21,7 @@ namespace DataModel.Common
         /// </summary>
         public static bool SupportsWNS(string version)
         {
-            return GetVersionNr(version) > 8070;
+            return GetVersionNr(version) > GetVersionNr("8.0.7.0");
         }
     }
 }
