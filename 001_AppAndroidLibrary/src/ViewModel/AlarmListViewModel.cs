@@ -476,7 +476,7 @@ namespace App.ViewModel
 
             foreach (var item in obj.RemovedItems)
             {
-                var existing = Alarms.Find(x => x.AlarmID == item.ID);
+                var existing = Alarms.Find(x => x.AlarmID == item.ID) ?? NewAlarms.Find(x => x.AlarmID == item.ID);
                 if (existing != null)
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {

@@ -204,13 +204,17 @@ namespace App.DataContext
                 if (refresh || !LocationListLoaded)
                 {
                     GetLocationHandle.Reset();
-
-                    var newList = await RequestLocations();
-                    if (newList != null)
-                        LocationList.Replace(newList);
-                    LocationListLoaded = true;
-
-                    GetLocationHandle.Set();
+                    try
+                    {
+                        var newList = await RequestLocations();
+                        if (newList != null)
+                            LocationList.Replace(newList);
+                        LocationListLoaded = true;
+                    }
+                    finally
+                    {
+                        GetLocationHandle.Set();
+                    }
                 }
                 return LocationList.ToList();
             });
@@ -251,9 +255,11 @@ namespace App.DataContext
             return Request(request, token.Token);
         }
 
-        public Task<ServiceMessage> Request(ServiceRequest request, CancellationToken token)
+        public async Task<ServiceMessage> Request(ServiceRequest request, CancellationToken token)
         {
-            return WebClient.RequestAsync(request);
+            var reply = WebClient.RequestAsync(request);
+            await Task.WhenAny(reply, Task.Delay(Timeout.Infinite, token));
+            return reply.IsCompleted ? await reply : new ServiceCancelledResponse(request);
         }
 
         public Task LoadDataUpdates()

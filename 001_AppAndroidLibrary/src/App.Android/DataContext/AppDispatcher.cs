@@ -12,9 +12,24 @@ namespace App.DataContext
             DispatcherHelper.CheckBeginInvokeOnUI(toExecute);
         }
 
-        public async Task InvokeAsync(Action toExecute)
+        public Task InvokeAsync(Action toExecute)
         {
-            await Task.Run(toExecute);
+            var tcs = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+
+            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+            {
+                try
+                {
+                    toExecute();
+                    tcs.TrySetResult(true);
+                }
+                catch (Exception e)
+                {
+                    tcs.TrySetException(e);
+                }
+            });
+
+            return tcs.Task;
         }
 
 

@@ -499,6 +499,8 @@ namespace App.ViewModel
 
         private void OnOnlineStateChanged(YPScreenViewModel sender, YPImageStatusType state)
         {
+            if (sender.Online)
+                return;
             switch (LoadingState)
             {
                 case LoadingStateType.LoadingMain:

@@ -106,7 +106,13 @@ namespace App.Common
 
         public void RemoveAt(int index)
         {
-            Remove(this[index]);
+            T item;
+            lock (_Items)
+            {
+                item = _Items[index];
+                _Items.RemoveAt(index);
+            }
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
         }
 
         public void Clear()

@@ -36,7 +36,7 @@ namespace App.Common.Sorting
 
         private int GetNewIndex(T item)
         {
-            int index = this.ToList().BinarySearch(item, Comparer);
+            int index = this.Where(x => !x.Equals(item)).ToList().BinarySearch(item, Comparer);
             if (index < 0)
                 return ~index;
 

@@ -15,7 +15,10 @@ namespace App.ViewModel {
         }
         public Alarm Alarm {
             get { return _Alarm; }
-            set { Set(ref _Alarm, value); }
+            set {
+                if (Set(ref _Alarm, value))
+                    RaisePropertyChanged("HasAlarm");
+            }
         }
         public Guid LocationID { 
             get {

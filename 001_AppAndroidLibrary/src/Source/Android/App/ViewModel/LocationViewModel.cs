@@ -172,6 +172,7 @@ namespace App.ViewModel {
                 RaisePropertyChanged("AcknowledgeCommandEnabled");
                 RaisePropertyChanged("AssignCommandEnabled");
                 RaisePropertyChanged("SelectCommandEnabled");
+                RaisePropertyChanged("CommandsEnabled");
             }
         }
         private void _ImageContext_PropertyChanged(object sender, PropertyChangedEventArgs e) {

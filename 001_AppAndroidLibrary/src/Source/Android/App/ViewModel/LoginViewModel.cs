@@ -88,7 +88,8 @@ namespace App.ViewModel
         {
             var credentials = new LoginCredentials { Server = LoginServer, User = LoginUser, Password = LoginPassword, SavePassword = SavePassword, AutoLogin = SavePassword };
             LoginService.SetCredentials(credentials);
-            var succeeded = await LoginService.TryLoginAsync(new CancellationTokenSource(AppData.DefaultCancelAfterSpan).Token, "Login");
+            using var cts = new CancellationTokenSource(AppData.DefaultCancelAfterSpan);
+            var succeeded = await LoginService.TryLoginAsync(cts.Token, "Login");
             Messenger.Default.Send(new LoginResultMessage(succeeded));
             if (!succeeded)
             {
