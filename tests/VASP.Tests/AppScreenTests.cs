@@ -129,6 +129,21 @@ namespace VASP.Tests
         }
 
         [Fact]
+        public void ACauseAskedForAndDismissedWithBackCanBeAskedForAgain()
+        {
+            Dashboard();
+            var alarms = global::App.App.Locator.AlarmListViewModel;
+
+            Looper.MainLooper.Invoke(() => alarms.AssignCommand.Execute(null));
+            Until(s => s.Contains("dialog \"Kies een oorzaak\""));
+            Assert.DoesNotContain("dialog \"", Phone.Run("back"));
+
+            Looper.MainLooper.Invoke(() => alarms.AssignCommand.Execute(null));
+            Until(s => s.Contains("dialog \"Kies een oorzaak\""));
+            Phone.Run("back");
+        }
+
+        [Fact]
         public void AnAlarmRaisedOnTheServerAppears()
         {
             Dashboard();

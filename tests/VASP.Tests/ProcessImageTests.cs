@@ -1,6 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
+using Android.OS;
 using Android.Views;
+using Android.Widget;
+using App.ViewModel;
+using CommonServiceLocator;
+using TorvoLia.ViewModel.Component;
 using Xunit;
 
 namespace VASP.Tests
@@ -68,6 +75,44 @@ namespace VASP.Tests
 
             Until(s => Fixture.Server.GetValue("10000301") == 64);
             Until(s => s.Contains("YpEditBox \"64\"") && s.Contains("YpButton \"Verzenden\" [disabled]"));
+        }
+
+        [Fact]
+        public void TypingAfterDoneIsNotWrittenBackIntoTheEditBox()
+        {
+            Fixture.Server.SetValue("10000301", 70);
+            OpenStation();
+            var edit = Id(Until(s => s.Contains("YpEditBox \"70\"")), "YpEditBox");
+            Phone.Run("type " + edit + " 6");
+            Phone.Run("done " + edit);
+            var box = (EditText)Phone.Find(edit);
+            var texts = new List<string>();
+            Looper.MainLooper.Invoke(() => box.TextChanged += (s, e) => texts.Add(box.Text));
+
+            Phone.Run("type " + edit + " 64");
+            Phone.Run("type " + edit + " 70");
+            Phone.Run("done " + edit);
+
+            Assert.Equal(new[] { "64", "70" }, texts);
+        }
+
+        [Fact]
+        public void ALevelHiddenInItsModelIsMadeHidden()
+        {
+            var screen = OpenStation();
+            var level = ServiceLocator.Current.GetInstance<LocationImageViewModel>().MainScreen.ImageItems.OfType<YPLevelViewModel>().Single();
+            Looper.MainLooper.Invoke(() => level.IsVisible = false);
+            try
+            {
+                Phone.Run("click " + Id(screen, "YpButton \"Details\""));
+                screen = Until(s => s.Contains("YpButton \"Sluiten\""));
+                Phone.Run("click " + Id(screen, "YpButton \"Sluiten\""));
+                Until(s => s.Contains("YpButton \"Details\"") && Regex.IsMatch(s, "YpLevel[^\n]*\\[gone\\]"));
+            }
+            finally
+            {
+                Looper.MainLooper.Invoke(() => level.IsVisible = true);
+            }
         }
 
         [Fact]

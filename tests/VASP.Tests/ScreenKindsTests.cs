@@ -1,3 +1,5 @@
+using Android.Content.Res;
+using Android.Widget;
 using Xunit;
 
 namespace VASP.Tests
@@ -45,6 +47,28 @@ namespace VASP.Tests
 
             Until(s => s.Contains("YpValve [draws #FFFF0000") && s.Contains("YpPump [draws #FFFFFFFF #FF00C000]") && s.Contains("YpHeater [draws #FFFFFFFF #FF808080]")
                 && s.Contains("YpRadioButton \"Hand\"\n") && s.Contains("YpRadioButton \"Automaat\" [checked]") && s.Contains("YpComboBox \"Hoog\""));
+        }
+
+        [Fact]
+        public void TextSizesFollowTheDensityOfTheScreen()
+        {
+            Resources.System.DisplayMetrics.Density = 2;
+            try
+            {
+                var screen = OpenStation("Rioolgemaal Dorpsstraat", "Alles");
+                float Size(string line) => ((TextView)Phone.Find(Id(screen, line))).TextSize;
+                Assert.Equal(24f, Size("YpTextLabel"));
+                Assert.Equal(24f, Size("YpButton \"Alles\""));
+
+                Phone.Run("click " + Id(screen, "YpButton \"Alles\""));
+                screen = Until(s => s.Contains("YpButton \"Sluiten\""));
+                Assert.Equal(24f, Size("YpHotImage"));
+                Assert.Equal(24f * 0.85f, Size("YpRadioButton"));
+            }
+            finally
+            {
+                Resources.System.DisplayMetrics.Density = 1;
+            }
         }
 
         [Fact]

@@ -114,7 +114,8 @@ namespace Android.Widget
 
         public void SetText(int resid) => SetText(Resources.GetString(resid), BufferType.Normal);
 
-        public void SetTextSize(ComplexUnitType unit, float size) => TextSize = size;
+        /// <summary>TextSize is in pixels, as on Android: a size in dip is scaled by the display's density.</summary>
+        public void SetTextSize(ComplexUnitType unit, float size) => TextSize = unit == ComplexUnitType.Dip ? size * Resources.DisplayMetrics.Density : size;
 
         public void SetTextColor(Color color) => TextColor = color;
 

@@ -1,7 +1,10 @@
 using System.Collections.Generic;
 using Android.App;
 using Android.OS;
+using App.DataContext;
 using App.ViewModel;
+using CommonServiceLocator;
+using DataLibrary.DataContext;
 
 namespace App.Activities
 {
@@ -13,6 +16,14 @@ namespace App.Activities
         private readonly AndroidAlarmListViewModel alarmListViewModel;
 
         public List<string> Causes { get; } = new List<string>();
+
+        /// <summary>
+        /// For Android, which recreates the dialog with this constructor: the alarm list's view model and the causes it lists.
+        /// </summary>
+        public AlarmCauseDialog() : this(App.Locator.AlarmListViewModel)
+        {
+            Causes.AddRange((ServiceLocator.Current.GetInstance<IDataService>() as AppData).Causes);
+        }
 
         public AlarmCauseDialog(AndroidAlarmListViewModel viewModel)
         {

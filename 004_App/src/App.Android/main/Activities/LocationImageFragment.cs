@@ -115,8 +115,9 @@ namespace App.Activities
         {
             ReleaseScreen();
             var user = await AppData.GetUserIdentity();
-            if (screen == null || Activity == null || !IsResumed || screenView != null)
+            if (screen == null || Activity == null || !IsResumed)
                 return;
+            ReleaseScreen();
             screen.PrepareBeingShowed();
             screenView = new YpScreenView(Activity, screen, user == null || !user.IsInRole("SetPoint"));
             imageContainer.AddView(screenView);

@@ -34,7 +34,7 @@ namespace App.Activities.LocationImage.Components
 			SetHeight((int)(_component.Height * _density));
 			SetWidth((int)(_component.Width * _density));
 			SetText(_component.Text, TextView.BufferType.Normal);
-			SetTextSize(ComplexUnitType.Px, (float)_component.FontSize);
+			SetTextSize(ComplexUnitType.Dip, (float)_component.FontSize);
 
 			SetX((int)(_component.Left * _density));
 			SetY((int)(_component.Top * _density));

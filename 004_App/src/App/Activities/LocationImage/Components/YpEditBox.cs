@@ -34,7 +34,10 @@ namespace App.Activities.LocationImage.Components
 				if (_finishedText != value)
 				{
 					_finishedText = value;
-					Text = value;
+					if (Text != value)
+					{
+						Text = value;
+					}
 				}
 			}
 		}

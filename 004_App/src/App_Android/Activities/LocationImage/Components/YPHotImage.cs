@@ -37,7 +37,7 @@ namespace App.Activities.LocationImage.Components
                 _component.FontWeight ? TypefaceStyle.Bold : TypefaceStyle.Normal);
 
             // Set the font size
-            SetTextSize(ComplexUnitType.Px, (float) _component.FontSize);
+            SetTextSize(ComplexUnitType.Dip, (float) _component.FontSize);
 
             // Set the font color
             SetTextColor(Color.ParseColor(_component.FontColor));

@@ -50,7 +50,8 @@ namespace App.Activities
         protected override void OnDestroy()
         {
             Hub.Deactivate();
-            App.Locator.LocationListViewModel.ClearSelected();
+            if (IsFinishing)
+                App.Locator.LocationListViewModel.ClearSelected();
             base.OnDestroy();
         }
     }

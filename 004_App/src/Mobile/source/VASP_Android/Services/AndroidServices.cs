@@ -50,7 +50,7 @@ namespace App.Services
                 .SetTitle(Resource.String.selectCause)
                 .SetItems(causes, (sender, args) => picked.TrySetResult(causes[args.Which]))
                 .SetNegativeButton(Android.Resource.String.Cancel, (sender, args) => picked.TrySetResult(null))
-                .Show());
+                .Show().DismissEvent += (sender, args) => picked.TrySetResult(null));
             return await picked.Task;
         }
     }

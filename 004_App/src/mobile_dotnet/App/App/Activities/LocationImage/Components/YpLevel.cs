@@ -21,7 +21,7 @@ namespace App.Activities.LocationImage.Components
         private int _height;
         private string _backgroundColor;
         private string _componentColor;
-        private bool _isVisible;
+        private bool _isVisible = true;
 
         public YpLevel(Context context, YPScreenViewModel screenViewModel, ref YPLevelViewModel viewModel, ref List<Binding> bindings) : base(context)
         {

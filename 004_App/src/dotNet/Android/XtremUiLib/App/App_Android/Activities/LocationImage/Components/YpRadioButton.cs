@@ -27,7 +27,7 @@ namespace App.Activities.LocationImage.Components
             GroupName = _component.GroupName;
             this.SetText(_component.Text, BufferType.Normal);
             this.SetTypeface(Typeface.Create(_component.Font, TypefaceStyle.Normal), _component.FontWeight ? TypefaceStyle.Bold : TypefaceStyle.Normal);
-            this.SetTextSize(Android.Util.ComplexUnitType.Px, (float)_component.FontSize*0.85f);
+            this.SetTextSize(Android.Util.ComplexUnitType.Dip, (float)_component.FontSize*0.85f);
             this.SetTextColor(Color.ParseColor(_component.FontColor));
             this.SetX(_component.Left * _density);
             this.SetY(_component.Top * _density);

@@ -55,7 +55,7 @@ namespace App.Activities.LocationImage.Components
             SetBackgroundColor(Color.ParseColor(_component.BackgroundColor));
 
             SetTypeface(Typeface.Create(_component.Font, TypefaceStyle.Normal), _component.FontWeight ? TypefaceStyle.Bold : TypefaceStyle.Normal);
-            SetTextSize(Android.Util.ComplexUnitType.Px, (float)_component.FontSize);
+            SetTextSize(Android.Util.ComplexUnitType.Dip, (float)_component.FontSize);
             SetTextColor(Color.ParseColor(_component.FontColor));
             switch (_component.TextAlignment)
             {
