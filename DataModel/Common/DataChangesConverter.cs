@@ -5,7 +5,7 @@ using DataModel.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-namespace Service.Bindings
+namespace DataModel.Common
 {
     /// <summary>
     /// Writes and reads a DataChanges&lt;T&gt; as its lists of updated, removed and deleted items.

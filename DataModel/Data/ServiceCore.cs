@@ -1,7 +1,6 @@
 using DataModel.Common;
 using DataModel.Model;
 using Newtonsoft.Json;
-using Service.Bindings;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using DataModel.Model;
 using Newtonsoft.Json;
-using Service.Bindings;
 using System;
 using System.Runtime.Serialization.Json;
 using System.Threading;

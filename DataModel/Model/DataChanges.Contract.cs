@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 namespace DataModel.Model
 {
-	[JsonConverter(typeof(Service.Bindings.DataChangesConverter))]    
+	[JsonConverter(typeof(DataModel.Common.DataChangesConverter))]    
     [DataContract]
     public partial class DataChanges<T>
     {
