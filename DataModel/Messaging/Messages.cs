@@ -36,18 +36,18 @@ namespace DataModel.Messaging
 		public override string ToString()
 		{
 			Type myType = this.GetType();
-			Type[] mygens = myType.GenericTypeArguments;
+			Type[] genericArguments = myType.GenericTypeArguments;
 			string myName = myType.Name;
-			if (mygens.Length > 0)
+			if (genericArguments.Length > 0)
 			{
 				int tick = myName.IndexOf('`');
 				if (tick >= 0)
 					myName = myName.Substring(0, tick);
 				myName += "<";
-				for (int i = 0; i < mygens.Length; i++)
+				for (int i = 0; i < genericArguments.Length; i++)
 				{
-					myName += mygens[i].Name;
-					if(1 + i < mygens.Length)
+					myName += genericArguments[i].Name;
+					if(1 + i < genericArguments.Length)
 						myName += ",";
 				}
 				myName += ">";
