@@ -47,8 +47,7 @@ namespace DataModel.Common
 
         protected bool FieldExists(string fieldName, JObject jObject)
         {
-            var field = jObject[fieldName] != null;
-            return field;
+            return jObject[fieldName] != null;
         }
     }
 }
