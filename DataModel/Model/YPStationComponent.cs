@@ -37,9 +37,9 @@ namespace DataModel.Model
 			Properties.Add(name, String.Format("{0}", value));
 		}
 
-		public void AddReference(YPReference image)
+		public void AddReference(YPReference reference)
 		{
-			References.Add(image);            
+			References.Add(reference);            
 		}
 
 		public void SetAddress(string address, int format, bool swapMsbLsb)
