@@ -30,7 +30,7 @@ namespace DataModel.Model
         }
 
         public YPAddress(string address)
-            : this(address, 3)
+            : this(address, BaseAddress.BaseTypeWord)
         {
         }
 

@@ -67,7 +67,7 @@ namespace DataModel.Model
             Changed = false;
         }
 
-        public long GetValue(int format = 3, bool swapMsbLsb = false)
+        public long GetValue(int format = BaseAddress.BaseTypeWord, bool swapMsbLsb = false)
         {
             if (Values == null || Values.Count == 0)
                 return 0;
