@@ -221,16 +221,16 @@ namespace SelreRex.ViewModel
                     FontSize = double.Parse(value);
                     break;
                 case "font.bold":
-                    FontWeight = (bool)value.Parse();
+                    FontWeight = value.Parse();
                     break;
                 case "font.color":
                     FontColor = value;
                     break;
                 case "visible":
-                    IsVisible = (bool)value.Parse();
+                    IsVisible = value.Parse();
                     break;
                 case "transparent":
-                    IsTransparent = (bool)value.Parse();
+                    IsTransparent = value.Parse();
                     break;
                 case "alignment":
                 case "textalignment":
@@ -243,7 +243,7 @@ namespace SelreRex.ViewModel
                     Orientation = int.Parse(value);
                     break;
                 case "addressenabled":
-                    IsAddressEnabled = (bool)value.Parse();
+                    IsAddressEnabled = value.Parse();
                     break;
                 default:
                     return false;
