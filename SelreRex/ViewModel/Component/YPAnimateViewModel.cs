@@ -1039,7 +1039,7 @@ namespace TorvoLia.ViewModel.Component
       {
         if (HasAddress == false)
         {
-          Address = new YPAddress(newAddress, 3, false);
+          Address = new YPAddress(newAddress, BaseAddress.BaseTypeWord, false);
           return true;
         }
         else

@@ -867,7 +867,7 @@ namespace TorvoLia.ViewModel.Component
 			}
 			if (Name.Equals(component)) {
 				if (!HasAddress) {
-					Address = new YPAddress (newAddress, 3, false);
+					Address = new YPAddress (newAddress, BaseAddress.BaseTypeWord, false);
 					return true;
 				} else {
 					var newValue = !Address.Equals (newAddress);

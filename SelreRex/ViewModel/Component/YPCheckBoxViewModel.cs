@@ -1246,7 +1246,7 @@ namespace TorvoLia.ViewModel.Component {
 				ValueKnown = false;
 			if (Name.Equals (component)) {
 				if (!HasAddress) {
-					Address = new YPAddress (newAddress, 3, false);
+					Address = new YPAddress (newAddress, BaseAddress.BaseTypeWord, false);
 					return true;
 				}
 					

@@ -1191,7 +1191,7 @@ namespace TorvoLia.ViewModel.Component
 			}
 			if (Name.Equals (component)) {
 				if (!HasAddress) {
-					Address = new YPAddress (newAddress, 3, false);
+					Address = new YPAddress (newAddress, BaseAddress.BaseTypeWord, false);
 					return true;
 				} else {
 					bool isChanged = !Address.Equals (newAddress);

@@ -1165,7 +1165,7 @@ namespace TorvoLia.ViewModel.Component
             {
                 if (!HasAddress)
                 {
-                    this.Address = new YPAddress(newAddress, 3, false);
+                    this.Address = new YPAddress(newAddress, BaseAddress.BaseTypeWord, false);
                     changed = true;
                 }
                 else

@@ -976,7 +976,7 @@ namespace TorvoLia.ViewModel.Component
             {
                 if (!HasAddress)
                 {
-                    Address = new YPAddress(newAddress, 3, false);
+                    Address = new YPAddress(newAddress, BaseAddress.BaseTypeWord, false);
                     return true;//No address yet, Definitely load the value/Edit
                 }
                 var result = !Address.Equals(newAddress);//Not changed, refresh value, might still be old value

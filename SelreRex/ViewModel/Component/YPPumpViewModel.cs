@@ -1280,7 +1280,7 @@ namespace TorvoLia.ViewModel.Component
             {
                 if (!HasAddress)
                 {
-                    Address = new YPAddress(newAddress, 3, false);
+                    Address = new YPAddress(newAddress, BaseAddress.BaseTypeWord, false);
                     return true;
                 }
                 else 

@@ -1013,7 +1013,7 @@ namespace TorvoLia.ViewModel.Component
             {
                 if (!HasAddress)
                 {
-                    Address = new YPAddress(newAddress, 3);
+                    Address = new YPAddress(newAddress, BaseAddress.BaseTypeWord);
                     return true;
                 }
                 else
