@@ -169,8 +169,7 @@ namespace SelreRex.ViewModel
         }
         void UpdateValue()
         {
-            double calcValue = YPValue.GetValue(Format, SwapMsbLsb);
-            Value = GetCalculatedValue(calcValue);
+            Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
             if (UpdateOnSetValue)
             {
                 UpdateDisplayValue();

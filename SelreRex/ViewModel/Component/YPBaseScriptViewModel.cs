@@ -664,8 +664,7 @@ namespace TorvoLia.ViewModel.Component
 
 		private void UpdateValue()
 		{
-			var value = YPValue.GetValue (Format, SwapMsbLsb);
-			Value = GetCalculatedValue (value);
+			Value = GetCalculatedValue (YPValue.GetValue (Format, SwapMsbLsb));
 			if (UpdateOnSetValue) {
 				UpdateDisplayValue ();
 			}

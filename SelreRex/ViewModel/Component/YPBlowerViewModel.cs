@@ -815,9 +815,7 @@ namespace TorvoLia.ViewModel.Component
 
         private void UpdateValue()
         {
-           double v = YPValue.GetValue(Format, SwapMsbLsb);
-
-            Value = GetCalculatedValue(v);
+            Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
 
             if (UpdateOnSetValue)  UpdateDisplayValue();
         }

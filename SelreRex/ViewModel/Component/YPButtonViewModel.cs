@@ -941,8 +941,7 @@ namespace TorvoLia.ViewModel.Component
 
         void UpdateValue()
         {
-            double calcedValue = YPValue.GetValue(Format, SwapMsbLsb);
-            Value = GetCalculatedValue(calcedValue);
+            Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
             if (UpdateOnSetValue)
             {
                 UpdateDisplayValue();

@@ -1001,8 +1001,7 @@ namespace TorvoLia.ViewModel.Component {
 
         private void UpdateValue()
         {
-		    double temp = YPValue.GetValue(Format, SwapMsbLsb);
-			Value = GetCalculatedValue (temp);
+			Value = GetCalculatedValue (YPValue.GetValue(Format, SwapMsbLsb));
             if (UpdateOnSetValue)
                 UpdateDisplayValue();
         }

@@ -877,8 +877,7 @@ namespace TorvoLia.ViewModel.Component
 
 		private void UpdateValue ()
 		{
-			double test = YPValue.GetValue (Format, SwapMsbLsb);
-			Value = GetCalculatedValue (test);
+			Value = GetCalculatedValue (YPValue.GetValue (Format, SwapMsbLsb));
 			if (UpdateOnSetValue) {
 				UpdateDisplayValue ();
 			}

@@ -933,8 +933,7 @@ namespace TorvoLia.ViewModel.Component
         
         private void UpdateValue()
         {
-            double value = YPValue.GetValue(Format, SwapMsbLsb);
-            Value = GetCalculatedValue(value);
+            Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
             if (UpdateOnSetValue)
             {
                 UpdateDisplayValue();

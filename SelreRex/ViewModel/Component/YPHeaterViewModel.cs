@@ -794,9 +794,7 @@ namespace TorvoLia.ViewModel.Component
 
 		private void UpdateValue()
 		{
-			double uncalculatedValue = YPValue.GetValue(Format, SwapMsbLsb);
-
-			Value = GetCalculatedValue(uncalculatedValue);
+			Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
 			if (UpdateOnSetValue)
 			{
 				UpdateDisplayValue();

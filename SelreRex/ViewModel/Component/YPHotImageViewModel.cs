@@ -822,8 +822,7 @@ namespace TorvoLia.ViewModel.Component
 
         private void UpdateValue()
         {
-            double valueTemp = YPValue.GetValue(Format, SwapMsbLsb);
-            Value = GetCalculatedValue(valueTemp);
+            Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
             if (UpdateOnSetValue)
                 UpdateDisplayValue();
         }

@@ -407,8 +407,7 @@ namespace TorvoLia.ViewModel.Component
 
         private void UpdateValue()
         {
-            var measuredValue = YPValue.GetValue(Format, SwapMsbLsb);
-            Value = GetCalculatedValue(measuredValue);
+            Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
             if(UpdateOnSetValue)
             {
                 UpdateDisplayValue();

@@ -1057,8 +1057,7 @@ namespace TorvoLia.ViewModel.Component
 
         private void UpdateValue()
         {
-            double value1 = YPValue.GetValue(Format, SwapMsbLsb);
-            Value = GetCalculatedValue(value1);
+            Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
 
             if (UpdateOnSetValue)
             {

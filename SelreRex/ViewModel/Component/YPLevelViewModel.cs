@@ -965,9 +965,7 @@ namespace TorvoLia.ViewModel.Component
     private bool UpdateOnSetValue;
     void UpdateValue()
     {
-			var newValue = YPValue.GetValue(Format, SwapMsbLsb);
-
-			Value = GetCalculatedValue(newValue);
+			Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
 
 			if (UpdateOnSetValue)
 			{

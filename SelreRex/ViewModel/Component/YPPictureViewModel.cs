@@ -770,8 +770,7 @@ namespace TorvoLia.ViewModel.Component
 
     private void UpdateValue()
     {
-      var rValue = YPValue.GetValue(Format , SwapMsbLsb);
-      Value = GetCalculatedValue(rValue);
+      Value = GetCalculatedValue(YPValue.GetValue(Format , SwapMsbLsb));
       if (UpdateOnSetValue)
       {
         UpdateDisplayValue();

@@ -928,8 +928,7 @@ namespace TorvoLia.ViewModel.Component
 
         private void UpdateValue()
         {
-            double tempValue = YPValue.GetValue(Format, SwapMsbLsb);
-            Value = GetCalculatedValue(tempValue);
+            Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
             if (UpdateOnSetValue)
             {
                 UpdateDisplayValue();

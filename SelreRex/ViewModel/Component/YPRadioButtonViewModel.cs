@@ -659,8 +659,7 @@ namespace TorvoLia.ViewModel.Component
 
         private void UpdateValue()
         {
-            var valueTmp = YPValue.GetValue(Format, SwapMsbLsb);
-            Value = GetCalculatedValue(valueTmp);
+            Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
 
             if (UpdateOnSetValue)
             {

@@ -758,8 +758,7 @@ namespace TorvoLia.ViewModel.Component
 
 		private void UpdateValue()
 		{
-			double newVal = YPValue.GetValue(Format, SwapMsbLsb);
-			Value = GetCalculatedValue(newVal);
+			Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
 			if (UpdateOnSetValue)
 			{
 				UpdateDisplayValue();

@@ -688,9 +688,7 @@ namespace TorvoLia.ViewModel.Component
 
         private void UpdateValue()
         {
-            var newValue = YPValue.GetValue(Format, SwapMsbLsb);
-
-            Value = GetCalculatedValue(newValue);
+            Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
             if (UpdateOnSetValue)
                 UpdateDisplayValue();
         }
