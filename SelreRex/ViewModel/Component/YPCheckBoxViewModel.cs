@@ -1187,8 +1187,7 @@ namespace TorvoLia.ViewModel.Component {
 
 		public string StripString(string value)
 		{
-			string temp = value;
-			return new string ((from c in temp where char.IsDigit (c) || c == '-' select c).ToArray ());
+			return new string ((from c in value where char.IsDigit (c) || c == '-' select c).ToArray ());
 		}
 
 		public bool TryGetOriginalValue(string value, out double newValue)

@@ -1123,8 +1123,7 @@ namespace TorvoLia.ViewModel.Component
 
 		public string StripString (string value)
 		{
-			string retVal = value;
-			return new string (retVal.Where (c => char.IsDigit (c) || c == '-').ToArray ());
+			return new string (value.Where (c => char.IsDigit (c) || c == '-').ToArray ());
 		}
 
 		public bool TryGetOriginalValue (string value, out double newValue)

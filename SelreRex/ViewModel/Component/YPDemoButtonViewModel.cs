@@ -1101,8 +1101,7 @@ namespace TorvoLia.ViewModel.Component
 
         public string StripString(string value) 
         {
-            string val = value;
-            return new string(val.Where(c => Char.IsDigit(c) || c == '-').ToArray());
+            return new string(value.Where(c => Char.IsDigit(c) || c == '-').ToArray());
         }
 
         public bool TryGetOriginalValue(string value, out double newValue)

@@ -1072,8 +1072,7 @@ namespace TorvoLia.ViewModel.Component
 
 		public string StripString(string value)
 		{
-			string ret = value;
-			return new string(ret.Where(c => Char.IsDigit(c) || (c == '-')).ToArray());
+			return new string(value.Where(c => Char.IsDigit(c) || (c == '-')).ToArray());
 		}
 
 		public bool TryGetOriginalValue(string value, out double newValue)

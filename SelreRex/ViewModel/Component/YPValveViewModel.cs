@@ -942,8 +942,7 @@ namespace TorvoLia.ViewModel.Component
 
         public string StripString(string value)
         {
-            string s = value;
-            return new string(s.Where(c => char.IsDigit(c) || c == '-').ToArray());
+            return new string(value.Where(c => char.IsDigit(c) || c == '-').ToArray());
         }
 
         public bool TryGetOriginalValue(string value, out double newValue)
