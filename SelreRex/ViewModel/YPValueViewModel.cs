@@ -41,8 +41,7 @@ namespace SelreRex.ViewModel
         }
         public override bool SetProperty(string name, string value)
         {
-            string tollowerName = name.ToLower();
-            if(tollowerName=="value")
+            if(name.ToLower()=="value")
             {
                 ValueKnown = true;
             }

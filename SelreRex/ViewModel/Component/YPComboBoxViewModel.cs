@@ -84,8 +84,7 @@ namespace TorvoLia.ViewModel.Component
 					}
 					else if (current is YPTextReference)
 					{
-						YPTextReference text = current as YPTextReference;
-						Text = text.Text;
+						Text = (current as YPTextReference).Text;
 					}
 				}
 			}
@@ -791,8 +790,7 @@ namespace TorvoLia.ViewModel.Component
 					luaInterpreter.Execute (script, this);
 				} catch (Exception ex) {
 					// script has crashed or has a bug...
-					var errMsg = new ServiceScriptExceptionEvent(ex, Name, ParentComponent?.Name, script);
-					Messenger.Default.Send<ServiceEvent>(errMsg);
+					Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(ex, Name, ParentComponent?.Name, script));
 
 				}
 			}

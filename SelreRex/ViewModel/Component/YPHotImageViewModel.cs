@@ -861,8 +861,7 @@ namespace TorvoLia.ViewModel.Component
                     return Value;
                 else
                 {
-                    YPAddressValue temp = GetValue();
-                    return temp.GetValue(Format, SwapMsbLsb);
+                    return GetValue().GetValue(Format, SwapMsbLsb);
                 }
             }
             else if (ParentComponent != null)

@@ -948,8 +948,7 @@ namespace TorvoLia.ViewModel.Component
                     }
                     catch (Exception e)
                     {
-                        ServiceEvent se = new ServiceScriptExceptionEvent(e, Name, ParentComponent?.Name, script);
-                        Messenger.Default.Send(se);
+                        Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(e, Name, ParentComponent?.Name, script));
                     }
                 }
             }

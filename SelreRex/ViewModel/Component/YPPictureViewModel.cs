@@ -747,8 +747,7 @@ namespace TorvoLia.ViewModel.Component
 
       if (doUpdate | update)
       {
-        var type = Type;
-        switch (type)
+        switch (Type)
         {
           case "YPScript":
             {
@@ -827,8 +826,7 @@ namespace TorvoLia.ViewModel.Component
 
     private void UpdateOnValue(int newValue)
     {
-      var type = Type;
-      switch (type)
+      switch (Type)
       {
         case "YPAnimate":
           if (Enabled != ((newValue & 1) != 0))
