@@ -845,7 +845,7 @@ namespace TorvoLia.ViewModel.Component
       if (index >= ComponentData.References.Count)
         index = 1;
 
-      SetCurrent((YPReference)ComponentData.References[index]);
+      SetCurrent(ComponentData.References[index]);
     }
 
 

@@ -55,7 +55,7 @@ namespace TorvoLia.ViewModel.Component
 			set {
 				if (Set (ref _EditChanged, value)) {
 					if (IsEnabled) {
-						Messenger.Default.Send (new NotifyEditChangedMessage (this), ((IBase)ParentComponent).ID);
+						Messenger.Default.Send (new NotifyEditChangedMessage (this), ParentComponent.ID);
 					}
 				}
 			}
