@@ -328,11 +328,11 @@ namespace TorvoLia.ViewModel.Component
         if (string.IsNullOrWhiteSpace(GroupName))
           return _IsVisible;
 
-        object IV = GetPropertyValue(GroupName, "visible");
+        object groupVisible = GetPropertyValue(GroupName, "visible");
 
-        if (IV == null) return _IsVisible;
+        if (groupVisible == null) return _IsVisible;
 
-        if (!(bool)IV) return false;
+        if (!(bool)groupVisible) return false;
 
         return _IsVisible;
       }

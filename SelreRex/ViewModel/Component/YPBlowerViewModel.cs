@@ -309,9 +309,9 @@ namespace TorvoLia.ViewModel.Component
             get
             {
                 if (string.IsNullOrWhiteSpace(GroupName)) return _IsVisible;
-                var gv = GetPropertyValue(GroupName, "visible");
-                if (gv == null) return _IsVisible;
-                if ((bool)gv == false) return false;
+                var groupVisible = GetPropertyValue(GroupName, "visible");
+                if (groupVisible == null) return _IsVisible;
+                if ((bool)groupVisible == false) return false;
                 return _IsVisible;
             }
             set { if (Set(ref _IsVisible, value) && ParentComponent != null && Type.Equals("YPLevel")) ParentComponent.ParentPropertyChanged(Name, "IsVisible"); }

@@ -380,9 +380,9 @@ namespace TorvoLia.ViewModel.Component
 		public bool IsVisible {
 			get {
 				if (!string.IsNullOrWhiteSpace (GroupName)) {
-					object test = GetPropertyValue (GroupName, "visible");
-					if (test != null) {
-						if (!(bool) test) {
+					object groupVisible = GetPropertyValue (GroupName, "visible");
+					if (groupVisible != null) {
+						if (!(bool) groupVisible) {
 							return false;
 						}
 					}

@@ -404,8 +404,8 @@ namespace TorvoLia.ViewModel.Component
             {
                 if (!string.IsNullOrWhiteSpace(GroupName))
                 {
-                    var g = GetPropertyValue(GroupName, "visible");
-                    if (g != null && !(bool)g)
+                    var groupVisible = GetPropertyValue(GroupName, "visible");
+                    if (groupVisible != null && !(bool)groupVisible)
                         return false;
                 }
                 return _IsVisible;

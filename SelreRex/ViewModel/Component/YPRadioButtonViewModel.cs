@@ -457,9 +457,9 @@ namespace TorvoLia.ViewModel.Component
             get
             {
                 if (string.IsNullOrWhiteSpace(GroupName)) return _IsVisible;
-                var parameter = GetPropertyValue(GroupName, "visible");
-                if (parameter == null) return _IsVisible;
-                return ((bool)parameter) ? _IsVisible : false;
+                var groupVisible = GetPropertyValue(GroupName, "visible");
+                if (groupVisible == null) return _IsVisible;
+                return ((bool)groupVisible) ? _IsVisible : false;
             }
             set
             {
