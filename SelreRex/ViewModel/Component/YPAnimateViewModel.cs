@@ -807,13 +807,13 @@ namespace TorvoLia.ViewModel.Component
         {
             if (ComponentData.References.Count > 0)
             {
-                var ListOfRef = (from z in ComponentData.References where z.IsDefault == true select z).FirstOrDefault();
+                var reference = (from z in ComponentData.References where z.IsDefault == true select z).FirstOrDefault();
 
-                if (ListOfRef == null)
-                    ListOfRef = ComponentData.References.FirstOrDefault();
+                if (reference == null)
+                    reference = ComponentData.References.FirstOrDefault();
 
-                if (ListOfRef != null)
-                    SetCurrent(ListOfRef);
+                if (reference != null)
+                    SetCurrent(reference);
             }
     }
 

@@ -824,15 +824,15 @@ namespace TorvoLia.ViewModel.Component
         {
             if (ComponentData.References.Count > 0)
             {
-                var setstring = ComponentData.References.FirstOrDefault(x => x.IsDefault);
-                if (setstring == null)
+                var reference = ComponentData.References.FirstOrDefault(x => x.IsDefault);
+                if (reference == null)
                 {
-                    setstring = ComponentData.References.FirstOrDefault();
+                    reference = ComponentData.References.FirstOrDefault();
 
                 }
-                if (setstring != null)
+                if (reference != null)
                 {
-                    SetCurrent(setstring);
+                    SetCurrent(reference);
                 }
             }
         }

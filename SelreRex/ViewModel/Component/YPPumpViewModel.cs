@@ -1026,13 +1026,13 @@ namespace TorvoLia.ViewModel.Component
         {
             if (ComponentData.References.Count > 0)
             {
-                var value = ComponentData.References.FirstOrDefault(x => x.IsDefault);
+                var reference = ComponentData.References.FirstOrDefault(x => x.IsDefault);
 
-                if (value == null)
-                    value = ComponentData.References.FirstOrDefault();
+                if (reference == null)
+                    reference = ComponentData.References.FirstOrDefault();
 
-                if (value != null)
-                    SetCurrent(value);
+                if (reference != null)
+                    SetCurrent(reference);
             }
         }
 

@@ -786,12 +786,12 @@ namespace TorvoLia.ViewModel.Component
         {
             if (ComponentData.References.Count > 0)
             {
-                var x = ComponentData.References.FirstOrDefault(l => l.IsDefault);
-                if (x == null)
-                    x = ComponentData.References.FirstOrDefault();
+                var reference = ComponentData.References.FirstOrDefault(l => l.IsDefault);
+                if (reference == null)
+                    reference = ComponentData.References.FirstOrDefault();
 
-                if (x != null)
-                    SetCurrent(x);
+                if (reference != null)
+                    SetCurrent(reference);
 
             }
         }
@@ -819,13 +819,13 @@ namespace TorvoLia.ViewModel.Component
 
         public void SetNext()
         {
-            var item = ComponentData.References.IndexOf(CurrentReference);
-            item++;
+            var index = ComponentData.References.IndexOf(CurrentReference);
+            index++;
 
-            if (item >= ComponentData.References.Count)
-                item = 1;
+            if (index >= ComponentData.References.Count)
+                index = 1;
 
-            SetCurrent(ComponentData.References[item]);
+            SetCurrent(ComponentData.References[index]);
         }
         public async void SetCurrentImage(YPImageReference reference)
         {
