@@ -869,9 +869,9 @@ namespace TorvoLia.ViewModel.Component
 					Address = new YPAddress (newAddress, BaseAddress.BaseTypeWord, false);
 					return true;
 				} else {
-					var newValue = !Address.Equals (newAddress);
+					var changed = !Address.Equals (newAddress);
 					Address.SetAddress (newAddress);
-					return newValue;
+					return changed;
 				}
 			} else {
 				return ParentComponent != null && ParentComponent.SetComponentAddress (component, newAddress);

@@ -887,11 +887,11 @@ namespace TorvoLia.ViewModel.Component
 
         public void SetValue(YPAddressValue item, bool update = false)
         {
-            bool newValue = this.HasValue ? !(item.Equals(YPValue)) : true;
+            bool changed = this.HasValue ? !(item.Equals(YPValue)) : true;
             if (DefaultSet)
             {
                 this.DefaultSet = false;
-                newValue = true;
+                changed = true;
             }
             if (YPValue != null)
             {
@@ -912,7 +912,7 @@ namespace TorvoLia.ViewModel.Component
                     comp.RunValueScript();
                 }
             }
-            if (newValue || update)
+            if (changed || update)
             {
                 switch (this.Type)
                 {

@@ -747,11 +747,11 @@ namespace TorvoLia.ViewModel.Component
         }
         public void SetValue(YPAddressValue item, bool update = false)
         {
-            bool newHasValue = !HasValue || !item.Equals(YPValue);
+            bool changed = !HasValue || !item.Equals(YPValue);
             if (DefaultSet)
             {
                 DefaultSet = false;
-                newHasValue = true;
+                changed = true;
             }
             if (YPValue != null)
             {
@@ -772,7 +772,7 @@ namespace TorvoLia.ViewModel.Component
 					component.RunValueScript();
 				}
 			}
-			if (newHasValue || update)
+			if (changed || update)
 			{
 				switch (Type)
 				{

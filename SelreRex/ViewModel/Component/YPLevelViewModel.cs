@@ -907,13 +907,13 @@ namespace TorvoLia.ViewModel.Component
 
     public void SetValue(YPAddressValue item, bool update = false)
     {
-			var setor = HasValue ? !item.Equals(YPValue) : true;
+			var changed = HasValue ? !item.Equals(YPValue) : true;
 
 			// if the value is set from default, set the value even though items are equal
 			if (DefaultSet)
 			{
 				DefaultSet = false;
-				setor = true;
+				changed = true;
 			}
 			if (YPValue != null)
 			{
@@ -934,7 +934,7 @@ namespace TorvoLia.ViewModel.Component
         }
       }
 
-      if (setor || update)
+      if (changed || update)
 			{
         switch (Type)
         {
@@ -951,7 +951,7 @@ namespace TorvoLia.ViewModel.Component
       UpdateOnValue((int)Value);
 
 			// of original value changed
-			if (setor || update)
+			if (changed || update)
 			{
 				RaisePropertyChanged("LevelHeight");
 				if (Type == "YPLevelSetPointIndicator")

@@ -1115,9 +1115,9 @@ namespace TorvoLia.ViewModel.Component
         }
         else
         {
-          var newValue = !Address.Equals(newAddress);
+          var changed = !Address.Equals(newAddress);
           Address.SetAddress(newAddress);
-          return newValue;
+          return changed;
         }
       }
       else if (ParentComponent != null)
