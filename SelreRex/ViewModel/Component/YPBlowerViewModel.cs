@@ -959,13 +959,13 @@ namespace TorvoLia.ViewModel.Component
             if (secCount > 0)
             {
                 double multiplier = Math.Pow(10, secCount);
-                var v3 = value / multiplier;
-                var isways = v3 < 0;
-                if (v3 < 0) v3 = v3 * -1;
-                double v1 = Math.Floor(v3);
-                double v2 = Math.Floor(Math.Abs(value) - v1*multiplier);
-                return (isways ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}",
-                                     v1, seperator, v2);
+                var scaledValue = value / multiplier;
+                var isNegative = scaledValue < 0;
+                if (scaledValue < 0) scaledValue = scaledValue * -1;
+                double pre = Math.Floor(scaledValue);
+                double post = Math.Floor(Math.Abs(value) - pre*multiplier);
+                return (isNegative ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}",
+                                     pre, seperator, post);
             }
 
             return string.Format("{0" + GetZeros(preCount) + "}", value);

@@ -1116,8 +1116,8 @@ namespace TorvoLia.ViewModel.Component
             int preCount, secCount;
             char seperator;
             GetCounts(out preCount, out secCount, out seperator);
-            var valueb = value.Split(new[] { seperator });
-            var strippedValue = valueb.Length > 1 ? string.Format("{0}{1}{2}", StripString(valueb[0]), CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, StripString(valueb[1])) : StripString(value);
+            var parts = value.Split(new[] { seperator });
+            var strippedValue = parts.Length > 1 ? string.Format("{0}{1}{2}", StripString(parts[0]), CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, StripString(parts[1])) : StripString(value);
             var ret = double.TryParse(strippedValue, out newValue);
             if (ret && secCount > 0)
             {

@@ -965,7 +965,7 @@ namespace TorvoLia.ViewModel.Component
 
     private void GetCounts(out int preCount, out int secCount , out char seperator)
     {
-      var PreDecimal = false;
+      var afterDecimal = false;
       seperator = '.';
       preCount = 0;
       secCount = 0;
@@ -979,7 +979,7 @@ namespace TorvoLia.ViewModel.Component
         var c = Masker[i];
         if (c == '#' || c == '*')
         {
-          if (PreDecimal)
+          if (afterDecimal)
           {
             secCount++;
           }
@@ -991,7 +991,7 @@ namespace TorvoLia.ViewModel.Component
         else
         {
           seperator = c;
-          PreDecimal = true;
+          afterDecimal = true;
         }
       }
     }
@@ -1057,11 +1057,11 @@ namespace TorvoLia.ViewModel.Component
       int secCount;
       char seperator;
       GetCounts(out preCount, out secCount, out seperator);
-      var aValue = value.Split(seperator);
+      var parts = value.Split(seperator);
 
-      var result = double.TryParse(aValue.Length > 1
-        ? string.Format("{0}{1}{2}", StripString(aValue[0]) , CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator ,
-            StripString(aValue[1])) : StripString(value), out newValue);
+      var result = double.TryParse(parts.Length > 1
+        ? string.Format("{0}{1}{2}", StripString(parts[0]) , CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator ,
+            StripString(parts[1])) : StripString(value), out newValue);
       if (result && secCount > 0)
       {
         var multiplier = Math.Pow(10, secCount);

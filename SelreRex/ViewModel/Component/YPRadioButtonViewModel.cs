@@ -1048,7 +1048,7 @@ namespace TorvoLia.ViewModel.Component
 
         private void GetCounts(out int preCount, out int secCount, out char seperator)
         {
-            var preDot = false;
+            var afterDot = false;
             seperator = '.';
             preCount = 0;
             secCount = 0;
@@ -1057,7 +1057,7 @@ namespace TorvoLia.ViewModel.Component
             {
                 if (c == '#' || c == '*')
                 {
-                    if (preDot)
+                    if (afterDot)
                     {
                         secCount++;
                     }
@@ -1069,7 +1069,7 @@ namespace TorvoLia.ViewModel.Component
                 else
                 {
                     seperator = c;
-                    preDot = true;
+                    afterDot = true;
                 }
             }
         }
@@ -1096,12 +1096,12 @@ namespace TorvoLia.ViewModel.Component
                         negative = true;
                         temp = temp * -1;
                     }
-                    double temp1 = Math.Floor(temp);
-                    double temp2 = Math.Floor(Math.Abs(value) - temp1 * fract);
+                    double pre = Math.Floor(temp);
+                    double post = Math.Floor(Math.Abs(value) - pre * fract);
 
 
                     return (negative ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}",
-                                                temp1, sep, temp2);
+                                                pre, sep, post);
                 }
                 return (string.Format("{0" + GetZeros(preCount) + "}", value));
 
