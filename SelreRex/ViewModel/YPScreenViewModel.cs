@@ -175,19 +175,19 @@ namespace SelreRex.ViewModel
             RaisePropertyChanged("ScreenName");
         }
         
-        private async Task SetScreen(YPStationScreen ScreenData)
+        private async Task SetScreen(YPStationScreen screen)
         {
-            SetComponent(ScreenData, ScreenData);
+            SetComponent(screen, screen);
 
             List<IYPBaseViewModel> updates = new List<IYPBaseViewModel>();
 
-            foreach (YPStationComponent item in ScreenData.ComponentList)
+            foreach (YPStationComponent item in screen.ComponentList)
             {
 				IYPBaseViewModel viewModel = CreateComponentViewModel(item);
 
 				Dispatcher.Invoke(() =>
 				{
-					viewModel.SetComponent(ScreenData, item);
+					viewModel.SetComponent(screen, item);
 				});
 
 				if (!ImageItems.Contains(viewModel))
@@ -469,18 +469,18 @@ namespace SelreRex.ViewModel
 			bool found = false;
 			for (int i = 0; i < ImageItems.Count; i++)
 			{
-				var ast = ImageItems[i];
-				if (ast.Name.Equals(component))
+				var item = ImageItems[i];
+				if (item.Name.Equals(component))
 				{
-					if (ast.Type.Equals("YPLevel") && property.Equals("color"))
+					if (item.Type.Equals("YPLevel") && property.Equals("color"))
 						property = property.Replace("color", "componentcolor");
-					ast.SetProperty(property, value);
+					item.SetProperty(property, value);
 					found = true;
 				}
 
-				if (property.ToLower().Equals("visible") && !string.IsNullOrWhiteSpace(ast.GroupName) && ast.GroupName.Equals(component))
+				if (property.ToLower().Equals("visible") && !string.IsNullOrWhiteSpace(item.GroupName) && item.GroupName.Equals(component))
 				{
-					ast.SetProperty(property, value);
+					item.SetProperty(property, value);
 				}
 			}
 

@@ -357,8 +357,8 @@ namespace TorvoLia.ViewModel.Component
             Type = component.Type;
 
             Index = component.Index;
-            foreach (KeyValuePair<string, string> key in @component.Properties)
-                SetProperty(key.Key, key.Value);
+            foreach (KeyValuePair<string, string> pair in component.Properties)
+                SetProperty(pair.Key, pair.Value);
         }
 
         public void OnSetProperty(string component, string element, string value)

@@ -915,9 +915,9 @@ namespace TorvoLia.ViewModel.Component
             if (ValueKnown == false)
             {
                 ValueKnown = true;
-                foreach (SelreRex.ViewModel.IScriptComponent kv in CallWhenValueKnown)
+                foreach (SelreRex.ViewModel.IScriptComponent component in CallWhenValueKnown)
                 {
-                    kv.RunValueScript();
+                    component.RunValueScript();
                 }
             }
             if (doupdate || update)
@@ -1076,13 +1076,13 @@ namespace TorvoLia.ViewModel.Component
             if (secCount > 0)
             {
                 double divider = Math.Pow(10, secCount);
-                double returnvalue = value / divider;
-                bool isNegative = returnvalue < 0;
-                if (returnvalue < 0)
+                double scaledValue = value / divider;
+                bool isNegative = scaledValue < 0;
+                if (scaledValue < 0)
                 {
-                    returnvalue *= -1;
+                    scaledValue *= -1;
                 }
-                double prevalue = Math.Floor(returnvalue);
+                double prevalue = Math.Floor(scaledValue);
                 double postvalue = Math.Floor(Math.Abs(value) - (prevalue * divider));
 
                 return (isNegative ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}", prevalue, seperator, postvalue);
@@ -1133,9 +1133,9 @@ namespace TorvoLia.ViewModel.Component
             }
             return parsed;
         }
-        private double GetCalculatedValue(double Value)
+        private double GetCalculatedValue(double value)
         {
-            double CalcValue = Value;
+            double CalcValue = value;
             if ((MeasuredValue2 - MeasuredValue1) != 0)
             {
                 CalcValue = EngineeringValue1 + ((CalcValue - MeasuredValue1) * ((EngineeringValue2 - EngineeringValue1) / (MeasuredValue2 - MeasuredValue1)));

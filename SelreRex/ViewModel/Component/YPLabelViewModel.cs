@@ -494,9 +494,9 @@ namespace TorvoLia.ViewModel.Component
         {
             Type = component.Type;
             Index = component.Index;
-            foreach (KeyValuePair<string, string> dics in component.Properties)
+            foreach (KeyValuePair<string, string> pair in component.Properties)
             {
-                SetProperty(dics.Key, dics.Value);
+                SetProperty(pair.Key, pair.Value);
             }
         }
 
@@ -840,9 +840,9 @@ namespace TorvoLia.ViewModel.Component
             {
                 UpdateValue();
 
-                foreach (IScriptComponent pc in CallWhenValueKnown)
+                foreach (IScriptComponent component in CallWhenValueKnown)
                 {
-                    pc.RunValueScript();
+                    component.RunValueScript();
                 }
             }
         }
