@@ -11,7 +11,7 @@ using Newtonsoft.Json;
 namespace SelreRex.YPClient
 {
     /// <summary>
-    /// The app's session with the srcada server: each frame is a WebMessage; replies find their request by RequestID,
+    /// The app's session with the SCADA server: each frame is a WebMessage; replies find their request by RequestID,
     /// everything else is pushed to OnServiceMessageReceived.
     /// </summary>
     public class WebContext : BaseWebClient, IServiceMessageHandler

@@ -41,7 +41,7 @@ namespace TorvoLia.ViewModel.Component
         private bool _EditChanged;
         /// <summary>
         /// Signals that a control on the screen was changed by the used.
-        /// EditText could change without this property changing (getting a new value from the DORVONIX)
+        /// EditText could change without this property changing (getting a new value from the server)
         /// </summary>
         public bool EditChanged
         {
