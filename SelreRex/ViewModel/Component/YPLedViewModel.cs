@@ -1078,9 +1078,9 @@ namespace TorvoLia.ViewModel.Component
                 {
                     calcValue *= -1;
                 }
-                var valuep1 = Math.Floor(calcValue);
-                var valuep2 = Math.Floor(Math.Abs(value) - valuep1 * mul);
-                return (isNeg ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}", valuep1, seperator, valuep2);
+                var pre = Math.Floor(calcValue);
+                var post = Math.Floor(Math.Abs(value) - pre * mul);
+                return (isNeg ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}", pre, seperator, post);
 
             }
             return string.Format("{0" + GetZeros(preCount) + "}", value);
