@@ -41,8 +41,7 @@ namespace SelreRex.ViewModel
         }
         public override bool SetProperty(string name, string value)
         {
-            string tollowerName = name.ToLower();
-            if(tollowerName=="value")
+            if(name.ToLower()=="value")
             {
                 ValueKnown = true;
             }
@@ -169,8 +168,7 @@ namespace SelreRex.ViewModel
         }
         void UpdateValue()
         {
-            double calcValue = YPValue.GetValue(Format, SwapMsbLsb);
-            Value = GetCalculatedValue(calcValue);
+            Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
             if (UpdateOnSetValue)
             {
                 UpdateDisplayValue();

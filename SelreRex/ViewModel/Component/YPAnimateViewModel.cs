@@ -328,11 +328,11 @@ namespace TorvoLia.ViewModel.Component
         if (string.IsNullOrWhiteSpace(GroupName))
           return _IsVisible;
 
-        object IV = GetPropertyValue(GroupName, "visible");
+        object groupVisible = GetPropertyValue(GroupName, "visible");
 
-        if (IV == null) return _IsVisible;
+        if (groupVisible == null) return _IsVisible;
 
-        if (!(bool)IV) return false;
+        if (!(bool)groupVisible) return false;
 
         return _IsVisible;
       }
@@ -713,8 +713,7 @@ namespace TorvoLia.ViewModel.Component
 
     private void UpdateValue()
     {
-      double v = YPValue.GetValue(Format, SwapMsbLsb);
-      Value = GetCalculatedValue(v);
+      Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
 
       if (UpdateOnSetValue)
         UpdateDisplayValue();
@@ -808,13 +807,13 @@ namespace TorvoLia.ViewModel.Component
         {
             if (ComponentData.References.Count > 0)
             {
-                var ListOfRef = (from z in ComponentData.References where z.IsDefault == true select z).FirstOrDefault();
+                var reference = (from z in ComponentData.References where z.IsDefault == true select z).FirstOrDefault();
 
-                if (ListOfRef == null)
-                    ListOfRef = ComponentData.References.FirstOrDefault();
+                if (reference == null)
+                    reference = ComponentData.References.FirstOrDefault();
 
-                if (ListOfRef != null)
-                    SetCurrent(ListOfRef);
+                if (reference != null)
+                    SetCurrent(reference);
             }
     }
 
@@ -846,7 +845,7 @@ namespace TorvoLia.ViewModel.Component
       if (index >= ComponentData.References.Count)
         index = 1;
 
-      SetCurrent((YPReference)ComponentData.References[index]);
+      SetCurrent(ComponentData.References[index]);
     }
 
 
@@ -1039,7 +1038,7 @@ namespace TorvoLia.ViewModel.Component
       {
         if (HasAddress == false)
         {
-          Address = new YPAddress(newAddress, 3, false);
+          Address = new YPAddress(newAddress, BaseAddress.BaseTypeWord, false);
           return true;
         }
         else

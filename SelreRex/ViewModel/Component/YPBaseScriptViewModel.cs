@@ -664,8 +664,7 @@ namespace TorvoLia.ViewModel.Component
 
 		private void UpdateValue()
 		{
-			var value = YPValue.GetValue (Format, SwapMsbLsb);
-			Value = GetCalculatedValue (value);
+			Value = GetCalculatedValue (YPValue.GetValue (Format, SwapMsbLsb));
 			if (UpdateOnSetValue) {
 				UpdateDisplayValue ();
 			}
@@ -867,12 +866,12 @@ namespace TorvoLia.ViewModel.Component
 			}
 			if (Name.Equals(component)) {
 				if (!HasAddress) {
-					Address = new YPAddress (newAddress, 3, false);
+					Address = new YPAddress (newAddress, BaseAddress.BaseTypeWord, false);
 					return true;
 				} else {
-					var newValue = !Address.Equals (newAddress);
+					var changed = !Address.Equals (newAddress);
 					Address.SetAddress (newAddress);
-					return newValue;
+					return changed;
 				}
 			} else {
 				return ParentComponent != null && ParentComponent.SetComponentAddress (component, newAddress);

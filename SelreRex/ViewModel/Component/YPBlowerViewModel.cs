@@ -309,9 +309,9 @@ namespace TorvoLia.ViewModel.Component
             get
             {
                 if (string.IsNullOrWhiteSpace(GroupName)) return _IsVisible;
-                var gv = GetPropertyValue(GroupName, "visible");
-                if (gv == null) return _IsVisible;
-                if ((bool)gv == false) return false;
+                var groupVisible = GetPropertyValue(GroupName, "visible");
+                if (groupVisible == null) return _IsVisible;
+                if ((bool)groupVisible == false) return false;
                 return _IsVisible;
             }
             set { if (Set(ref _IsVisible, value) && ParentComponent != null && Type.Equals("YPLevel")) ParentComponent.ParentPropertyChanged(Name, "IsVisible"); }
@@ -357,8 +357,8 @@ namespace TorvoLia.ViewModel.Component
             Type = component.Type;
 
             Index = component.Index;
-            foreach (KeyValuePair<string, string> key in @component.Properties)
-                SetProperty(key.Key, key.Value);
+            foreach (KeyValuePair<string, string> pair in component.Properties)
+                SetProperty(pair.Key, pair.Value);
         }
 
         public void OnSetProperty(string component, string element, string value)
@@ -815,9 +815,7 @@ namespace TorvoLia.ViewModel.Component
 
         private void UpdateValue()
         {
-           double v = YPValue.GetValue(Format, SwapMsbLsb);
-
-            Value = GetCalculatedValue(v);
+            Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
 
             if (UpdateOnSetValue)  UpdateDisplayValue();
         }
@@ -826,15 +824,15 @@ namespace TorvoLia.ViewModel.Component
         {
             if (ComponentData.References.Count > 0)
             {
-                var setstring = ComponentData.References.FirstOrDefault(x => x.IsDefault);
-                if (setstring == null)
+                var reference = ComponentData.References.FirstOrDefault(x => x.IsDefault);
+                if (reference == null)
                 {
-                    setstring = ComponentData.References.FirstOrDefault();
+                    reference = ComponentData.References.FirstOrDefault();
 
                 }
-                if (setstring != null)
+                if (reference != null)
                 {
-                    SetCurrent(setstring);
+                    SetCurrent(reference);
                 }
             }
         }
@@ -961,13 +959,13 @@ namespace TorvoLia.ViewModel.Component
             if (secCount > 0)
             {
                 double multiplier = Math.Pow(10, secCount);
-                var v3 = value / multiplier;
-                var isways = v3 < 0;
-                if (v3 < 0) v3 = v3 * -1;
-                double v1 = Math.Floor(v3);
-                double v2 = Math.Floor(Math.Abs(value) - v1*multiplier);
-                return (isways ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}",
-                                     v1, seperator, v2);
+                var scaledValue = value / multiplier;
+                var isNegative = scaledValue < 0;
+                if (scaledValue < 0) scaledValue = scaledValue * -1;
+                double pre = Math.Floor(scaledValue);
+                double post = Math.Floor(Math.Abs(value) - pre*multiplier);
+                return (isNegative ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}",
+                                     pre, seperator, post);
             }
 
             return string.Format("{0" + GetZeros(preCount) + "}", value);
@@ -1062,7 +1060,7 @@ namespace TorvoLia.ViewModel.Component
             {
                 if (!HasAddress)
                 {
-                    Address = new YPAddress(newAddress, 3, false );
+                    Address = new YPAddress(newAddress, BaseAddress.BaseTypeWord, false );
                     return true;
                 }
                 var result = !Address.Equals(newAddress);

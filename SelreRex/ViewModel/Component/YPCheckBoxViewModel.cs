@@ -1001,8 +1001,7 @@ namespace TorvoLia.ViewModel.Component {
 
         private void UpdateValue()
         {
-		    double temp = YPValue.GetValue(Format, SwapMsbLsb);
-			Value = GetCalculatedValue (temp);
+			Value = GetCalculatedValue (YPValue.GetValue(Format, SwapMsbLsb));
             if (UpdateOnSetValue)
                 UpdateDisplayValue();
         }
@@ -1188,8 +1187,7 @@ namespace TorvoLia.ViewModel.Component {
 
 		public string StripString(string value)
 		{
-			string temp = value;
-			return new string ((from c in temp where char.IsDigit (c) || c == '-' select c).ToArray ());
+			return new string ((from c in value where char.IsDigit (c) || c == '-' select c).ToArray ());
 		}
 
 		public bool TryGetOriginalValue(string value, out double newValue)
@@ -1246,7 +1244,7 @@ namespace TorvoLia.ViewModel.Component {
 				ValueKnown = false;
 			if (Name.Equals (component)) {
 				if (!HasAddress) {
-					Address = new YPAddress (newAddress, 3, false);
+					Address = new YPAddress (newAddress, BaseAddress.BaseTypeWord, false);
 					return true;
 				}
 					

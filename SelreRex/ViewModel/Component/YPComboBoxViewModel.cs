@@ -55,7 +55,7 @@ namespace TorvoLia.ViewModel.Component
 			set {
 				if (Set (ref _EditChanged, value)) {
 					if (IsEnabled) {
-						Messenger.Default.Send (new NotifyEditChangedMessage (this), ((IBase)ParentComponent).ID);
+						Messenger.Default.Send (new NotifyEditChangedMessage (this), ParentComponent.ID);
 					}
 				}
 			}
@@ -84,8 +84,7 @@ namespace TorvoLia.ViewModel.Component
 					}
 					else if (current is YPTextReference)
 					{
-						YPTextReference text = current as YPTextReference;
-						Text = text.Text;
+						Text = (current as YPTextReference).Text;
 					}
 				}
 			}
@@ -381,9 +380,9 @@ namespace TorvoLia.ViewModel.Component
 		public bool IsVisible {
 			get {
 				if (!string.IsNullOrWhiteSpace (GroupName)) {
-					object test = GetPropertyValue (GroupName, "visible");
-					if (test != null) {
-						if (!(bool) test) {
+					object groupVisible = GetPropertyValue (GroupName, "visible");
+					if (groupVisible != null) {
+						if (!(bool) groupVisible) {
 							return false;
 						}
 					}
@@ -791,8 +790,7 @@ namespace TorvoLia.ViewModel.Component
 					luaInterpreter.Execute (script, this);
 				} catch (Exception ex) {
 					// script has crashed or has a bug...
-					var errMsg = new ServiceScriptExceptionEvent(ex, Name, ParentComponent?.Name, script);
-					Messenger.Default.Send<ServiceEvent>(errMsg);
+					Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(ex, Name, ParentComponent?.Name, script));
 
 				}
 			}
@@ -877,8 +875,7 @@ namespace TorvoLia.ViewModel.Component
 
 		private void UpdateValue ()
 		{
-			double test = YPValue.GetValue (Format, SwapMsbLsb);
-			Value = GetCalculatedValue (test);
+			Value = GetCalculatedValue (YPValue.GetValue (Format, SwapMsbLsb));
 			if (UpdateOnSetValue) {
 				UpdateDisplayValue ();
 			}
@@ -1124,8 +1121,7 @@ namespace TorvoLia.ViewModel.Component
 
 		public string StripString (string value)
 		{
-			string retVal = value;
-			return new string (retVal.Where (c => char.IsDigit (c) || c == '-').ToArray ());
+			return new string (value.Where (c => char.IsDigit (c) || c == '-').ToArray ());
 		}
 
 		public bool TryGetOriginalValue (string value, out double newValue)
@@ -1191,7 +1187,7 @@ namespace TorvoLia.ViewModel.Component
 			}
 			if (Name.Equals (component)) {
 				if (!HasAddress) {
-					Address = new YPAddress (newAddress, 3, false);
+					Address = new YPAddress (newAddress, BaseAddress.BaseTypeWord, false);
 					return true;
 				} else {
 					bool isChanged = !Address.Equals (newAddress);

@@ -887,11 +887,11 @@ namespace TorvoLia.ViewModel.Component
 
         public void SetValue(YPAddressValue item, bool update = false)
         {
-            bool newValue = this.HasValue ? !(item.Equals(YPValue)) : true;
+            bool changed = this.HasValue ? !(item.Equals(YPValue)) : true;
             if (DefaultSet)
             {
                 this.DefaultSet = false;
-                newValue = true;
+                changed = true;
             }
             if (YPValue != null)
             {
@@ -912,7 +912,7 @@ namespace TorvoLia.ViewModel.Component
                     comp.RunValueScript();
                 }
             }
-            if (newValue || update)
+            if (changed || update)
             {
                 switch (this.Type)
                 {
@@ -933,8 +933,7 @@ namespace TorvoLia.ViewModel.Component
         
         private void UpdateValue()
         {
-            double value = YPValue.GetValue(Format, SwapMsbLsb);
-            Value = GetCalculatedValue(value);
+            Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
             if (UpdateOnSetValue)
             {
                 UpdateDisplayValue();
@@ -1102,8 +1101,7 @@ namespace TorvoLia.ViewModel.Component
 
         public string StripString(string value) 
         {
-            string val = value;
-            return new string(val.Where(c => Char.IsDigit(c) || c == '-').ToArray());
+            return new string(value.Where(c => Char.IsDigit(c) || c == '-').ToArray());
         }
 
         public bool TryGetOriginalValue(string value, out double newValue)
@@ -1165,7 +1163,7 @@ namespace TorvoLia.ViewModel.Component
             {
                 if (!HasAddress)
                 {
-                    this.Address = new YPAddress(newAddress, 3, false);
+                    this.Address = new YPAddress(newAddress, BaseAddress.BaseTypeWord, false);
                     changed = true;
                 }
                 else

@@ -41,7 +41,7 @@ namespace TorvoLia.ViewModel.Component
         private bool _EditChanged;
         /// <summary>
         /// Signals that a control on the screen was changed by the used.
-        /// EditText could change without this property changing (getting a new value from the DORVONIX)
+        /// EditText could change without this property changing (getting a new value from the server)
         /// </summary>
         public bool EditChanged
         {
@@ -976,7 +976,7 @@ namespace TorvoLia.ViewModel.Component
             {
                 if (!HasAddress)
                 {
-                    Address = new YPAddress(newAddress, 3, false);
+                    Address = new YPAddress(newAddress, BaseAddress.BaseTypeWord, false);
                     return true;//No address yet, Definitely load the value/Edit
                 }
                 var result = !Address.Equals(newAddress);//Not changed, refresh value, might still be old value

@@ -747,11 +747,11 @@ namespace TorvoLia.ViewModel.Component
         }
         public void SetValue(YPAddressValue item, bool update = false)
         {
-            bool newHasValue = !HasValue || !item.Equals(YPValue);
+            bool changed = !HasValue || !item.Equals(YPValue);
             if (DefaultSet)
             {
                 DefaultSet = false;
-                newHasValue = true;
+                changed = true;
             }
             if (YPValue != null)
             {
@@ -772,7 +772,7 @@ namespace TorvoLia.ViewModel.Component
 					component.RunValueScript();
 				}
 			}
-			if (newHasValue || update)
+			if (changed || update)
 			{
 				switch (Type)
 				{
@@ -794,9 +794,7 @@ namespace TorvoLia.ViewModel.Component
 
 		private void UpdateValue()
 		{
-			double uncalculatedValue = YPValue.GetValue(Format, SwapMsbLsb);
-
-			Value = GetCalculatedValue(uncalculatedValue);
+			Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
 			if (UpdateOnSetValue)
 			{
 				UpdateDisplayValue();
@@ -1074,8 +1072,7 @@ namespace TorvoLia.ViewModel.Component
 
 		public string StripString(string value)
 		{
-			string ret = value;
-			return new string(ret.Where(c => Char.IsDigit(c) || (c == '-')).ToArray());
+			return new string(value.Where(c => Char.IsDigit(c) || (c == '-')).ToArray());
 		}
 
 		public bool TryGetOriginalValue(string value, out double newValue)
@@ -1149,7 +1146,7 @@ namespace TorvoLia.ViewModel.Component
 			{
 				if (!HasAddress)
 				{
-					Address = new YPAddress(newAddress, 3, false);
+					Address = new YPAddress(newAddress, BaseAddress.BaseTypeWord, false);
 					return true;
 				}
 				bool changed = !Address.Equals(newAddress);

@@ -822,8 +822,7 @@ namespace TorvoLia.ViewModel.Component
 
         private void UpdateValue()
         {
-            double valueTemp = YPValue.GetValue(Format, SwapMsbLsb);
-            Value = GetCalculatedValue(valueTemp);
+            Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
             if (UpdateOnSetValue)
                 UpdateDisplayValue();
         }
@@ -862,8 +861,7 @@ namespace TorvoLia.ViewModel.Component
                     return Value;
                 else
                 {
-                    YPAddressValue temp = GetValue();
-                    return temp.GetValue(Format, SwapMsbLsb);
+                    return GetValue().GetValue(Format, SwapMsbLsb);
                 }
             }
             else if (ParentComponent != null)
@@ -1077,7 +1075,7 @@ namespace TorvoLia.ViewModel.Component
             {
                 if (!HasAddress)
                 {
-                    Address = new YPAddress(newAddress, 3, false);
+                    Address = new YPAddress(newAddress, BaseAddress.BaseTypeWord, false);
                     return true;
                 }
                 else

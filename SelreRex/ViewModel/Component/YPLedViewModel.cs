@@ -407,8 +407,7 @@ namespace TorvoLia.ViewModel.Component
 
         private void UpdateValue()
         {
-            var measuredValue = YPValue.GetValue(Format, SwapMsbLsb);
-            Value = GetCalculatedValue(measuredValue);
+            Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
             if(UpdateOnSetValue)
             {
                 UpdateDisplayValue();
@@ -1079,9 +1078,9 @@ namespace TorvoLia.ViewModel.Component
                 {
                     calcValue *= -1;
                 }
-                var valuep1 = Math.Floor(calcValue);
-                var valuep2 = Math.Floor(Math.Abs(value) - valuep1 * mul);
-                return (isNeg ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}", valuep1, seperator, valuep2);
+                var pre = Math.Floor(calcValue);
+                var post = Math.Floor(Math.Abs(value) - pre * mul);
+                return (isNeg ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}", pre, seperator, post);
 
             }
             return string.Format("{0" + GetZeros(preCount) + "}", value);
@@ -1117,8 +1116,8 @@ namespace TorvoLia.ViewModel.Component
             int preCount, secCount;
             char seperator;
             GetCounts(out preCount, out secCount, out seperator);
-            var valueb = value.Split(new[] { seperator });
-            var strippedValue = valueb.Length > 1 ? string.Format("{0}{1}{2}", StripString(valueb[0]), CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, StripString(valueb[1])) : StripString(value);
+            var parts = value.Split(new[] { seperator });
+            var strippedValue = parts.Length > 1 ? string.Format("{0}{1}{2}", StripString(parts[0]), CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, StripString(parts[1])) : StripString(value);
             var ret = double.TryParse(strippedValue, out newValue);
             if (ret && secCount > 0)
             {

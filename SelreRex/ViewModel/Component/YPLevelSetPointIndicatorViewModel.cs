@@ -948,8 +948,7 @@ namespace TorvoLia.ViewModel.Component
                     }
                     catch (Exception e)
                     {
-                        ServiceEvent se = new ServiceScriptExceptionEvent(e, Name, ParentComponent?.Name, script);
-                        Messenger.Default.Send(se);
+                        Messenger.Default.Send<ServiceEvent>(new ServiceScriptExceptionEvent(e, Name, ParentComponent?.Name, script));
                     }
                 }
             }
@@ -1057,8 +1056,7 @@ namespace TorvoLia.ViewModel.Component
 
         private void UpdateValue()
         {
-            double value1 = YPValue.GetValue(Format, SwapMsbLsb);
-            Value = GetCalculatedValue(value1);
+            Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
 
             if (UpdateOnSetValue)
             {
@@ -1399,7 +1397,7 @@ namespace TorvoLia.ViewModel.Component
             {
                 if (!HasAddress)
                 {
-                    Address = new YPAddress(newAddress, 3, false);
+                    Address = new YPAddress(newAddress, BaseAddress.BaseTypeWord, false);
                     return true;
                 }
                 bool changed = !Address.Equals(newAddress);

@@ -404,8 +404,8 @@ namespace TorvoLia.ViewModel.Component
             {
                 if (!string.IsNullOrWhiteSpace(GroupName))
                 {
-                    var g = GetPropertyValue(GroupName, "visible");
-                    if (g != null && !(bool)g)
+                    var groupVisible = GetPropertyValue(GroupName, "visible");
+                    if (groupVisible != null && !(bool)groupVisible)
                         return false;
                 }
                 return _IsVisible;
@@ -928,8 +928,7 @@ namespace TorvoLia.ViewModel.Component
 
         private void UpdateValue()
         {
-            double tempValue = YPValue.GetValue(Format, SwapMsbLsb);
-            Value = GetCalculatedValue(tempValue);
+            Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
             if (UpdateOnSetValue)
             {
                 UpdateDisplayValue();
@@ -1027,13 +1026,13 @@ namespace TorvoLia.ViewModel.Component
         {
             if (ComponentData.References.Count > 0)
             {
-                var value = ComponentData.References.FirstOrDefault(x => x.IsDefault);
+                var reference = ComponentData.References.FirstOrDefault(x => x.IsDefault);
 
-                if (value == null)
-                    value = ComponentData.References.FirstOrDefault();
+                if (reference == null)
+                    reference = ComponentData.References.FirstOrDefault();
 
-                if (value != null)
-                    SetCurrent(value);
+                if (reference != null)
+                    SetCurrent(reference);
             }
         }
 
@@ -1280,7 +1279,7 @@ namespace TorvoLia.ViewModel.Component
             {
                 if (!HasAddress)
                 {
-                    Address = new YPAddress(newAddress, 3, false);
+                    Address = new YPAddress(newAddress, BaseAddress.BaseTypeWord, false);
                     return true;
                 }
                 else 

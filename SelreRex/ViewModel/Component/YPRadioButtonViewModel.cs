@@ -457,9 +457,9 @@ namespace TorvoLia.ViewModel.Component
             get
             {
                 if (string.IsNullOrWhiteSpace(GroupName)) return _IsVisible;
-                var parameter = GetPropertyValue(GroupName, "visible");
-                if (parameter == null) return _IsVisible;
-                return ((bool)parameter) ? _IsVisible : false;
+                var groupVisible = GetPropertyValue(GroupName, "visible");
+                if (groupVisible == null) return _IsVisible;
+                return ((bool)groupVisible) ? _IsVisible : false;
             }
             set
             {
@@ -659,8 +659,7 @@ namespace TorvoLia.ViewModel.Component
 
         private void UpdateValue()
         {
-            var valueTmp = YPValue.GetValue(Format, SwapMsbLsb);
-            Value = GetCalculatedValue(valueTmp);
+            Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
 
             if (UpdateOnSetValue)
             {
@@ -1049,7 +1048,7 @@ namespace TorvoLia.ViewModel.Component
 
         private void GetCounts(out int preCount, out int secCount, out char seperator)
         {
-            var preDot = false;
+            var afterDot = false;
             seperator = '.';
             preCount = 0;
             secCount = 0;
@@ -1058,7 +1057,7 @@ namespace TorvoLia.ViewModel.Component
             {
                 if (c == '#' || c == '*')
                 {
-                    if (preDot)
+                    if (afterDot)
                     {
                         secCount++;
                     }
@@ -1070,7 +1069,7 @@ namespace TorvoLia.ViewModel.Component
                 else
                 {
                     seperator = c;
-                    preDot = true;
+                    afterDot = true;
                 }
             }
         }
@@ -1097,12 +1096,12 @@ namespace TorvoLia.ViewModel.Component
                         negative = true;
                         temp = temp * -1;
                     }
-                    double temp1 = Math.Floor(temp);
-                    double temp2 = Math.Floor(Math.Abs(value) - temp1 * fract);
+                    double pre = Math.Floor(temp);
+                    double post = Math.Floor(Math.Abs(value) - pre * fract);
 
 
                     return (negative ? "-" : "") + string.Format("{0" + GetZeros(preCount) + "}{1}{2" + GetZeros(secCount) + "}",
-                                                temp1, sep, temp2);
+                                                pre, sep, post);
                 }
                 return (string.Format("{0" + GetZeros(preCount) + "}", value));
 

@@ -758,8 +758,7 @@ namespace TorvoLia.ViewModel.Component
 
 		private void UpdateValue()
 		{
-			double newVal = YPValue.GetValue(Format, SwapMsbLsb);
-			Value = GetCalculatedValue(newVal);
+			Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
 			if (UpdateOnSetValue)
 			{
 				UpdateDisplayValue();
@@ -1080,7 +1079,7 @@ namespace TorvoLia.ViewModel.Component
             {
                 if (!HasAddress)
                 {
-                    Address = new YPAddress(newAddress, 3, false);
+                    Address = new YPAddress(newAddress, BaseAddress.BaseTypeWord, false);
                     return true;
                 }
                 bool changed = !Address.Equals(newAddress);

@@ -688,9 +688,7 @@ namespace TorvoLia.ViewModel.Component
 
         private void UpdateValue()
         {
-            var newValue = YPValue.GetValue(Format, SwapMsbLsb);
-
-            Value = GetCalculatedValue(newValue);
+            Value = GetCalculatedValue(YPValue.GetValue(Format, SwapMsbLsb));
             if (UpdateOnSetValue)
                 UpdateDisplayValue();
         }
@@ -788,12 +786,12 @@ namespace TorvoLia.ViewModel.Component
         {
             if (ComponentData.References.Count > 0)
             {
-                var x = ComponentData.References.FirstOrDefault(l => l.IsDefault);
-                if (x == null)
-                    x = ComponentData.References.FirstOrDefault();
+                var reference = ComponentData.References.FirstOrDefault(l => l.IsDefault);
+                if (reference == null)
+                    reference = ComponentData.References.FirstOrDefault();
 
-                if (x != null)
-                    SetCurrent(x);
+                if (reference != null)
+                    SetCurrent(reference);
 
             }
         }
@@ -821,13 +819,13 @@ namespace TorvoLia.ViewModel.Component
 
         public void SetNext()
         {
-            var item = ComponentData.References.IndexOf(CurrentReference);
-            item++;
+            var index = ComponentData.References.IndexOf(CurrentReference);
+            index++;
 
-            if (item >= ComponentData.References.Count)
-                item = 1;
+            if (index >= ComponentData.References.Count)
+                index = 1;
 
-            SetCurrent(ComponentData.References[item]);
+            SetCurrent(ComponentData.References[index]);
         }
         public async void SetCurrentImage(YPImageReference reference)
         {
@@ -944,8 +942,7 @@ namespace TorvoLia.ViewModel.Component
 
         public string StripString(string value)
         {
-            string s = value;
-            return new string(s.Where(c => char.IsDigit(c) || c == '-').ToArray());
+            return new string(value.Where(c => char.IsDigit(c) || c == '-').ToArray());
         }
 
         public bool TryGetOriginalValue(string value, out double newValue)
@@ -1013,7 +1010,7 @@ namespace TorvoLia.ViewModel.Component
             {
                 if (!HasAddress)
                 {
-                    Address = new YPAddress(newAddress, 3);
+                    Address = new YPAddress(newAddress, BaseAddress.BaseTypeWord);
                     return true;
                 }
                 else
