@@ -152,7 +152,7 @@ namespace App.Activities
         {
             if(alarmListViewModel.SelectedItems.Count > 0)
             {
-                (alarmListViewModel as AndroidAlarmListViewModel).ClearSelected();
+                alarmListViewModel.ClearSelected();
                 alarmListAdapter.MultiSelectEnabled = false;
                 return true;
             }
@@ -164,7 +164,7 @@ namespace App.Activities
             if (alarmListViewModel.CanAcknowledge)
             {
                 alarmListViewModel.AcknowledgeCommand.Execute(null);
-                (alarmListViewModel as AndroidAlarmListViewModel).ClearSelected();
+                alarmListViewModel.ClearSelected();
                 alarmListAdapter.MultiSelectEnabled = false;                
 
                 var acknowledgeButton = View.FindViewById(Resource.Id.OkImage) as ImageView;
