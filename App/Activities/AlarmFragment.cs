@@ -31,9 +31,7 @@ namespace App.Activities
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var view = inflater.Inflate(Resource.Layout.fragment_alarmlist, container, false);
-
-            return view;
+            return inflater.Inflate(Resource.Layout.fragment_alarmlist, container, false);
         }
 
         public override void OnViewCreated(View view, Bundle savedInstanceState)

@@ -27,8 +27,7 @@ namespace App.Activities.LocationImage.Components
 			var references = new List<YPTextReference>();
 			foreach (var reference in _component.References)
 			{
-				var textReference = (YPTextReference)reference;
-				references.Add(textReference);
+				references.Add((YPTextReference)reference);
 			}
 
 			ArrayAdapter adapter = new SpinnerArrayAdapter(context, Android.Resource.Layout.SimpleSpinnerItem, references, _component);

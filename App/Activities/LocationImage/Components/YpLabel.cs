@@ -28,8 +28,7 @@ namespace App.Activities.LocationImage.Components
                     if (value != null)
                     {
                         var resourceId = Resources.GetIdentifier(value.Replace(" ", "_"), "string", Context.PackageName);
-                        var str = resourceId > 0 ? Resources.GetString(resourceId) : value;
-                        base.Text = str;
+                        base.Text = resourceId > 0 ? Resources.GetString(resourceId) : value;
                     }
                     else
                     {

@@ -31,9 +31,7 @@ namespace App.Activities.LocationImage.Components
             SetX(_component.Left*_density);
             SetY(_component.Top*_density);
 
-            var lp = new ViewGroup.LayoutParams((int)(bitmap.Width*_density), (int)(bitmap.Height*_density));
-
-            LayoutParameters = lp;
+            LayoutParameters = new ViewGroup.LayoutParams((int)(bitmap.Width*_density), (int)(bitmap.Height*_density));
             screenViewModel.Width = Math.Max (bitmap.Width, screenViewModel.Width);
             screenViewModel.Height = Math.Max (bitmap.Height, screenViewModel.Height);
 

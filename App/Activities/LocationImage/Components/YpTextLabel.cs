@@ -29,8 +29,7 @@ namespace App.Activities.LocationImage.Components
                     if (value != null)
                     {
                         var id = Resources.GetIdentifier(value.Replace(" ", "_"), "string", Context.PackageName);
-                        var val = id > 0 ? Resources.GetString(id) : value;
-                        base.Text = val;
+                        base.Text = id > 0 ? Resources.GetString(id) : value;
                     }
                     else
                     {
