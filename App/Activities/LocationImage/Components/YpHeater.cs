@@ -57,11 +57,11 @@ namespace App.Activities.LocationImage.Components
             canvas.DrawColor(Color.ParseColor(_component.BackgroundColor));
             
             var rotate = 0.0f;
-            if (_component.Orientation == 3)
+            if (_component.Orientation == (int)YPValveSectionOrientations.Right)
                 rotate = 90.0f;
-            else if (_component.Orientation == 1)
+            else if (_component.Orientation == (int)YPValveSectionOrientations.Down)
                 rotate = 180.0f;
-            else if (_component.Orientation == 2)
+            else if (_component.Orientation == (int)YPValveSectionOrientations.Left)
                 rotate = 270.0f;
             canvas.Rotate(rotate, _width/2, _height/2);            
 

@@ -51,15 +51,15 @@ namespace App.Activities.LocationImage.Components
             canvas.DrawColor(Color.ParseColor(_component.BackgroundColor));
 
             var rotationDegree = 0f;
-            if (_component.Orientation == 3)
+            if (_component.Orientation == (int)YPValveSectionOrientations.Right)
             {
                 rotationDegree = 90;
             }
-            else if (_component.Orientation == 1)
+            else if (_component.Orientation == (int)YPValveSectionOrientations.Down)
             {
                 rotationDegree = 180;
             }
-            else if (_component.Orientation == 2)
+            else if (_component.Orientation == (int)YPValveSectionOrientations.Left)
             {
                 rotationDegree = 270;
             }
