@@ -58,13 +58,13 @@ namespace App.Activities.LocationImage.Components
             SetTextColor(Color.ParseColor(_component.FontColor));
             switch (_component.TextAlignment)
             {
-                case 0:
+                case (int)Anchor.Left:
                     Gravity = GravityFlags.Left;
                     break;
-                case 1:
+                case (int)Anchor.Right:
                     Gravity = GravityFlags.Right;
                     break;
-                case 2:
+                case (int)Anchor.Center:
                     Gravity = GravityFlags.Center;
                     break;
             }
