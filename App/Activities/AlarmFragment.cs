@@ -31,9 +31,7 @@ namespace App.Activities
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var view = inflater.Inflate(Resource.Layout.fragment_alarmlist, container, false);
-
-            return view;
+            return inflater.Inflate(Resource.Layout.fragment_alarmlist, container, false);
         }
 
         public override void OnViewCreated(View view, Bundle savedInstanceState)
@@ -152,7 +150,7 @@ namespace App.Activities
         {
             if(alarmListViewModel.SelectedItems.Count > 0)
             {
-                (alarmListViewModel as AndroidAlarmListViewModel).ClearSelected();
+                alarmListViewModel.ClearSelected();
                 alarmListAdapter.MultiSelectEnabled = false;
                 return true;
             }
@@ -164,7 +162,7 @@ namespace App.Activities
             if (alarmListViewModel.CanAcknowledge)
             {
                 alarmListViewModel.AcknowledgeCommand.Execute(null);
-                (alarmListViewModel as AndroidAlarmListViewModel).ClearSelected();
+                alarmListViewModel.ClearSelected();
                 alarmListAdapter.MultiSelectEnabled = false;                
 
                 var acknowledgeButton = View.FindViewById(Resource.Id.OkImage) as ImageView;

@@ -29,8 +29,7 @@ namespace App.Activities.LocationImage.Components
                     if (value != null)
                     {
                         var id = Resources.GetIdentifier(value.Replace(" ", "_"), "string", Context.PackageName);
-                        var val = id > 0 ? Resources.GetString(id) : value;
-                        base.Text = val;
+                        base.Text = id > 0 ? Resources.GetString(id) : value;
                     }
                     else
                     {
@@ -59,13 +58,13 @@ namespace App.Activities.LocationImage.Components
             SetTextColor(Color.ParseColor(_component.FontColor));
             switch (_component.TextAlignment)
             {
-                case 0:
+                case (int)Anchor.Left:
                     Gravity = GravityFlags.Left;
                     break;
-                case 1:
+                case (int)Anchor.Right:
                     Gravity = GravityFlags.Right;
                     break;
-                case 2:
+                case (int)Anchor.Center:
                     Gravity = GravityFlags.Center;
                     break;
             }
