@@ -250,9 +250,9 @@ namespace App.DataContext
 
         public Task<ServiceMessage> Request(ServiceRequest request)
         {
-            var token = new CancellationTokenSource(); //Create the cts on the thread that is running the async method
-            token.CancelAfter(DefaultCancelAfterSpan);
-            return Request(request, token.Token);
+            var cts = new CancellationTokenSource(); //Create the cts on the thread that is running the async method
+            cts.CancelAfter(DefaultCancelAfterSpan);
+            return Request(request, cts.Token);
         }
 
         public async Task<ServiceMessage> Request(ServiceRequest request, CancellationToken token)
