@@ -50,8 +50,7 @@ namespace App.DataContext
                 if(await LoginCredentials.Available())
                 {
                     //try to load credentials
-                    var tmp = await LoginCredentials.FromStorage();
-                    Credentials = tmp;
+                    Credentials = await LoginCredentials.FromStorage();
                 }
             }
             return Credentials != null;
