@@ -331,8 +331,7 @@ namespace App.ViewModel
                 case LoadingStateType.ShowingMain:
                 case LoadingStateType.ErrorConnectingMain:
                     LoadingState = LoadingStateType.ConnectingMain;
-                    var c = await StartUpdateAsync(MainScreen);
-                    if (c)
+                    if (await StartUpdateAsync(MainScreen))
                     {
                         if (LoadingState == LoadingStateType.ConnectingMain)
                         {
@@ -346,8 +345,7 @@ namespace App.ViewModel
                 case LoadingStateType.ShowingSub:
                 case LoadingStateType.ErrorConnectingSub:
                     LoadingState = LoadingStateType.ConnectingSub;
-                    var sc = await StartUpdateAsync(SubScreen);
-                    if (sc)
+                    if (await StartUpdateAsync(SubScreen))
                     {
                         if (LoadingState == LoadingStateType.ConnectingSub)
                         {
