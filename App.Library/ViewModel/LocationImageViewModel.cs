@@ -1,4 +1,5 @@
 using App.Extensions;
+using DataModel.Control;
 using DataModel.Data;
 using DataModel.Model;
 using GalaSoft.MvvmLight.Command;
@@ -455,7 +456,7 @@ namespace App.ViewModel
         public async void Opening()
         {
             var user = await DataContext.GetUserIdentity(false);
-            IsReadOnly = !user.IsInRole("SetPoint");
+            IsReadOnly = !user.IsInRole(UserRoles.ChangeSetPoint);
             LoadingState = LoadingStateType.LoadingMain;
             var cts = new System.Threading.CancellationTokenSource(App.DataContext.AppData.HeavyCancelAfterSpan);
             if (MainScreen.IsLoaded || await MainScreen.LoadScreenAsync(new ServiceRequestProcessScreen(Location.ID), cts.Token))

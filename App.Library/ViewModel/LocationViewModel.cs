@@ -2,6 +2,7 @@ using App.Messages;
 using SelreRex.Messaging;
 using DataLibrary.DataContext;
 using DataLibrary.Security;
+using DataModel.Control;
 using DataModel.Model;
 using DataModel.ViewModel;
 using GalaSoft.MvvmLight.Ioc;
@@ -209,8 +210,8 @@ namespace App.ViewModel {
             InfoContext.Location = Location;
             Sections.Add(InfoContext);
             User user = await DataContext.GetUserIdentity();
-            CanAssignAlarms = user.Roles.Contains("Assign");
-            CanAcknowledgeAlarms = user.Roles.Contains("Acknowledge");
+            CanAssignAlarms = user.Roles.Contains(UserRoles.Assign);
+            CanAcknowledgeAlarms = user.Roles.Contains(UserRoles.Acknowledge);
 
             if (HasLocationImage) {
                 ImageContext.Location = Location;
