@@ -1,4 +1,5 @@
 using App.Extensions;
+using DataModel.Control;
 using DataModel.Data;
 using DataModel.Model;
 using GalaSoft.MvvmLight.Command;
@@ -331,8 +332,7 @@ namespace App.ViewModel
                 case LoadingStateType.ShowingMain:
                 case LoadingStateType.ErrorConnectingMain:
                     LoadingState = LoadingStateType.ConnectingMain;
-                    var c = await StartUpdateAsync(MainScreen);
-                    if (c)
+                    if (await StartUpdateAsync(MainScreen))
                     {
                         if (LoadingState == LoadingStateType.ConnectingMain)
                         {
@@ -346,8 +346,7 @@ namespace App.ViewModel
                 case LoadingStateType.ShowingSub:
                 case LoadingStateType.ErrorConnectingSub:
                     LoadingState = LoadingStateType.ConnectingSub;
-                    var sc = await StartUpdateAsync(SubScreen);
-                    if (sc)
+                    if (await StartUpdateAsync(SubScreen))
                     {
                         if (LoadingState == LoadingStateType.ConnectingSub)
                         {
@@ -457,7 +456,7 @@ namespace App.ViewModel
         public async void Opening()
         {
             var user = await DataContext.GetUserIdentity(false);
-            IsReadOnly = !user.IsInRole("SetPoint");
+            IsReadOnly = !user.IsInRole(UserRoles.ChangeSetPoint);
             LoadingState = LoadingStateType.LoadingMain;
             var cts = new System.Threading.CancellationTokenSource(App.DataContext.AppData.HeavyCancelAfterSpan);
             if (MainScreen.IsLoaded || await MainScreen.LoadScreenAsync(new ServiceRequestProcessScreen(Location.ID), cts.Token))
