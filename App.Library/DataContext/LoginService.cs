@@ -11,7 +11,7 @@ using SelreRex.YPClient;
 namespace App.DataContext
 {
     /// <summary>
-    /// This is responsible for managing login to the srcada server
+    /// This is responsible for managing login to the SCADA server
     /// </summary>
     public class LoginService
     {
